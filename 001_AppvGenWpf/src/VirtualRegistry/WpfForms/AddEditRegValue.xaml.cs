@@ -1,0 +1,147 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using Tordadex.Sft.Process;
+
+namespace AppvGenWpf.VirtualRegistry.WpfForms
+{
+    /// <summary>
+    /// Interaction logic for AddEditRegValue.xaml
+    /// </summary>
+    public partial class AddEditRegValue : Window
+    {
+        /// <summary>
+        /// The data type decides how okBtn_Click checks and converts the value text. isEdit makes
+        /// the name read-only, so an edited value keeps its name.
+        /// </summary>
+        public AddEditRegValue(RegistryDataType valueDataType, bool isEdit)
+        {
+            InitializeComponent();
+
+            this.ValueDataType = valueDataType;
+            if (isEdit)
+            {
+                this.nameTb.IsReadOnly = true;
+            }
+        }
+
+        public String ValueName
+        {
+            get
+            {
+                return this.nameTb.Text;
+            }
+
+            set
+            {
+                this.nameTb.Text = value;
+            }
+        }
+
+        public Object ValueData
+        {
+            get
+            {
+                return this.valueTb.Text;
+            }
+
+            set
+            {
+                string valueString = string.Empty;
+                if (value is byte[])
+                {
+                    byte[] val = (byte[])value;
+
+                    foreach (byte v in val)
+                    {
+                        valueString += v.ToString();
+                    }
+                }
+                else if (value is string[])
+                {
+                    string[] val = (string[])value;
+
+                    foreach (string v in val)
+                    {
+                        valueString += v;
+                    }
+                }
+                else
+                {
+                    // A non-null value that is not a byte or string array must be a string, or the
+                    // cast throws InvalidCastException.
+                    this.valueTb.Text = (value != null ? (string)value : null);
+                }
+            }
+        }
+
+        private RegistryDataType valueDataType;
+
+        public RegistryDataType ValueDataType
+        {
+            get { return valueDataType; }
+            set { valueDataType = value; }
+        }
+        
+        private void okBtn_Click(object sender, RoutedEventArgs e)
+        {
+            // An empty name keeps the dialog open with an error, and no data check runs.
+            if (String.IsNullOrEmpty(this.nameTb.Text))
+            {
+                MessageBox.Show("Please enter 'Value Name'", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
+            else
+            {
+                // DWORD data must parse as an unsigned 32-bit decimal, 0 to 4294967295. On failure
+                // the dialog stays open.
+                if (this.ValueDataType == RegistryDataType.REG_DWORD_LITTLE_ENDIAN)
+                {
+                    uint iTemp;
+                    if (!uint.TryParse(this.valueTb.Text, out iTemp))
+                    {
+                        MessageBox.Show("Please enter  the correct 'Value Data'", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+
+                        return;
+                    }
+                }
+                else if (this.ValueDataType == RegistryDataType.REG_Binary)
+                {
+                    // Binary data is read as hex digit pairs. An odd length gets a leading zero,
+                    // so "ABC" becomes "0ABC" and gives bytes 0x0A, 0xBC. Convert.ToByte with base
+                    // 16 throws FormatException on a non-hex pair.
+                    int l = this.valueTb.Text.Length;
+                    if (l % 2 > 0)
+                    {
+                        this.valueTb.Text = "0" + this.valueTb.Text;
+                        l++;
+                    }
+                    byte[] bval = new byte[l / 2];
+                    int bctr = 0;
+                    for (int temp = 0; temp < l; temp += 2)
+                    {
+                        bval[bctr++] = (byte)Convert.ToByte(this.valueTb.Text.Substring(temp, 2), 16);
+                    }
+                    this.ValueData = bval;
+                }
+                else if (this.ValueDataType == RegistryDataType.REG_MultiString)
+                {
+                    this.ValueData = this.valueTb.Text;
+                }
+                else
+                {
+                    this.ValueData = this.valueTb.Text;
+                }
+
+                this.DialogResult = true;
+                this.DialogResult = true;
+                this.Close();
+            }
+        }
+
+        private void cancelBtn_Click(object sender, RoutedEventArgs e)
+        {
+            this.DialogResult = false;
+            this.Close();
+        }
+    }
+}

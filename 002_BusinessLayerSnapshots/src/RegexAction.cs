@@ -1,0 +1,10 @@
+using BusinessLayer.Common.StorageEntities;
+
+namespace BusinessLayer.Snapshots
+{
+    public enum RegexAction
+    {
+        Inclusion,
+        Exclusion
+    }  
+}

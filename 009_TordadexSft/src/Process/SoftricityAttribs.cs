@@ -1,0 +1,22 @@
+using System;
+
+namespace Tordadex.Sft.Process
+{
+    /// <summary>
+    /// Attribute types for files and folders stored in the pvfs
+    /// </summary>
+    [Flags]
+    public enum SoftricityAttribs : byte
+    {
+        /// <summary>
+        /// Combinable flags; None is zero, so HasFlag(None) is always true.
+        /// </summary>
+        None = 0x00,
+        AppData = 0x01,
+        AppConfig = 0x02,
+        UserData = 0x04,
+        UserConfig = 0x08,
+        Permanent = 0x10,
+        Override = 0x20
+    }
+}

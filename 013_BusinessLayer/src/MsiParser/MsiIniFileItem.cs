@@ -1,0 +1,26 @@
+using System;
+using log4net;
+
+namespace BusinessLayer.MsiParser
+{
+    /// <summary>
+    /// Plain data holder; the Resolved properties sit beside the raw Section, Key and Value so both
+    /// forms are kept.
+    /// </summary>
+    public class MsiIniFileItem
+    {
+        public string IniFile { get; set; }
+        public string FileName { get; set; }
+        public string DirProperty { get; set; }
+        public int Action { get; set; }
+        public string Component { get; set; }
+        public string Section { get; set; }
+        public string ResolvedSection { get; set; }
+
+        public string Key { get; set; }
+        public string ResolvedKey { get; set; }
+
+        public string Value { get; set; }
+        public string ResolvedValue { get; set; }
+    }
+}
