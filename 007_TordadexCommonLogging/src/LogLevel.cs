@@ -18,6 +18,10 @@ namespace Tordadex.Common.Logging
         /// </summary>
         Warn,
         /// <summary>
+        /// The name that the plug-in loader and the MSI editor use for Warn
+        /// </summary>
+        Warning = Warn,
+        /// <summary>
         /// Уровень заметности - информация об ошибке
         /// </summary>
         Error,

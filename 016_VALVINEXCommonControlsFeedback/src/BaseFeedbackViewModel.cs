@@ -12,7 +12,7 @@ using System.Windows.Interop;
 using System.Windows.Media.Imaging;
 
 using VALVINEX.Common.Adapters;
-using VALVINEX.Common.Logging;
+using Tordadex.Common.Logging;
 using VALVINEX.Common.Controls.Core;
 using VALVINEX.Common.Controls.TranslationByMarkupExtension;
 using Clipboard = System.Windows.Clipboard;

@@ -1,7 +1,7 @@
 using System;
 
 using VALVINEX.Common.Adapters;
-using VALVINEX.Common.Logging;
+using Tordadex.Common.Logging;
 using VALVINEX.Common.Controls.TranslationByMarkupExtension;
 
 namespace VALVINEX.Common.Controls.Feedback
