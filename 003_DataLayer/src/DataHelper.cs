@@ -36,7 +36,7 @@ namespace DataLayer
                         if (error != MSIERROR.ERROR_SUCCESS)
                         {
                             // The failed query is logged together with the installer's error text.
-                            error = FormatError(query, new StringBuilder(), 0);
+                            FormatError(query, new StringBuilder(), 0);
                         }
                         MSIERROR closeHandleError = MSIAPI.MsiCloseHandle(hView);
                         if (closeHandleError != MSIERROR.ERROR_SUCCESS)
@@ -46,7 +46,7 @@ namespace DataLayer
                     }
                     else
                     {
-                        error = FormatError(query, new StringBuilder(), 0);
+                        FormatError(query, new StringBuilder(), 0);
                     }
                 }
                 return error;
@@ -89,7 +89,7 @@ namespace DataLayer
                         //If there is an error, then format and return the error message.
                         if (error != MSIERROR.ERROR_SUCCESS)
                         {
-                            error = FormatError(query, new StringBuilder(), 0);
+                            FormatError(query, new StringBuilder(), 0);
                         }
                         MSIERROR closeHandleError = MSIAPI.MsiCloseHandle(hView);
                         if (closeHandleError != MSIERROR.ERROR_SUCCESS)
@@ -99,7 +99,7 @@ namespace DataLayer
                     }
                     else
                     {
-                        error = FormatError(query, new StringBuilder(), 0);
+                        FormatError(query, new StringBuilder(), 0);
                     }
 
                     for (int i = 0; i < values.Length; i++)
@@ -120,7 +120,7 @@ namespace DataLayer
                             //If there is an error, then format and return the error message.
                             if (error != MSIERROR.ERROR_SUCCESS)
                             {
-                                error = FormatError(updSql[i], new StringBuilder(), 0);
+                                FormatError(updSql[i], new StringBuilder(), 0);
                             }
                             MSIERROR closeHandleError = MSIAPI.MsiCloseHandle(hView);
                             if (closeHandleError != MSIERROR.ERROR_SUCCESS)
@@ -130,7 +130,7 @@ namespace DataLayer
                         }
                         else
                         {
-                            error = FormatError(updSql[i], new StringBuilder(), 0);
+                            FormatError(updSql[i], new StringBuilder(), 0);
                         }
                         if (hRecord != IntPtr.Zero)
                         {
@@ -214,7 +214,7 @@ namespace DataLayer
                 {
                     if (sub.IsKey)
                     {
-                        updData += "`" + sub.Field + "`" + " = '" + sub.Value + "' AND ";
+                        updData += "`" + sub.Field + "`" + (sub.Type == "Num" ? " = " + sub.Value + " AND " : " = '" + sub.Value + "' AND ");
                     }
                 }
                 // At least one key field is expected. Cutting five characters drops the last " AND
@@ -278,7 +278,7 @@ namespace DataLayer
                         //If there is an error, then format and return the error message.
                         if (error != MSIERROR.ERROR_SUCCESS)
                         {
-                            error = FormatError(sql, new StringBuilder(), 0);
+                            FormatError(sql, new StringBuilder(), 0);
                         }
                         MSIERROR closeHandleError = MSIAPI.MsiCloseHandle(hView);
                         if (closeHandleError != MSIERROR.ERROR_SUCCESS)
@@ -288,7 +288,7 @@ namespace DataLayer
                     }
                     else
                     {
-                        error = FormatError(sql, new StringBuilder(), 0);
+                        FormatError(sql, new StringBuilder(), 0);
                     }
 
                     // The queued updates run only after the INSERT, because each one finds its row
@@ -312,7 +312,7 @@ namespace DataLayer
                                 //If there is an error, then format and return the error message.
                                 if (error != MSIERROR.ERROR_SUCCESS)
                                 {
-                                    error = FormatError(item.Sql, new StringBuilder(), 0);
+                                    FormatError(item.Sql, new StringBuilder(), 0);
                                 }
                                 MSIERROR closeHandleError = MSIAPI.MsiCloseHandle(hView);
                                 if (closeHandleError != MSIERROR.ERROR_SUCCESS)
@@ -322,7 +322,7 @@ namespace DataLayer
                             }
                             else
                             {
-                                error = FormatError(item.Sql, new StringBuilder(), 0);
+                                FormatError(item.Sql, new StringBuilder(), 0);
                             }
                             if (hRecord != IntPtr.Zero)
                             {
@@ -489,7 +489,7 @@ namespace DataLayer
             {
                 if (values[i].IsKey)
                 {
-                    where += "`" + values[i].Field + "`" + " = '" + values[i].Value + "' AND ";
+                    where += "`" + values[i].Field + "`" + (values[i].Type == "Num" ? " = " + values[i].Value + " AND " : " = '" + values[i].Value + "' AND ");
                 }
                 query += "`" + values[i].Field + "`, ";
                 // QueryPos follows the order of the SELECT columns, starting at 1. For fields A, B
@@ -766,8 +766,7 @@ namespace DataLayer
                 error = MSIAPI.MsiFormatRecord(IntPtr.Zero, hLastErrorRec, sbResult, ref bufSize);
 
                 // Something is logged only when the second call succeeds. The value returned is
-                // the status of formatting, not of the failed query, and callers that assign it
-                // pass that status on.
+                // the status of formatting, not of the failed query, so callers keep their own error.
                 if (error == MSIERROR.ERROR_SUCCESS)
                 {
                     string s = ErrorFormatter.Format(sbResult.ToString());

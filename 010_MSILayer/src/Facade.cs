@@ -600,8 +600,10 @@ namespace MSILayer
             }
 
             string query = "SELECT * FROM " + table + " WHERE ";
+            // Integer keys are compared as numbers, string keys as quoted literals.
             List<string> queryKeyPhrases = fieldNames.Where(field => record[field].ColumnInfo.IsKey)
-                .Select(field => field + "='" + record[field] + "'").ToList();
+                .Select(field => record[field].ColumnInfo.Type == MSIColumnInfo.ColumnType.Integer
+                    ? field + "=" + record[field] : field + "='" + record[field] + "'").ToList();
             query += string.Join(" AND ", queryKeyPhrases);
             // When updateFields is given, it may also name key fields. Each name must exist in the
             // record.
@@ -653,7 +655,7 @@ namespace MSILayer
 
                     case MSIColumnInfo.ColumnType.String:
                     case MSIColumnInfo.ColumnType.StringLocalizable:
-                        MSIAPI.MsiRecordSetString(pRecord, (uint)fieldNames.IndexOf(field) + 1, record[field].StringData);
+                        err = MSIAPI.MsiRecordSetString(pRecord, (uint)fieldNames.IndexOf(field) + 1, record[field].StringData);
                         if (err != MSIERROR.ERROR_SUCCESS)
                         {
                             MSIAPI.MsiCloseHandle(pRecord);

@@ -28,9 +28,9 @@ namespace MSILayer
                     switch (fields[key].Type)
                     {
                         case MSIColumnInfo.ColumnType.Integer:
-                            // A null integer field arrives as MSI_NULL_INTEGER, not null, and is
-                            // stored as that number.
-                            this[key] = new MSIValueInt(MSIAPI.MsiRecordGetInteger(hRecord, i), fields[key]);
+                            // A null integer field arrives as MSI_NULL_INTEGER and is stored as null.
+                            int value = MSIAPI.MsiRecordGetInteger(hRecord, i);
+                            this[key] = new MSIValueInt(value == MSIAPI.MSI_NULL_INTEGER ? (int?)null : value, fields[key]);
                             break;
                         case MSIColumnInfo.ColumnType.String:
                         case MSIColumnInfo.ColumnType.StringLocalizable:
