@@ -196,16 +196,17 @@ static unsigned primary_keys(MSIHANDLE hdb, char *table, MSIHANDLE *ph)
 WA(unsigned, MsiDatabaseGetPrimaryKeys, (MSIHANDLE hdb, const void *table, MSIHANDLE *ph),
    return primary_keys(hdb, utf8(table, wide), ph);)
 
+static unsigned apply_transform_file(LibmsiDatabase *db, const char *path);  /* with the transforms, below */
+
 static unsigned apply_transform(MSIHANDLE hdb, char *file)
 {
-    GError *e = NULL;
     Handle *d = get(hdb, H_DB);
-    gboolean ok = d && file && libmsi_database_apply_transform(d->obj, file, &e);
+    unsigned err = !d ? E_INVALID_HANDLE : !file ? E_INVALID_PARAMETER : apply_transform_file(d->obj, file);
     g_free(file);
-    return !d ? E_INVALID_HANDLE : ok ? OK : fail(e, 1624, NULL);
+    return err;
 }
 
-/* The error conditions to suppress are not taken: libmsi applies a transform as it is. */
+/* The error conditions to suppress are not taken: the transform is applied as it is. */
 WA(unsigned, MsiDatabaseApplyTransform, (MSIHANDLE hdb, const void *file, int conditions),
    return apply_transform(hdb, utf8(file, wide));)
 
@@ -755,4 +756,787 @@ unsigned MsiSummaryInfoPersist(MSIHANDLE hsi)
     if (!libmsi_summary_info_persist(s->obj, &e) || (s->db && !libmsi_database_commit(s->db, &e)))
         return fail(e, E_FUNCTION_FAILED, NULL);
     return OK;
+}
+
+/* ==== Added for the MSI editor's model (014): MsiRecordReadStream and transform generation ====
+ * A transform is a compound file of streams. _StringPool/_StringData hold its own strings; each
+ * changed table has a stream of rows: a 16-bit mask, then the columns the row carries: all of them
+ * for a new row (mask (columns << 8) | 1), only the keys for a deleted row (mask 0), the keys and
+ * the columns of the mask's bits for a changed one. Strings are ids into the string pool, integers
+ * are offset (2 bytes: +0x8000, 4 bytes: ^0x80000000; 0 is null), and each stream cell is a stream
+ * "Table.key..." beside the tables. New tables come as rows of _Tables and _Columns, dropped ones
+ * as deleted _Tables rows. Stream names are packed as Windows Installer packs them; libmsi reads
+ * such a file with libmsi_database_apply_transform. */
+#include <gsf/gsf-infile.h>
+#include <gsf/gsf-infile-msole.h>
+#include <gsf/gsf-input-stdio.h>
+#include <gsf/gsf-outfile-msole.h>
+#include <gsf/gsf-output-stdio.h>
+
+enum { T_STRING = 0x0800, T_NULLABLE = 0x1000, T_KEY = 0x2000, E_NO_DATA = 232 };
+#define IS_BINARY(t) (((t) & ~T_NULLABLE) == 0x900)
+
+static GHashTable *stream_offsets;  /* (record handle << 16 | field) -> bytes MsiRecordReadStream gave */
+
+/* Reads the next bytes of a stream field; with no buffer, *pcb gets the bytes left. */
+unsigned MsiRecordReadStream(MSIHANDLE hrec, unsigned field, char *buf, unsigned *pcb)
+{
+    Handle *r = get(hrec, H_REC);
+    if (!r) return E_INVALID_HANDLE;
+    if (!pcb) return E_INVALID_PARAMETER;
+    if (libmsi_record_is_null(r->obj, field)) { *pcb = 0; return OK; }
+    if (field >= r->kinds->len || r->kinds->str[field] != 'v') return E_INVALID_DATATYPE;
+    GInputStream *in = libmsi_record_get_stream(r->obj, field);
+    if (!in) return E_FUNCTION_FAILED;
+    gpointer key = GSIZE_TO_POINTER((gsize) hrec << 16 | field);
+    g_mutex_lock(&lock);
+    if (!stream_offsets) stream_offsets = g_hash_table_new(NULL, NULL);
+    gsize offset = GPOINTER_TO_SIZE(g_hash_table_lookup(stream_offsets, key)), n = 0;
+    g_mutex_unlock(&lock);
+    g_seekable_seek(G_SEEKABLE(in), 0, G_SEEK_END, NULL, NULL);
+    gsize size = g_seekable_tell(G_SEEKABLE(in));
+    if (buf) {
+        g_seekable_seek(G_SEEKABLE(in), offset, G_SEEK_SET, NULL, NULL);
+        g_input_stream_read_all(in, buf, *pcb, &n, NULL, NULL);
+        g_mutex_lock(&lock);
+        if (n) g_hash_table_insert(stream_offsets, key, GSIZE_TO_POINTER(offset + n));
+        else g_hash_table_remove(stream_offsets, key);
+        g_mutex_unlock(&lock);
+    }
+    *pcb = buf ? n : size - offset;
+    g_object_unref(in);
+    return OK;
+}
+
+typedef struct { char *name; int type; } Column;
+typedef struct {
+    GPtrArray *strings; GHashTable *ids;  /* the string pool: id n is strings[n - 1] */
+    GPtrArray *names, *data;              /* the streams to write: packed name, GBytes */
+} Transform;
+
+static int mime(int c)
+{
+    return c >= '0' && c <= '9' ? c - '0' : c >= 'A' && c <= 'Z' ? c - 'A' + 10 : c >= 'a' && c <= 'z' ? c - 'a' + 36
+        : c == '.' ? 62 : c == '_' ? 63 : -1;
+}
+
+/* Two characters of [0-9A-Za-z._] go into one of 0x3800 + a + b * 64, a lone one into 0x4800 + a;
+ * a table's stream starts with 0x4840. */
+static char *stream_name(const char *name, gboolean table)
+{
+    GString *out = g_string_new(NULL);
+    if (table) g_string_append_unichar(out, 0x4840);
+    for (const char *p = name; *p; p++) {
+        int a = mime((unsigned char) p[0]), b = a < 0 ? -1 : mime((unsigned char) p[1]);
+        if (a < 0) g_string_append_c(out, *p);
+        else if (b < 0) g_string_append_unichar(out, 0x4800 + a);
+        else { g_string_append_unichar(out, 0x3800 + a + b * 64); p++; }
+    }
+    return g_string_free(out, FALSE);
+}
+
+static void put(GByteArray *b, guint32 v, int n)
+{
+    for (int i = 0; i < n; i++) { guint8 x = v >> 8 * i; g_byte_array_append(b, &x, 1); }
+}
+
+static guint pool_id(Transform *t, const char *s)
+{
+    if (!s || !*s) return 0;
+    gpointer id = g_hash_table_lookup(t->ids, s);
+    if (!id) {
+        g_ptr_array_add(t->strings, g_strdup(s));
+        id = GUINT_TO_POINTER(t->strings->len);
+        g_hash_table_insert(t->ids, g_ptr_array_index(t->strings, t->strings->len - 1), id);
+    }
+    return GPOINTER_TO_UINT(id);
+}
+
+static void add_stream(Transform *t, char *packed_name, GBytes *data)
+{
+    g_ptr_array_add(t->names, packed_name);
+    g_ptr_array_add(t->data, data);
+}
+
+static GBytes *stream_bytes(LibmsiRecord *r, guint f)
+{
+    GByteArray *b = g_byte_array_new();
+    GInputStream *in = libmsi_record_is_null(r, f) ? NULL : libmsi_record_get_stream(r, f);
+    if (in) {
+        guint8 buf[65536];
+        gssize n;
+        g_seekable_seek(G_SEEKABLE(in), 0, G_SEEK_SET, NULL, NULL);
+        while ((n = g_input_stream_read(in, buf, sizeof buf, NULL, NULL)) > 0) g_byte_array_append(b, buf, n);
+        g_object_unref(in);
+    }
+    return g_byte_array_free_to_bytes(b);
+}
+
+static char *field_text(LibmsiRecord *r, guint f, int type)
+{
+    return libmsi_record_is_null(r, f) ? g_strdup("") : type & T_STRING ? libmsi_record_get_string(r, f)
+        : g_strdup_printf("%d", libmsi_record_get_int(r, f));
+}
+
+static gboolean same_field(LibmsiRecord *a, LibmsiRecord *b, guint f, int type)
+{
+    if (libmsi_record_is_null(a, f) || libmsi_record_is_null(b, f))
+        return libmsi_record_is_null(a, f) == libmsi_record_is_null(b, f);
+    char *x = NULL, *y = NULL;
+    gboolean same;
+    if (IS_BINARY(type)) {
+        GBytes *p = stream_bytes(a, f), *q = stream_bytes(b, f);
+        same = g_bytes_equal(p, q);
+        g_bytes_unref(p);
+        g_bytes_unref(q);
+    } else same = !strcmp(x = field_text(a, f, type), y = field_text(b, f, type));
+    g_free(x);
+    g_free(y);
+    return same;
+}
+
+/* Runs a SELECT and gives its records; NULL when the statement fails. */
+static GPtrArray *select_all(LibmsiDatabase *db, const char *sql)
+{
+    LibmsiQuery *q = libmsi_query_new(db, sql, NULL);
+    if (!q || !libmsi_query_execute(q, NULL, NULL)) { if (q) g_object_unref(q); return NULL; }
+    GPtrArray *rows = g_ptr_array_new_with_free_func(g_object_unref);
+    LibmsiRecord *r;
+    while ((r = libmsi_query_fetch(q, NULL))) g_ptr_array_add(rows, r);
+    g_object_unref(q);
+    return rows;
+}
+
+static int by_number(gconstpointer a, gconstpointer b)
+{
+    return libmsi_record_get_int(*(LibmsiRecord **) a, 1) - libmsi_record_get_int(*(LibmsiRecord **) b, 1);
+}
+
+/* The columns of a table in their order, from _Columns. */
+static GArray *columns_of(LibmsiDatabase *db, const char *table)
+{
+    GArray *cols = g_array_new(FALSE, TRUE, sizeof(Column));
+    GPtrArray *rows = select_all(db, "SELECT `Number`, `Name`, `Type`, `Table` FROM `_Columns`");
+    GPtrArray *mine = g_ptr_array_new();
+    for (guint i = 0; rows && i < rows->len; i++) {
+        char *t = libmsi_record_get_string(rows->pdata[i], 4);
+        if (!g_strcmp0(t, table)) g_ptr_array_add(mine, rows->pdata[i]);
+        g_free(t);
+    }
+    g_ptr_array_sort(mine, by_number);
+    for (guint i = 0; i < mine->len; i++) {
+        Column c = { libmsi_record_get_string(mine->pdata[i], 2), libmsi_record_get_int(mine->pdata[i], 3) };
+        g_array_append_val(cols, c);
+    }
+    g_ptr_array_free(mine, TRUE);
+    if (rows) g_ptr_array_free(rows, TRUE);
+    return cols;
+}
+
+static void free_columns(GArray *cols)
+{
+    for (guint i = 0; i < cols->len; i++) g_free(g_array_index(cols, Column, i).name);
+    g_array_free(cols, TRUE);
+}
+
+static gboolean same_columns(GArray *a, GArray *b)
+{
+    if (a->len != b->len) return FALSE;
+    for (guint i = 0; i < a->len; i++)
+        if (strcmp(g_array_index(a, Column, i).name, g_array_index(b, Column, i).name)
+            || g_array_index(a, Column, i).type != g_array_index(b, Column, i).type) return FALSE;
+    return TRUE;
+}
+
+/* The rows of a table by their key values (joined by tabs). */
+static GHashTable *rows_of(LibmsiDatabase *db, const char *table, GArray *cols, GPtrArray **keep)
+{
+    char *sql = g_strdup_printf("SELECT * FROM `%s`", table);
+    GHashTable *rows = g_hash_table_new_full(g_str_hash, g_str_equal, g_free, NULL);
+    *keep = select_all(db, sql);
+    for (guint i = 0; *keep && i < (*keep)->len; i++) {
+        GString *key = g_string_new(NULL);
+        for (guint c = 0; c < cols->len; c++) {
+            if (!(g_array_index(cols, Column, c).type & T_KEY)) continue;
+            char *s = field_text((*keep)->pdata[i], c + 1, g_array_index(cols, Column, c).type);
+            g_string_append_printf(key, "%s\t", s);
+            g_free(s);
+        }
+        g_hash_table_insert(rows, g_string_free(key, FALSE), (*keep)->pdata[i]);
+    }
+    g_free(sql);
+    return rows;
+}
+
+/* One row of a table stream; a stream cell it carries becomes the stream "Table.key...". */
+static void put_row(Transform *t, GByteArray *out, const char *table, LibmsiRecord *r, GArray *cols, guint mask)
+{
+    GString *name = g_string_new(table);
+    put(out, mask, 2);
+    for (guint i = 0; i < cols->len; i++) {
+        int type = g_array_index(cols, Column, i).type;
+        gboolean null = libmsi_record_is_null(r, i + 1);
+        if (!(type & T_KEY) && !(mask & 1) && !(mask & 1u << i)) continue;
+        if (type & T_KEY) {
+            char *s = field_text(r, i + 1, type);
+            g_string_append_printf(name, ".%s", s);
+            g_free(s);
+        }
+        if (IS_BINARY(type)) {
+            put(out, 0, 2);
+            add_stream(t, stream_name(name->str, FALSE), stream_bytes(r, i + 1));
+        } else if (type & T_STRING) {
+            char *s = null ? NULL : libmsi_record_get_string(r, i + 1);
+            put(out, pool_id(t, s), 2);
+            g_free(s);
+        } else if ((type & 0xff) <= 2) put(out, null ? 0 : (guint32) libmsi_record_get_int(r, i + 1) + 0x8000, 2);
+        else put(out, null ? 0 : (guint32) libmsi_record_get_int(r, i + 1) ^ 0x80000000u, 4);
+    }
+    g_string_free(name, TRUE);
+}
+
+/* The rows of table that differ between db and ref into out; the number of rows written. */
+static guint diff_table(Transform *t, GByteArray *out, LibmsiDatabase *db, LibmsiDatabase *ref, const char *table, GArray *cols)
+{
+    GPtrArray *keep_new, *keep_ref = NULL;
+    GHashTable *rows = rows_of(db, table, cols, &keep_new), *old = ref ? rows_of(ref, table, cols, &keep_ref) : NULL;
+    guint count = 0, full = cols->len << 8 | 1;
+    GHashTableIter it;
+    gpointer key, row;
+    g_hash_table_iter_init(&it, rows);
+    while (g_hash_table_iter_next(&it, &key, &row)) {
+        LibmsiRecord *before = old ? g_hash_table_lookup(old, key) : NULL;
+        guint mask = before ? 0 : full;
+        for (guint i = 0; before && i < cols->len; i++)
+            if (!(g_array_index(cols, Column, i).type & T_KEY) && !same_field(row, before, i + 1, g_array_index(cols, Column, i).type))
+                mask |= 1u << i;
+        if (mask) { put_row(t, out, table, row, cols, mask); count++; }
+    }
+    if (old) g_hash_table_iter_init(&it, old);
+    while (old && g_hash_table_iter_next(&it, &key, &row))
+        if (!g_hash_table_contains(rows, key)) { put_row(t, out, table, row, cols, 0); count++; }
+    g_hash_table_destroy(rows);
+    if (old) g_hash_table_destroy(old);
+    if (keep_new) g_ptr_array_free(keep_new, TRUE);
+    if (keep_ref) g_ptr_array_free(keep_ref, TRUE);
+    return count;
+}
+
+static GPtrArray *table_names(LibmsiDatabase *db)
+{
+    GPtrArray *names = g_ptr_array_new_with_free_func(g_free), *rows = select_all(db, "SELECT `Name` FROM `_Tables`");
+    for (guint i = 0; rows && i < rows->len; i++) g_ptr_array_add(names, libmsi_record_get_string(rows->pdata[i], 1));
+    if (rows) g_ptr_array_free(rows, TRUE);
+    return names;
+}
+
+static gboolean has_name(GPtrArray *names, const char *name)
+{
+    for (guint i = 0; i < names->len; i++) if (!strcmp(names->pdata[i], name)) return TRUE;
+    return FALSE;
+}
+
+/* A compound file with the class id of a transform and these streams; FALSE when it cannot be written. */
+static gboolean write_storage(const char *path, GPtrArray *names, GPtrArray *data)
+{
+    static const guint8 transform_class[16] = { 0x82, 0x10, 0x0c, 0x00, 0, 0, 0, 0, 0xc0, 0, 0, 0, 0, 0, 0, 0x46 };
+    GsfOutput *sink = gsf_output_stdio_new(path, NULL);
+    if (!sink) return FALSE;
+    GsfOutfile *ole = gsf_outfile_msole_new(sink);
+    g_object_unref(sink);
+    gsf_outfile_msole_set_class_id(GSF_OUTFILE_MSOLE(ole), transform_class);
+    for (guint i = 0; i < names->len; i++) {
+        gsize size;
+        const guint8 *bytes = g_bytes_get_data(data->pdata[i], &size);
+        GsfOutput *child = gsf_outfile_new_child(ole, names->pdata[i], FALSE);
+        if (size) gsf_output_write(child, size, bytes);
+        gsf_output_close(child);
+        g_object_unref(child);
+    }
+    gboolean ok = gsf_output_close(GSF_OUTPUT(ole));
+    g_object_unref(ole);
+    return ok;
+}
+
+static void add_table_stream(Transform *t, const char *table, GByteArray *rows)
+{
+    if (rows->len) add_stream(t, stream_name(table, TRUE), g_byte_array_free_to_bytes(rows));
+    else g_byte_array_free(rows, TRUE);
+}
+
+/* The string pool, in UTF-8 (code page 65001): per string its byte length and a use count. */
+static void add_string_pool(Transform *t)
+{
+    GByteArray *pool = g_byte_array_new(), *data = g_byte_array_new();
+    put(pool, 65001, 4);
+    for (guint i = 0; i < t->strings->len; i++) {
+        const char *s = t->strings->pdata[i];
+        guint32 len = strlen(s);
+        if (len > 0xffff) { put(pool, 0, 2); put(pool, 1, 2); put(pool, len, 4); }
+        else { put(pool, len, 2); put(pool, 1, 2); }
+        g_byte_array_append(data, (const guint8 *) s, len);
+    }
+    g_ptr_array_insert(t->names, 0, stream_name("_StringPool", TRUE));
+    g_ptr_array_insert(t->data, 0, g_byte_array_free_to_bytes(pool));
+    g_ptr_array_insert(t->names, 1, stream_name("_StringData", TRUE));
+    g_ptr_array_insert(t->data, 1, g_byte_array_free_to_bytes(data));
+}
+
+static void free_transform(Transform *t)
+{
+    g_ptr_array_free(t->strings, TRUE);
+    g_hash_table_destroy(t->ids);
+    g_ptr_array_free(t->names, TRUE);
+    g_ptr_array_free(t->data, TRUE);
+}
+
+/* The differences that turn the reference database into db, as a transform file. Tables whose
+ * columns changed are not taken (E_FUNCTION_FAILED); no difference gives E_NO_DATA and no file. */
+static unsigned generate_transform(MSIHANDLE hdb, MSIHANDLE href, char *path)
+{
+    Handle *d = get(hdb, H_DB), *r = get(href, H_DB);
+    if (!d || !r) { g_free(path); return E_INVALID_HANDLE; }
+    Transform t = { g_ptr_array_new_with_free_func(g_free), g_hash_table_new(g_str_hash, g_str_equal),
+                    g_ptr_array_new_with_free_func(g_free), g_ptr_array_new_with_free_func((GDestroyNotify) g_bytes_unref) };
+    GPtrArray *names = table_names(d->obj), *old_names = table_names(r->obj);
+    GByteArray *tables = g_byte_array_new(), *columns = g_byte_array_new();
+    guint changes = 0;
+    unsigned err = OK;
+    for (guint i = 0; i < old_names->len; i++)
+        if (!has_name(names, old_names->pdata[i])) {
+            put(tables, 0, 2);
+            put(tables, pool_id(&t, old_names->pdata[i]), 2);
+            changes++;
+        }
+    for (guint i = 0; !err && i < names->len; i++) {
+        const char *name = names->pdata[i];
+        GArray *cols = columns_of(d->obj, name), *old_cols = NULL;
+        gboolean is_new = !has_name(old_names, name);
+        if (is_new) {
+            put(tables, 1 << 8 | 1, 2);
+            put(tables, pool_id(&t, name), 2);
+            for (guint c = 0; c < cols->len; c++) {
+                put(columns, 4 << 8 | 1, 2);
+                put(columns, pool_id(&t, name), 2);
+                put(columns, c + 1 + 0x8000, 2);
+                put(columns, pool_id(&t, g_array_index(cols, Column, c).name), 2);
+                put(columns, (g_array_index(cols, Column, c).type + 0x8000) & 0xffff, 2);
+            }
+            changes++;
+        } else if (!same_columns(cols, old_cols = columns_of(r->obj, name)))
+            err = set_error(E_FUNCTION_FAILED, "MsiDatabaseGenerateTransform: the columns of a table changed", name);
+        if (!err) {
+            GByteArray *rows = g_byte_array_new();
+            changes += diff_table(&t, rows, d->obj, is_new ? NULL : r->obj, name, cols);
+            add_table_stream(&t, name, rows);
+        }
+        free_columns(cols);
+        if (old_cols) free_columns(old_cols);
+    }
+    add_table_stream(&t, "_Tables", tables);
+    add_table_stream(&t, "_Columns", columns);
+    add_string_pool(&t);
+    if (!err && !changes) err = E_NO_DATA;
+    if (!err && (!path || !write_storage(path, t.names, t.data))) err = set_error(E_OPEN_FAILED, "cannot write the transform", path);
+    g_ptr_array_free(names, TRUE);
+    g_ptr_array_free(old_names, TRUE);
+    free_transform(&t);
+    g_free(path);
+    return err;
+}
+
+WA(unsigned, MsiDatabaseGenerateTransform, (MSIHANDLE hdb, MSIHANDLE href, const void *path, int reserved1, int reserved2),
+   return generate_transform(hdb, href, utf8(path, wide));)
+
+static char *property_value(LibmsiDatabase *db, const char *name)
+{
+    GPtrArray *rows = select_all(db, "SELECT `Property`, `Value` FROM `Property`");
+    char *value = NULL;
+    for (guint i = 0; rows && i < rows->len && !value; i++) {
+        char *p = libmsi_record_get_string(rows->pdata[i], 1);
+        if (!g_strcmp0(p, name)) value = libmsi_record_get_string(rows->pdata[i], 2);
+        g_free(p);
+    }
+    if (rows) g_ptr_array_free(rows, TRUE);
+    return value ? value : g_strdup("");
+}
+
+static char *summary_text(LibmsiDatabase *db, LibmsiProperty prop)
+{
+    LibmsiSummaryInfo *si = libmsi_summary_info_new(db, 0, NULL);
+    const char *s = si && libmsi_summary_info_get_property_type(si, prop, NULL) == LIBMSI_PROPERTY_TYPE_STRING
+        ? libmsi_summary_info_get_string(si, prop, NULL) : NULL;
+    char *text = g_strdup(s ? s : "");
+    if (si) g_object_unref(si);
+    return text;
+}
+
+static int summary_int(LibmsiDatabase *db, LibmsiProperty prop)
+{
+    LibmsiSummaryInfo *si = libmsi_summary_info_new(db, 0, NULL);
+    int value = si && libmsi_summary_info_get_property_type(si, prop, NULL) == LIBMSI_PROPERTY_TYPE_INT
+        ? libmsi_summary_info_get_int(si, prop, NULL) : 0;
+    if (si) g_object_unref(si);
+    return value;
+}
+
+/* The summary information property set (FMTID F29F85E0-4FF9-1068-AB91-08002B27B3D9) of count
+ * properties: VT_I2/VT_I4 with ints[i], VT_LPSTR with texts[i] (UTF-8, code page 65001). */
+static GBytes *property_set(guint count, const guint *ids, const guint *types, const int *ints, char **texts)
+{
+    static const guint8 fmtid[16] = { 0xe0, 0x85, 0x9f, 0xf2, 0xf9, 0x4f, 0x68, 0x10, 0xab, 0x91, 0x08, 0x00, 0x2b, 0x27, 0xb3, 0xd9 };
+    GByteArray *values = g_byte_array_new(), *out = g_byte_array_new();
+    guint head = 8 + 8 * count, *offsets = g_new(guint, count);
+    for (guint i = 0; i < count; i++) {
+        offsets[i] = head + values->len;
+        put(values, types[i], 4);
+        if (types[i] != VT_LPSTR) put(values, types[i] == VT_I2 ? (guint32) ints[i] & 0xffff : (guint32) ints[i], 4);
+        else {
+            guint32 n = strlen(texts[i]) + 1;
+            put(values, n, 4);
+            g_byte_array_append(values, (const guint8 *) texts[i], n);
+            while (values->len % 4) put(values, 0, 1);
+        }
+    }
+    put(out, 0xfffe, 2);
+    put(out, 0, 2);
+    put(out, 0x00020006, 4);
+    for (int i = 0; i < 4; i++) put(out, 0, 4);
+    put(out, 1, 4);
+    g_byte_array_append(out, fmtid, sizeof fmtid);
+    put(out, 48, 4);
+    put(out, head + values->len, 4);
+    put(out, count, 4);
+    for (guint i = 0; i < count; i++) { put(out, ids[i], 4); put(out, offsets[i], 4); }
+    g_byte_array_append(out, values->data, values->len);
+    g_byte_array_free(values, TRUE);
+    g_free(offsets);
+    return g_byte_array_free_to_bytes(out);
+}
+
+/* Adds "\005SummaryInformation" to a transform file: the reference's platform;languages as template,
+ * db's as last author, "{old product code}old version;{new product code}new version;upgrade code" as
+ * revision, the higher schema, and (validation << 16 | error conditions) as character count. */
+static unsigned transform_summary(MSIHANDLE hdb, MSIHANDLE href, char *path, int conditions, int validation)
+{
+    Handle *d = get(hdb, H_DB), *r = get(href, H_DB);
+    GsfInput *input = d && r && path ? gsf_input_stdio_new(path, NULL) : NULL;
+    GsfInfile *ole = input ? gsf_infile_msole_new(input, NULL) : NULL;
+    unsigned err = !d || !r ? E_INVALID_HANDLE : !ole ? set_error(E_OPEN_FAILED, "cannot read the transform", path) : OK;
+    if (!err) {
+        GPtrArray *names = g_ptr_array_new_with_free_func(g_free), *data = g_ptr_array_new_with_free_func((GDestroyNotify) g_bytes_unref);
+        for (int i = 0; i < gsf_infile_num_children(ole); i++) {
+            const char *name = gsf_infile_name_by_index(ole, i);
+            if (!strcmp(name, "\005SummaryInformation")) continue;
+            GsfInput *child = gsf_infile_child_by_index(ole, i);
+            gsize size = gsf_input_size(child);
+            g_ptr_array_add(names, g_strdup(name));
+            g_ptr_array_add(data, g_bytes_new(size ? gsf_input_read(child, size, NULL) : NULL, size));
+            g_object_unref(child);
+        }
+        char *old_code = property_value(r->obj, "ProductCode"), *old_version = property_value(r->obj, "ProductVersion");
+        char *new_code = property_value(d->obj, "ProductCode"), *new_version = property_value(d->obj, "ProductVersion");
+        char *upgrade = property_value(d->obj, "UpgradeCode");
+        char *texts[] = { NULL, g_strdup("Transform"), summary_text(d->obj, LIBMSI_PROPERTY_SUBJECT),
+                          summary_text(d->obj, LIBMSI_PROPERTY_AUTHOR), summary_text(d->obj, LIBMSI_PROPERTY_KEYWORDS),
+                          summary_text(d->obj, LIBMSI_PROPERTY_COMMENTS), summary_text(r->obj, LIBMSI_PROPERTY_TEMPLATE),
+                          summary_text(d->obj, LIBMSI_PROPERTY_TEMPLATE),
+                          g_strdup_printf("%s%s;%s%s;%s", old_code, old_version, new_code, new_version, upgrade), NULL, NULL };
+        static const guint ids[] = { 1, 2, 3, 4, 5, 6, 7, 8, 9, 14, 16 };
+        static const guint types[] = { VT_I2, VT_LPSTR, VT_LPSTR, VT_LPSTR, VT_LPSTR, VT_LPSTR, VT_LPSTR, VT_LPSTR, VT_LPSTR, VT_I4, VT_I4 };
+        int ints[] = { 65001, 0, 0, 0, 0, 0, 0, 0, 0, MAX(summary_int(d->obj, LIBMSI_PROPERTY_VERSION), summary_int(r->obj, LIBMSI_PROPERTY_VERSION)),
+                       validation << 16 | (conditions & 0xffff) };
+        g_ptr_array_add(names, g_strdup("\005SummaryInformation"));
+        g_ptr_array_add(data, property_set(G_N_ELEMENTS(ids), ids, types, ints, texts));
+        g_object_unref(ole);
+        g_object_unref(input);
+        ole = NULL;
+        input = NULL;
+        if (!write_storage(path, names, data)) err = set_error(E_OPEN_FAILED, "cannot write the transform", path);
+        for (guint i = 0; i < G_N_ELEMENTS(texts); i++) g_free(texts[i]);
+        g_free(old_code); g_free(old_version); g_free(new_code); g_free(new_version); g_free(upgrade);
+        g_ptr_array_free(names, TRUE);
+        g_ptr_array_free(data, TRUE);
+    }
+    if (ole) g_object_unref(ole);
+    if (input) g_object_unref(input);
+    g_free(path);
+    return err;
+}
+
+WA(unsigned, MsiCreateTransformSummaryInfo, (MSIHANDLE hdb, MSIHANDLE href, const void *path, int conditions, int validation),
+   return transform_summary(hdb, href, utf8(path, wide), conditions, validation);)
+
+/* ---- applying a transform: libmsi 0.101's libmsi_database_apply_transform finds no table of a
+ * transform (it takes the packed stream name one byte too far), so MsiDatabaseApplyTransform reads
+ * the transform here and writes each row with SQL, as Windows Installer applies it: a row whose
+ * keys exist is updated, else inserted; mask 0 deletes it. ---- */
+
+typedef struct { GPtrArray *strings; guint ref_bytes; GsfInfile *ole; } Source;
+
+static GBytes *read_child(GsfInfile *ole, const char *packed_name)
+{
+    GsfInput *child = gsf_infile_child_by_name(ole, packed_name);
+    if (!child) return NULL;
+    gsize size = gsf_input_size(child);
+    GBytes *bytes = g_bytes_new(size ? gsf_input_read(child, size, NULL) : NULL, size);
+    g_object_unref(child);
+    return bytes;
+}
+
+static GBytes *read_table_stream(GsfInfile *ole, const char *table)
+{
+    char *name = stream_name(table, TRUE);
+    GBytes *bytes = read_child(ole, name);
+    g_free(name);
+    return bytes;
+}
+
+static guint32 get_le(const guint8 *p, int n)
+{
+    guint32 v = 0;
+    for (int i = n - 1; i >= 0; i--) v = v << 8 | p[i];
+    return v;
+}
+
+/* The transform's strings (id n at index n, converted to UTF-8 from the pool's code page). */
+static gboolean load_strings(Source *s)
+{
+    GBytes *pool = read_table_stream(s->ole, "_StringPool"), *data = read_table_stream(s->ole, "_StringData");
+    gsize np = 0, nd = 0, offset = 0;
+    const guint8 *p = pool ? g_bytes_get_data(pool, &np) : NULL, *d = data ? g_bytes_get_data(data, &nd) : NULL;
+    s->strings = g_ptr_array_new_with_free_func(g_free);
+    g_ptr_array_add(s->strings, NULL);
+    guint codepage = np >= 4 ? get_le(p, 2) | (get_le(p + 2, 2) & 0x7fff) << 16 : 0;
+    s->ref_bytes = np >= 4 && get_le(p + 2, 2) & 0x8000 ? 3 : 2;
+    char *charset = codepage && codepage != 65001 ? g_strdup_printf("CP%u", codepage) : NULL;
+    for (gsize i = 4; i + 4 <= np; i += 4) {
+        guint32 len = get_le(p + i, 2), refs = get_le(p + i + 2, 2);
+        if (!len && refs && i + 8 <= np) { len = get_le(p + i + 4, 4); i += 4; }
+        if (offset + len > nd) break;
+        char *text = !len ? NULL : charset ? g_convert((const char *) d + offset, len, "UTF-8", charset, NULL, NULL, NULL)
+            : g_strndup((const char *) d + offset, len);
+        g_ptr_array_add(s->strings, text);
+        offset += len;
+    }
+    g_free(charset);
+    if (pool) g_bytes_unref(pool);
+    if (data) g_bytes_unref(data);
+    return pool && data;
+}
+
+static gboolean run_sql(LibmsiDatabase *db, const char *sql, LibmsiRecord *params, gboolean *found)
+{
+    LibmsiQuery *q = libmsi_query_new(db, sql, NULL);
+    gboolean ok = q && libmsi_query_execute(q, params, NULL);
+    if (ok && found) {
+        LibmsiRecord *r = libmsi_query_fetch(q, NULL);
+        *found = r != NULL;
+        if (r) g_object_unref(r);
+    }
+    if (q) g_object_unref(q);
+    return ok;
+}
+
+/* The type of a column as CREATE TABLE writes it. */
+static void column_sql(GString *sql, const Column *c)
+{
+    int size = c->type & 0xff;
+    g_string_append_printf(sql, "`%s` ", c->name);
+    if (IS_BINARY(c->type)) g_string_append(sql, "OBJECT");
+    else if (!(c->type & T_STRING)) g_string_append(sql, size <= 2 ? "SHORT" : "LONG");
+    else if (size) g_string_append_printf(sql, "CHAR(%d)", size);
+    else g_string_append(sql, "LONGCHAR");
+    if (!(c->type & T_NULLABLE)) g_string_append(sql, " NOT NULL");
+    if (c->type & 0x200) g_string_append(sql, " LOCALIZABLE");
+}
+
+typedef struct { char kind; int number; char *text; GBytes *bytes; } Value;  /* kind 0: null */
+
+static void set_value(LibmsiRecord *rec, guint field, const Value *v)
+{
+    if (v->kind == 'i') libmsi_record_set_int(rec, field, v->number);
+    else if (v->kind == 's') libmsi_record_set_string(rec, field, v->text);
+    else if (v->kind == 'v') {
+        GInputStream *in = g_memory_input_stream_new_from_bytes(v->bytes);
+        libmsi_record_set_stream(rec, field, in, g_bytes_get_size(v->bytes), NULL, NULL);
+        g_object_unref(in);
+    }
+}
+
+/* The columns of the statement, in order: keys or non-keys of the present ones, or all present. */
+static LibmsiRecord *statement_values(GArray *cols, Value *vals, gboolean *present, int which, GString *sql, const char *format)
+{
+    guint n = 0;
+    for (guint i = 0; i < cols->len; i++)
+        if (present[i] && (which < 0 || !(g_array_index(cols, Column, i).type & T_KEY) == !which)) n++;
+    LibmsiRecord *rec = libmsi_record_new(n);
+    n = 0;
+    for (guint i = 0; i < cols->len; i++)
+        if (present[i] && (which < 0 || !(g_array_index(cols, Column, i).type & T_KEY) == !which)) {
+            if (sql) g_string_append_printf(sql, format, n ? (which == 1 ? " AND " : ", ") : "", g_array_index(cols, Column, i).name);
+            set_value(rec, ++n, &vals[i]);
+        }
+    return rec;
+}
+
+static void append_record(LibmsiRecord *dst, guint *at, GArray *cols, Value *vals, gboolean *present, int which)
+{
+    for (guint i = 0; i < cols->len; i++)
+        if (present[i] && (which < 0 || !(g_array_index(cols, Column, i).type & T_KEY) == !which)) set_value(dst, ++*at, &vals[i]);
+}
+
+/* Applies the rows of one table stream; FALSE when a row cannot be read or written. */
+static gboolean apply_rows(LibmsiDatabase *db, Source *s, const char *table, GArray *cols, GBytes *stream)
+{
+    gsize size;
+    const guint8 *p = g_bytes_get_data(stream, &size);
+    gboolean ok = TRUE;
+    for (gsize pos = 0; ok && pos + 2 <= size;) {
+        guint mask = get_le(p + pos, 2), count = mask & 1 ? MIN(mask >> 8, cols->len) : cols->len, nvalues = 0;
+        Value *vals = g_new0(Value, cols->len);
+        gboolean *present = g_new0(gboolean, cols->len);
+        GString *stream_key = g_string_new(table);
+        pos += 2;
+        for (guint i = 0; ok && i < count; i++) {
+            int type = g_array_index(cols, Column, i).type;
+            if (!(type & T_KEY) && !(mask & 1) && !(mask & 1u << i)) continue;
+            guint n = IS_BINARY(type) || type & T_STRING ? s->ref_bytes : (type & 0xff) <= 2 ? 2 : 4;
+            if (pos + n > size) { ok = FALSE; break; }
+            guint32 raw = get_le(p + pos, n);
+            pos += n;
+            present[i] = TRUE;
+            nvalues += !(type & T_KEY);
+            if (IS_BINARY(type)) {
+                char *name = stream_name(stream_key->str, FALSE);
+                vals[i].bytes = read_child(s->ole, name);
+                vals[i].kind = vals[i].bytes ? 'v' : 0;
+                g_free(name);
+            } else if (type & T_STRING) {
+                vals[i].text = raw < s->strings->len ? g_ptr_array_index(s->strings, raw) : NULL;
+                vals[i].kind = vals[i].text ? 's' : 0;
+            } else if (raw) {
+                vals[i].number = n == 2 ? (int) raw - 0x8000 : (int) (raw ^ 0x80000000u);
+                vals[i].kind = 'i';
+            }
+            if (type & T_KEY) {
+                if (vals[i].kind == 'i') g_string_append_printf(stream_key, ".%d", vals[i].number);
+                else g_string_append_printf(stream_key, ".%s", vals[i].text ? vals[i].text : "");
+            }
+        }
+        if (ok) {
+            GString *where = g_string_new(NULL), *sql = g_string_new(NULL);
+            LibmsiRecord *keys = statement_values(cols, vals, present, 1, where, "%s`%s` = ?");
+            gboolean found = FALSE;
+            g_string_printf(sql, "SELECT * FROM `%s` WHERE %s", table, where->str);
+            ok = run_sql(db, sql->str, keys, &found);
+            LibmsiRecord *params = NULL;
+            if (ok && !mask) {
+                g_string_printf(sql, "DELETE FROM `%s` WHERE %s", table, where->str);
+                params = g_object_ref(keys);
+            } else if (ok && found && nvalues) {
+                g_string_printf(sql, "UPDATE `%s` SET ", table);
+                LibmsiRecord *set = statement_values(cols, vals, present, 0, sql, "%s`%s` = ?");
+                guint at = 0;
+                params = libmsi_record_new(libmsi_record_get_field_count(set) + libmsi_record_get_field_count(keys));
+                append_record(params, &at, cols, vals, present, 0);
+                append_record(params, &at, cols, vals, present, 1);
+                g_string_append_printf(sql, " WHERE %s", where->str);
+                g_object_unref(set);
+            } else if (ok && !found) {
+                GString *marks = g_string_new(NULL);
+                g_string_printf(sql, "INSERT INTO `%s` (", table);
+                params = statement_values(cols, vals, present, -1, sql, "%s`%s`");
+                for (guint i = 0; i < libmsi_record_get_field_count(params); i++) g_string_append(marks, i ? ", ?" : "?");
+                g_string_append_printf(sql, ") VALUES (%s)", marks->str);
+                g_string_free(marks, TRUE);
+            }
+            if (params) ok = run_sql(db, sql->str, params, NULL);
+            if (params) g_object_unref(params);
+            g_object_unref(keys);
+            g_string_free(where, TRUE);
+            g_string_free(sql, TRUE);
+        }
+        for (guint i = 0; i < cols->len; i++) if (vals[i].bytes) g_bytes_unref(vals[i].bytes);
+        g_free(vals);
+        g_free(present);
+        g_string_free(stream_key, TRUE);
+    }
+    return ok;
+}
+
+/* New tables (rows of _Tables and their _Columns) are created first, then every table stream is
+ * applied, then dropped tables go. */
+static unsigned apply_transform_file(LibmsiDatabase *db, const char *path)
+{
+    GsfInput *input = gsf_input_stdio_new(path, NULL);
+    Source s = { NULL, 2, input ? GSF_INFILE(gsf_infile_msole_new(input, NULL)) : NULL };
+    if (input) g_object_unref(input);
+    if (!s.ole || !load_strings(&s)) {
+        if (s.ole) g_object_unref(s.ole);
+        if (s.strings) g_ptr_array_free(s.strings, TRUE);
+        return set_error(1624, "cannot read the transform", path);
+    }
+    gboolean ok = TRUE;
+    GPtrArray *names = table_names(db), *dropped = g_ptr_array_new_with_free_func(g_free), *created = g_ptr_array_new_with_free_func(g_free);
+    GBytes *tables = read_table_stream(s.ole, "_Tables"), *columns = read_table_stream(s.ole, "_Columns");
+    gsize nt = 0, nc = 0;
+    const guint8 *t = tables ? g_bytes_get_data(tables, &nt) : NULL, *c = columns ? g_bytes_get_data(columns, &nc) : NULL;
+    for (gsize pos = 0; pos + 2 + s.ref_bytes <= nt; pos += 2 + s.ref_bytes) {
+        guint id = get_le(t + pos + 2, s.ref_bytes);
+        const char *name = id < s.strings->len ? g_ptr_array_index(s.strings, id) : NULL;
+        if (name) g_ptr_array_add(get_le(t + pos, 2) ? created : dropped, g_strdup(name));
+    }
+    for (guint i = 0; ok && i < created->len; i++) {
+        if (has_name(names, created->pdata[i])) continue;
+        GArray *cols = g_array_new(FALSE, TRUE, sizeof(Column));
+        for (gsize pos = 0, row; pos + 2 <= nc && pos + (row = get_le(c + pos, 2) ? 6 + 2 * s.ref_bytes : 4 + s.ref_bytes) <= nc; pos += row) {
+            guint id = get_le(c + pos + 2, s.ref_bytes), number = get_le(c + pos + 2 + s.ref_bytes, 2) - 0x8000;
+            guint name = get_le(c + pos + 4 + s.ref_bytes, s.ref_bytes);
+            if (row > 4 + s.ref_bytes && id < s.strings->len && !g_strcmp0(g_ptr_array_index(s.strings, id), created->pdata[i])
+                && name < s.strings->len && number >= 1) {
+                Column col = { g_strdup(g_ptr_array_index(s.strings, name)), (int) get_le(c + pos + 4 + 2 * s.ref_bytes, 2) - 0x8000 };
+                if (number > cols->len) g_array_set_size(cols, number);
+                g_free(g_array_index(cols, Column, number - 1).name);
+                g_array_index(cols, Column, number - 1) = col;
+            }
+        }
+        GString *sql = g_string_new(NULL), *keys = g_string_new(NULL);
+        g_string_printf(sql, "CREATE TABLE `%s` (", (char *) created->pdata[i]);
+        for (guint k = 0; k < cols->len; k++) {
+            Column *col = &g_array_index(cols, Column, k);
+            if (!col->name) { ok = FALSE; break; }
+            if (k) g_string_append(sql, ", ");
+            column_sql(sql, col);
+            if (col->type & T_KEY) g_string_append_printf(keys, "%s`%s`", keys->len ? ", " : "", col->name);
+        }
+        g_string_append_printf(sql, " PRIMARY KEY %s)", keys->str);
+        ok = ok && cols->len && run_sql(db, sql->str, NULL, NULL);
+        g_string_free(sql, TRUE);
+        g_string_free(keys, TRUE);
+        free_columns(cols);
+    }
+    g_ptr_array_free(names, TRUE);
+    names = table_names(db);
+    for (guint i = 0; ok && i < names->len; i++) {
+        GBytes *rows = read_table_stream(s.ole, names->pdata[i]);
+        if (!rows) continue;
+        GArray *cols = columns_of(db, names->pdata[i]);
+        ok = apply_rows(db, &s, names->pdata[i], cols, rows);
+        free_columns(cols);
+        g_bytes_unref(rows);
+    }
+    for (guint i = 0; ok && i < dropped->len; i++) {
+        char *sql = g_strdup_printf("DROP TABLE `%s`", (char *) dropped->pdata[i]);
+        ok = !has_name(names, dropped->pdata[i]) || run_sql(db, sql, NULL, NULL);
+        g_free(sql);
+    }
+    if (tables) g_bytes_unref(tables);
+    if (columns) g_bytes_unref(columns);
+    g_ptr_array_free(names, TRUE);
+    g_ptr_array_free(dropped, TRUE);
+    g_ptr_array_free(created, TRUE);
+    g_ptr_array_free(s.strings, TRUE);
+    g_object_unref(s.ole);
+    return ok ? OK : set_error(1624, "the transform does not fit the database", path);
 }
