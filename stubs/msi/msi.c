@@ -5,8 +5,8 @@
  * declare, with plain names where no string is passed, over a table of MSIHANDLE numbers.
  * What libmsi lacks is done here on top of it: MsiViewModify (insert, update, assign, replace, delete
  * as parameterised SQL on the view's table and primary keys), MsiGetLastErrorRecord, MsiFormatRecord, MsiRecordDataSize,
- * MsiGetFileHash (MD5). It has no installer engine: no packages, products, components or shortcuts,
- * and no transform generation. msi.targets builds it and maps msi.dll to it with a Mono <dllmap>.
+ * MsiGetFileHash (MD5), transforms (see the block at the end). It has no installer engine: no packages,
+ * products, components or shortcuts. msi.targets builds it and maps msi.dll to it with a Mono <dllmap>.
  */
 #include <libmsi.h>
 #include <stdint.h>

@@ -54,10 +54,10 @@ namespace Tordadex.MsiEditor
             File.SetAttributes(workFilePath, FileAttributes.Normal);
 
             Tables = new MsiTableCollection(tableList);
-            Database = new MsiDatabase(workFilePath, tempFolder);
             FileName = Path.GetFileName(OriginalMsiFilePath);
             try
             {
+                Database = new MsiDatabase(workFilePath, tempFolder);
                 if (transformFilePath != null)
                 {
                     Database.ApplyTransform(transformFilePath);
@@ -200,7 +200,12 @@ namespace Tordadex.MsiEditor
         /// </summary>
         public void ApplyTransform(string transformFilePath)
         {
-            var before = tableList.ToDictionary(table => table.TableName, table => table.Rows.ToDictionary(row => row.GetDictionaryKey(), RowText));
+            var before = new Dictionary<string, Dictionary<string, string>>();
+            foreach (var table in tableList.Where(t => !t.IsSystem))
+            {
+                before[table.TableName] = table.Rows.ToDictionary(row => row.GetDictionaryKey(), RowText);
+            }
+
             Database.ApplyTransform(transformFilePath);
             LoadTables();
             foreach (var table in tableList.Where(t => !t.IsSystem))
@@ -351,7 +356,11 @@ namespace Tordadex.MsiEditor
         /// </summary>
         public void Dispose()
         {
-            Database.Dispose();
+            if (Database != null)
+            {
+                Database.Dispose();
+            }
+
             try
             {
                 Directory.Delete(tempFolder, true);

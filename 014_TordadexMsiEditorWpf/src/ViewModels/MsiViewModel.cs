@@ -19,6 +19,7 @@ using Tordadex.MsiEditor.Lookup.LookupMaps.Interfaces;
 using Tordadex.MsiEditor.Lookup.LookupMaps.Tree;
 using Tordadex.MsiEditor.Lookup.MsiStandartTables;
 using Tordadex.MsiEditor.Plugins;
+using Tordadex.MsiEditor.Plugins.API.Validation;
 using Tordadex.MsiEditor.UndoRedo;
 using Tordadex.MsiEditor.Wpf.Commands;
 using Tordadex.MsiEditor.Wpf.Configuration;

@@ -2,7 +2,7 @@ using System.Globalization;
 using System.Linq;
 using System.Windows.Controls;
 using Tordadex.MsiEditor.Schema;
-using Tordadex.MsiEditor.Wpf.TranslationByMarkupExtension;
+using TranslationByMarkupExtension;
 
 namespace Tordadex.MsiEditor.Wpf.Controls.ValidationRules
 {

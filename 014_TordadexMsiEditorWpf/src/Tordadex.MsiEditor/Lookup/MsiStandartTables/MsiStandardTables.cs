@@ -17,7 +17,6 @@ namespace Tordadex.MsiEditor.Lookup.MsiStandartTables
         IniFile,
         Media,
         Registry,
-        Shortcut,
         Validation
     }
 }
