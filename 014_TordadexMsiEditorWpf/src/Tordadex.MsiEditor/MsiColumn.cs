@@ -16,7 +16,6 @@ namespace Tordadex.MsiEditor
         {
             IsRequired = !info.IsNullable;
             Size = (int)info.Length;
-            IsLocalizable = info.Type == MSIColumnInfo.ColumnType.StringLocalizable;
             switch (info.Type)
             {
                 case MSIColumnInfo.ColumnType.Integer:
@@ -37,8 +36,6 @@ namespace Tordadex.MsiEditor
         /// Characters of a string column (0 for no limit), bytes of an integer one.
         /// </summary>
         public int Size { get; private set; }
-
-        public bool IsLocalizable { get; private set; }
 
         /// <summary>
         /// short, int, string or MsiBinary: the type of the cell values.

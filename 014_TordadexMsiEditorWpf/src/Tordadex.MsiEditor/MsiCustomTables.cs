@@ -28,7 +28,7 @@ namespace Tordadex.MsiEditor
             Refresh();
         }
 
-        public string[] SourceTables { get; private set; }
+        protected string[] SourceTables { get; private set; }
 
         /// <summary>
         /// Whether the last SelectedItemIDs held the same keys as the ones before.
