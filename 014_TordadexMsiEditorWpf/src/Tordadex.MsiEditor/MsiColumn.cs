@@ -46,7 +46,7 @@ namespace Tordadex.MsiEditor
     /// <summary>
     /// A column of a table.
     /// </summary>
-    public class MsiColumn
+    public partial class MsiColumn
     {
         public MsiColumn(string columnName, MsiColumnInfo columnInfo, bool isKeyColumn, int indexOf, bool isReadOnly = false)
         {

@@ -9,7 +9,7 @@ namespace Tordadex.MsiEditor
     /// A row of a table. Cells hold DBNull for null, else a short, int, string or MsiBinary as the
     /// column's DataType says; writing a cell of a row in its table writes the package too.
     /// </summary>
-    public class MsiRow
+    public partial class MsiRow
     {
         private static readonly Regex FormattedReference = new Regex(@"\[([#!$]?)([^\[\]]+)\]", RegexOptions.Compiled);
 
