@@ -1,5 +1,3 @@
-using BusinessLayer.Common.StorageEntities;
-
 namespace BusinessLayer.Snapshots
 {
     public enum RegexAction

@@ -168,12 +168,14 @@ namespace BusinessLayer.Snapshots.Snapshots
         {
             bool isTempFile2Created = false;
             string tempFile2 = "";
+            // Read before the try, so that the finally below restores them on every way out.
+            FileAttributes attributes1 = new FileAttributes();
+            FileAttributes attributes2 = new FileAttributes();
             SetValidatorStrings();
             try
             {
                 _filetype = filetype;               
                 Analyzer analyzer1;
-                FileAttributes attributes1 = new FileAttributes();
                 if (!string.IsNullOrEmpty(file1))
                 {
                     attributes1 = File.GetAttributes(file1);
@@ -185,7 +187,6 @@ namespace BusinessLayer.Snapshots.Snapshots
                     }
                 }
                 
-                FileAttributes attributes2 = new FileAttributes();
                 try
                 {
                     attributes2 = File.GetAttributes(file2);
@@ -236,7 +237,16 @@ namespace BusinessLayer.Snapshots.Snapshots
                 ProcessDeletedRootKeys(inifileElement);
                 ProcessDeletedSections(inifileElement);
                 ProcessDeletedKeys(inifileElement);
-                
+
+                return true;
+            }
+            catch (Exception exc)
+            {
+                Log.Error(exc.Message, exc);
+                return false;
+            }
+            finally
+            {
                 try
                 {
                     if (!string.IsNullOrEmpty(file1) && attributes1 != 0)
@@ -248,21 +258,16 @@ namespace BusinessLayer.Snapshots.Snapshots
                     {
                         File.Delete(tempFile2);
                     }
-                    File.SetAttributes(file2, attributes2);
+                    if (attributes2 != 0)
+                    {
+                        File.SetAttributes(file2, attributes2);
+                    }
                 }
                 catch (UnauthorizedAccessException exc)
                 {
                     Log.Debug(exc.Message, exc);
                 }
-
-                return true;
             }
-            catch (Exception exc)
-            {
-                Log.Error(exc.Message, exc);
-                return false;
-            }
-        
         }
 
         private static void ProcessAddedRootKeys(XContainer element)

@@ -1,0 +1,8 @@
+namespace BusinessLayer.Snapshots.Snapshots.FileAnalyzer
+{
+    internal enum FileType
+    {
+        Text = 0,
+        Binary
+    }
+}
