@@ -33,6 +33,30 @@ namespace MsmApply {
         }
 
         /// <summary>
+        /// Reads the language as GetMsmLanguage does, and the key and sequence of each row of the
+        /// module's File table (an empty list when it has none); null when either cannot be read.
+        /// </summary>
+        public static short? GetMsmLanguageAndSequence(String msm, out List<KeyValuePair<string, int>> seqs) {
+            seqs = new List<KeyValuePair<string, int>>();
+            var database = OpenDb(msm);
+            var result = GetMsmLanguage(database);
+            try {
+                if (result != null && database["File"] == MsiEvaluateCondition.msiEvaluateConditionTrue) {
+                    WindowsInstaller.View v = database.OpenView("SELECT `File`, `Sequence` FROM `File`");
+                    v.Execute(null);
+                    for (Record r = v.Fetch(); r != null; r = v.Fetch()) {
+                        seqs.Add(new KeyValuePair<string, int>(r[1], r.get_IntegerData(2)));
+                    }
+                    v.Close();
+                }
+            } catch {
+                result = null;
+            }
+            CloseDb();
+            return result;
+        }
+
+        /// <summary>
         /// Returns Ok or OkWithWarnings whenever the merge runs, even when the merge object reports
         /// errors; the collected errors are not returned to the caller.
         /// </summary>
@@ -111,11 +135,11 @@ namespace MsmApply {
             // Fixed name, so each call reuses and then deletes the same cabinet path inside the
             // target directory.
             string cabFile = extractFilesDirectory + @"\MergeModuleExtractedCAB.cab";
-            objMerge.ExtractCAB(cabFile);
-
             if (!ZlpIOHelper.DirectoryExists(extractFilesDirectory)) {
                 ZlpIOHelper.CreateDirectory(extractFilesDirectory);
             }
+            objMerge.ExtractCAB(cabFile);
+
             // Deletes earlier copies of the module files so the 7-Zip run leaves only freshly
             // extracted files.
             foreach (var file in objMerge.ModuleFiles) {
