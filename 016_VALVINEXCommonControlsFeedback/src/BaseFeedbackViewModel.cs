@@ -14,7 +14,7 @@ using System.Windows.Media.Imaging;
 using VALVINEX.Common.Adapters;
 using Tordadex.Common.Logging;
 using VALVINEX.Common.Controls.Core;
-using VALVINEX.Common.Controls.TranslationByMarkupExtension;
+using TranslationByMarkupExtension;
 using Clipboard = System.Windows.Clipboard;
 using MessageBox = System.Windows.MessageBox;
 
@@ -231,6 +231,14 @@ namespace VALVINEX.Common.Controls.Feedback
 
         protected abstract string FeedbackFileName { get; }
 
+        static BaseFeedbackViewModel()
+        {
+            // The dialogs' own texts (Properties/Resources.resx) answer every key that the program's
+            // translation provider lacks, or all keys when the program sets none.
+            TranslationManager.Instance.FallbackProviders.Add(new ResxTranslationProvider(
+                "VALVINEX.Common.Controls.Feedback.Properties.Resources", typeof(BaseFeedbackViewModel).Assembly));
+        }
+
         protected BaseFeedbackViewModel(string tempMsiFilePath, string pathToLog, string supportEmailAddress, ZendeskCredentials credentials)
         {
             // Failures are only logged, so the view model can still be created without its folder.
@@ -371,11 +379,20 @@ namespace VALVINEX.Common.Controls.Feedback
             {
                 graphics.CopyFromScreen(screenX, screenY, 0, 0, new System.Drawing.Size(screenWidth, screenHeight));
                 // Int32Rect.Empty converts the whole bitmap.
-                return Imaging.CreateBitmapSourceFromHBitmap(
-                               bmp.GetHbitmap(),
-                               IntPtr.Zero,
-                               System.Windows.Int32Rect.Empty,
-                               BitmapSizeOptions.FromEmptyOptions());
+                // WPF copies the GDI bitmap, which is then freed.
+                var hBitmap = bmp.GetHbitmap();
+                try
+                {
+                    return Imaging.CreateBitmapSourceFromHBitmap(
+                                   hBitmap,
+                                   IntPtr.Zero,
+                                   System.Windows.Int32Rect.Empty,
+                                   BitmapSizeOptions.FromEmptyOptions());
+                }
+                finally
+                {
+                    Gdi32.DeleteObject(hBitmap);
+                }
             }
         }
 
@@ -585,7 +602,7 @@ namespace VALVINEX.Common.Controls.Feedback
                         MessageBox.Show(ResxTranslationProvider.TranslateFromResource("FeedbackFailedCreateTicket"));
                         return;
                     }
-                    Logger.Log(LogLevel.Info, String.Format("Ticket posted, email:{0}, subject:{1}", Email, Subject));
+                    Logger.Log(LogLevel.Info, "Ticket posted, email:{0}, subject:{1}", Email, Subject);
                     MessageBox.Show(ResxTranslationProvider.TranslateFromResource("FeedbackTicketSubmitted"));
                     OnRequestClose();
                 });
@@ -593,6 +610,7 @@ namespace VALVINEX.Common.Controls.Feedback
             catch (Exception ex)
             {
                 Logger.Log(LogLevel.Error, ex, ex.Message);
+                IsBusy = false;
             }
         }
 
@@ -618,7 +636,7 @@ namespace VALVINEX.Common.Controls.Feedback
             }
             catch (Exception ex)
             {
-                Logger.Log(LogLevel.Error, "SubmitFeedback failed", ex);
+                Logger.Log(LogLevel.Error, ex, "SubmitFeedback failed");
             }
         }
     }

@@ -13,6 +13,8 @@ namespace VALVINEX.Common.Controls.Feedback
             DataContext = context;
             // Closing the window deletes the collected files and the zip.
             Closing += context.OnWindowClosing;
+            // The view model asks to close after a ticket was sent.
+            context.RequestClose += (sender, e) => Close();
         }
     }
 }

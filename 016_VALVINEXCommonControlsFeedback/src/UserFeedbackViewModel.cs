@@ -2,7 +2,7 @@ using System;
 
 using VALVINEX.Common.Adapters;
 using Tordadex.Common.Logging;
-using VALVINEX.Common.Controls.TranslationByMarkupExtension;
+using TranslationByMarkupExtension;
 
 namespace VALVINEX.Common.Controls.Feedback
 {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Threading;
 
@@ -41,11 +42,19 @@ namespace TranslationByMarkupExtension
         public ITranslationProvider TranslationProvider { get; set; }
 
         /// <summary>
-        /// The text of the key in the current language; "!key!" when there is no provider or no such text.
+        /// Asked in turn for a key that the program's provider lacks: a library (e.g. the feedback
+        /// dialogs) adds its own texts here, so they show whichever provider the program sets.
+        /// </summary>
+        public IList<ITranslationProvider> FallbackProviders { get; } = new List<ITranslationProvider>();
+
+        /// <summary>
+        /// The text of the key in the current language; "!key!" when no provider has such a text.
         /// </summary>
         public object Translate(string key)
         {
             var text = this.TranslationProvider == null ? null : this.TranslationProvider.Translate(key);
+            foreach (var fallback in this.FallbackProviders)
+                text = text ?? fallback.Translate(key);
             return text ?? string.Format("!{0}!", key);
         }
 
