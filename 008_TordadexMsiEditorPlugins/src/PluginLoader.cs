@@ -84,7 +84,7 @@ namespace Tordadex.MsiEditor.Plugins
         private bool IsPluginNotCorrupted(EditorPluginConfigItem pluginConfig)
         {
             // check entrypoint
-            if (!File.Exists(PluginsFolderPath + @"\" + pluginConfig.EntryPoint.Plugindir + @"\" + pluginConfig.EntryPoint.Name))
+            if (!File.Exists(GetPluginFilePath(pluginConfig.EntryPoint.Plugindir, pluginConfig.EntryPoint.Name)))
             {
                 return false;
             }
@@ -93,7 +93,7 @@ namespace Tordadex.MsiEditor.Plugins
             if (
                 pluginConfig.Dependencies.Any(
                         dependency =>
-                            !File.Exists(PluginsFolderPath + @"\" + dependency.Path + @"\" + dependency.Name)))
+                            !File.Exists(GetPluginFilePath(dependency.Path, dependency.Name))))
             {
                 return false;
             }
@@ -131,7 +131,7 @@ namespace Tordadex.MsiEditor.Plugins
             {
                 try
                 {
-                    LoadAssembly(PluginsFolderPath + @"\" + dependency.Path + @"\" + dependency.Name);
+                    LoadAssembly(GetPluginFilePath(dependency.Path, dependency.Name));
                     
                 }
                 catch (InvalidOperationException e)
@@ -146,7 +146,7 @@ namespace Tordadex.MsiEditor.Plugins
             Assembly assembly;
             try
             {
-                assembly = LoadAssembly(PluginsFolderPath + @"\" + pluginConfig.EntryPoint.Plugindir + @"\" + pluginConfig.EntryPoint.Name);
+                assembly = LoadAssembly(GetPluginFilePath(pluginConfig.EntryPoint.Plugindir, pluginConfig.EntryPoint.Name));
             }
             catch (InvalidOperationException e)
             {
@@ -192,6 +192,14 @@ namespace Tordadex.MsiEditor.Plugins
                                AccessMode = accessMode,
                                WorkMode = workMode
                            });
+        }
+
+        /// <summary>
+        /// Joins the plugins folder, a subfolder and a file name; a missing part is left out.
+        /// </summary>
+        private string GetPluginFilePath(string dir, string name)
+        {
+            return Path.Combine(PluginsFolderPath, dir ?? string.Empty, name ?? string.Empty);
         }
 
         /// <summary>

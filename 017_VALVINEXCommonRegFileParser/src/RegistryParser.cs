@@ -22,7 +22,7 @@ namespace VALVINEX.Common.RegFileParser
         /// Matches "name"=value or @=value with an optional dword:, hex: or hex(n): type prefix.
         /// </summary>
         private static readonly Regex rxValue = new Regex(
-            "^(?<name>\\\".+\\\"|@)=((?<type>dword|hex(|\\([\\da-f]+\\))):)?(?<value>.+)$",
+            "^(?<name>\"(?:[^\"\\\\]|\\\\.)+\"|@)=((?<type>dword|hex(|\\([\\da-f]+\\))):)?(?<value>.*)$",
             RegexOptions.CultureInvariant | RegexOptions.Compiled | RegexOptions.IgnoreCase);
 
         public Action<string> UpdateProgressBarMessage;
@@ -85,7 +85,8 @@ namespace VALVINEX.Common.RegFileParser
         }
 
         /// <summary>
-        /// Lists are never cleared, so each call appends to the results of earlier calls.
+        /// RootKeys and RegistryEntriesList hold the last file parsed; ErrorList keeps the errors of
+        /// every file parsed, each naming its file.
         /// </summary>
         public void ParseRegFile(string path)
         {
@@ -99,7 +100,9 @@ namespace VALVINEX.Common.RegFileParser
                 throw new RegistryFileNotFoundException(string.Format("Registry file \"{0}\" has not been found.", path));
             }
 
-            string[] filePath = path.Split('\\');
+            RootKeys.Clear();
+            RegistryEntriesList.Clear();
+            string fileName = Path.GetFileName(path);
             RegistryKeyNode rootKey = null;
 
             Regex rxKey = new Regex("^\\[(?<path>.+)\\]$", RegexOptions.Compiled); // e.g. [HKEY_CLASSES_ROOT\\AGSStructure.AGSSearch3DS], [-HKEY_CURRENT_USER\\Control Panel\\Accessibility]
@@ -214,7 +217,7 @@ namespace VALVINEX.Common.RegFileParser
                         {
                             if (!string.IsNullOrEmpty(currentLine))
                             {
-                                this.ErrorList.Add(string.Format("{0} - Error on line: {1}", filePath[filePath.Count() - 1], line));
+                                this.ErrorList.Add(string.Format("{0} - Error on line: {1}", fileName, line));
                             }
                         }
                     }

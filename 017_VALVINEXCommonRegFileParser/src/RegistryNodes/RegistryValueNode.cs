@@ -30,8 +30,8 @@ namespace VALVINEX.Common.RegFileParser.RegistryNodes
                 var match = RegistryParser.RxValue.Match(regfilestring);
 
                 string regName = match.Groups["name"].Value;
-                // "@" is the default value and gets an empty name; quoted names lose their quotes.
-                regName = regName == "@" ? string.Empty : regName.Trim('\"');
+                // "@" is the default value and gets an empty name; quoted names are unescaped.
+                regName = regName == "@" ? string.Empty : Unescape(regName);
                 Name = regName;
                 Id = Name.ToLower();
 
@@ -61,16 +61,22 @@ namespace VALVINEX.Common.RegFileParser.RegistryNodes
                         break;
                     case RegistryDataType.REG_DWORD:
                     case RegistryDataType.REG_DWORD_BIG_ENDIAN:
-                        // A hex-encoded dword is read as little-endian only when it is exactly 4
-                        // bytes, e.g. de,00,00,00 gives 222; other lengths are kept as raw bytes.
+                        // A hex-encoded dword is read only when it is exactly 4 bytes, little-endian
+                        // (de,00,00,00 gives 222) or for hex(5) big-endian; other lengths stay bytes.
                         if (regType.Contains("hex"))
                         {
                             // e.g. "posLocX"=hex:de,00,00,00
                             if (RegValueHelper.BytesFromRegHex(regValue).Length == 4)
                             {
+                                var bytes = RegValueHelper.BytesFromRegHex(regValue);
+                                if (type == RegistryDataType.REG_DWORD_BIG_ENDIAN)
+                                {
+                                    Array.Reverse(bytes);
+                                }
+
                                 this.regValue = new RegValueNum(
                                     BitConverter.ToUInt32(
-                                        RegValueHelper.BytesFromRegHex(regValue),
+                                        bytes,
                                         0));
                             }
                             else
@@ -124,9 +130,7 @@ namespace VALVINEX.Common.RegFileParser.RegistryNodes
                         }
                         else if (regType == string.Empty)
                         {
-                            regValue = regValue.Trim('\"');
-                            // Undoes .reg escaping, turning \\ into \ and \" into ".
-                            regValue = regValue.Replace("\\\\", "\\").Replace("\\\"", "\"");
+                            regValue = Unescape(regValue);
                         }
 
                         if (type == RegistryDataType.REG_MULTI_SZ)
@@ -155,6 +159,15 @@ namespace VALVINEX.Common.RegFileParser.RegistryNodes
                         break;
                 }
             }
+        }
+
+        /// <summary>
+        /// Drops one enclosing quote at each end and undoes .reg escaping, turning \\ into \ and \"
+        /// into ".
+        /// </summary>
+        private static string Unescape(string quoted)
+        {
+            return Regex.Replace(quoted, "^\"|\"$", string.Empty).Replace("\\\\", "\\").Replace("\\\"", "\"");
         }
 
         public override string FullPath
