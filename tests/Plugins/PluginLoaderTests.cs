@@ -71,12 +71,12 @@ namespace Tests.Plugins
 
         public IValidationHost ValidationHost { get { return null; } }
 
-        public void FinalizePlugin(IEditorPlugin plugin) { finalized = plugin; }
+        void IEditorPluginHost.FinalizePlugin(IEditorPlugin plugin) { finalized = plugin; }
 
-        public void WriteLog(LogLevel logLevel, string message) { log.Add(logLevel + ": " + message); }
+        void IEditorPluginHost.WriteLog(LogLevel logLevel, string message) { log.Add(logLevel + ": " + message); }
 
-        public void WriteLog(LogLevel logLevel, string format, params object[] parameters) { WriteLog(logLevel, string.Format(format, parameters)); }
+        void IEditorPluginHost.WriteLog(LogLevel logLevel, string format, params object[] parameters) { log.Add(logLevel + ": " + string.Format(format, parameters)); }
 
-        public void ShowCommonNotification(string messageTitle, string messageText, NotificationType notificationType) { }
+        void IEditorPluginHost.ShowCommonNotification(string messageTitle, string messageText, NotificationType notificationType) { }
     }
 }
