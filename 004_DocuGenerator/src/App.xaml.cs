@@ -6,7 +6,7 @@ using Docu_Generator.Common;
 using Docu_Generator.Common.Configuration;
 using Docu_Generator.Common.Exceptions;
 using Docu_Generator.Hook;
-using Docu_Generator.Localization;
+using TranslationByMarkupExtension;
 using System.Globalization;
 using System.Reflection;
 
@@ -41,8 +41,10 @@ namespace Docu_Generator
                     Win32Api.AttachConsole(-1);
                     Console.WriteLine('\n' + ex.Message);
                     Win32Api.FreeConsole();
-                    // Shutdown does not leave this method, so the lines below still run.
+                    // Shutdown does not leave this method, so the return keeps the lines below from
+                    // running.
                     this.Shutdown(1);
+                    return;
                 }
             }
 

@@ -4,7 +4,7 @@ using Docu_Generator.Common;
 using Docu_Generator.Common.Configuration;
 using Docu_Generator.Tools;
 using Docu_Generator.Common.Extensions;
-using Docu_Generator.Localization;
+using TranslationByMarkupExtension;
 using Docu_Generator.ViewModel;
 
 namespace Docu_Generator.View

@@ -38,8 +38,7 @@ namespace Docu_Generator.View
             TaskbarManager.Instance.SetWindow(this);
 
             // Move window bottom right
-            var taskBarHeight = SystemParameters.PrimaryScreenWidth - SystemParameters.WorkArea.Width;
-            Left = (SystemParameters.WorkArea.Width - Width) + taskBarHeight;
+            Left = SystemParameters.WorkArea.Right - Width;
             Top = SystemParameters.WorkArea.Height - Height;
         }
 

@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Documents;
 using System.Windows.Input;
 using Docu_Generator.Common;
-using Docu_Generator.Localization;
+using TranslationByMarkupExtension;
 using Docu_Generator.Tools;
 
 namespace Docu_Generator.ViewModel

@@ -9,7 +9,7 @@ namespace Docu_Generator.ViewModel
     using Common;
     using Common.Configuration;
     using Common.Interfaces;
-    using Localization;
+    using TranslationByMarkupExtension;
     using Microsoft.Win32;
     using Tools;
     using View;

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Docu_Generator.Common;
 using Docu_Generator.Common.Configuration;
-using Docu_Generator.Localization;
+using TranslationByMarkupExtension;
 using Docu_Generator.Tools;
 
 namespace Docu_Generator.ViewModel
@@ -145,12 +145,6 @@ namespace Docu_Generator.ViewModel
             set
             {
                 freeBegin = value;
-                // IsNoneKeySnapshotOn is written to the configuration at once, before Save, and is
-                // only ever set to true here; choosing a real key afterwards leaves the flag on.
-                if (freeBegin == NoneKeyText)
-                {
-                    GeneralConfiguration.IsNoneKeySnapshotOn = true;
-                }
                 RaisePropertyChanged("FreeBegin");
             }
         }
@@ -231,8 +225,9 @@ namespace Docu_Generator.ViewModel
             GeneralConfiguration.HotKeysBkPauseRecord = PauseBegin;
             GeneralConfiguration.HotKeysEkPauseRecord = PauseEnd;
             // When the none entry is chosen, its display text itself is stored as the
-            // free-snapshot key.
+            // free-snapshot key, and the flag tells the recorder that no key is needed.
             GeneralConfiguration.HotKeysMakeFreeSnapshot = FreeBegin;
+            GeneralConfiguration.IsNoneKeySnapshotOn = FreeBegin == NoneKeyText;
             GeneralConfiguration.HotKeysBkScrn = ManualBegin;
             GeneralConfiguration.HotKeysEkScrn = ManualEnd;
             GeneralConfiguration.HotKeysBkAnnotation = AnnotationBegin;

@@ -16,7 +16,7 @@ namespace Docu_Generator.ViewModel
 
     using Hook;
 
-    using Localization;
+    using TranslationByMarkupExtension;
 
     using NLog;
 

@@ -12,7 +12,7 @@ namespace Docu_Generator.ViewModel
     using Common.Configuration;
     using Common.Interfaces;
 
-    using Localization;
+    using TranslationByMarkupExtension;
 
     using Microsoft.Win32;
 
@@ -64,7 +64,7 @@ namespace Docu_Generator.ViewModel
             this.IsValidPath = true;
             this.SetTempalteEnable(true);
 
-            if (!GeneralConfiguration.IsLastWordTemplateEmpty)
+            if (!(this.IsHtmlMode ? GeneralConfiguration.IsLastHtmlTemplateEmpty : GeneralConfiguration.IsLastWordTemplateEmpty))
             {
                 if (this.RecentTemplates.Count > 0)
                 {
@@ -425,11 +425,11 @@ namespace Docu_Generator.ViewModel
             if (this.IsValidPath && !string.IsNullOrEmpty(this.TemplatePath))
             {
                 RecentTemplateManager.Add(this.TemplatePath, this.IsHtmlMode);
-                GeneralConfiguration.IsLastWordTemplateEmpty = false;
+                this.SetLastTemplateEmpty(false);
             }
             else
             {
-                GeneralConfiguration.IsLastWordTemplateEmpty = true;
+                this.SetLastTemplateEmpty(true);
             }
 
             // An invalid path is cleared, so TemplatePath is empty after close instead of holding
@@ -448,6 +448,21 @@ namespace Docu_Generator.ViewModel
             GeneralConfiguration.Save();
 
             this.RaiseRequestClose(this, null);
+        }
+
+        /// <summary>
+        /// Notes for the format of this dialog whether the save used no template.
+        /// </summary>
+        private void SetLastTemplateEmpty(bool isEmpty)
+        {
+            if (this.IsHtmlMode)
+            {
+                GeneralConfiguration.IsLastHtmlTemplateEmpty = isEmpty;
+            }
+            else
+            {
+                GeneralConfiguration.IsLastWordTemplateEmpty = isEmpty;
+            }
         }
 
         [SuppressMessage("Microsoft.Naming", "CA1716:IdentifiersShouldNotMatchKeywords", MessageId = "string", Justification = "Reviewed.")]

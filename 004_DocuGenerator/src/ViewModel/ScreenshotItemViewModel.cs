@@ -9,7 +9,7 @@ namespace Docu_Generator.ViewModel
     using Docu_Generator.Common;
     using Docu_Generator.Common.Configuration;
     using Docu_Generator.Common.Model;
-    using Docu_Generator.Localization;
+    using TranslationByMarkupExtension;
     using Docu_Generator.Tools;
     using Docu_Generator.View;
 

@@ -6,7 +6,7 @@ using System.Windows;
 using System.Windows.Input;
 using Docu_Generator.Common;
 using Docu_Generator.Common.Configuration;
-using Docu_Generator.Localization;
+using TranslationByMarkupExtension;
 using Docu_Generator.Tools;
 using Microsoft.Win32;
 using Docu_Generator.View;

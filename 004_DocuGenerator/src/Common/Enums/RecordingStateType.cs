@@ -1,0 +1,9 @@
+namespace Docu_Generator.Common.Enums
+{
+    public enum RecordingStateType
+    {
+        Stopped,
+        Recording,
+        Paused
+    }
+}
