@@ -11,6 +11,7 @@ namespace Tests.Docu
     /// The user's settings and lists, in a folder of the test's own (Mono takes the application data
     /// folder from XDG_CONFIG_HOME).
     /// </summary>
+    [Collection("Docu")]
     public class SettingsTests
     {
         public SettingsTests()

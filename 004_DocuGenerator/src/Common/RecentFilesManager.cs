@@ -13,26 +13,37 @@ namespace Docu_Generator.Common
     {
         private const int MaxCount = 10;
 
-        private static string FilePath
-        {
-            get { return Path.Combine(StorageManager.DataFolder, "RecentFiles.txt"); }
-        }
+        private const string ListName = "RecentFiles.txt";
 
         /// <summary>
         /// Puts the path at the top of the list; an earlier entry of the same file is dropped.
         /// </summary>
         public static void Add(string path)
         {
-            var files = GetRecentFiles();
-            files.RemoveAll(file => string.Equals(file, path, StringComparison.OrdinalIgnoreCase));
-            files.Insert(0, path);
-            Directory.CreateDirectory(StorageManager.DataFolder);
-            File.WriteAllLines(FilePath, files.Take(MaxCount));
+            Add(ListName, path);
         }
 
         public static List<string> GetRecentFiles()
         {
-            return File.Exists(FilePath) ? File.ReadAllLines(FilePath).Where(line => line.Length > 0).ToList() : new List<string>();
+            return GetRecentFiles(ListName);
+        }
+
+        /// <summary>
+        /// Puts the path at the top of the named list in StorageManager.DataFolder.
+        /// </summary>
+        internal static void Add(string listName, string path)
+        {
+            var files = GetRecentFiles(listName);
+            files.RemoveAll(file => string.Equals(file, path, StringComparison.OrdinalIgnoreCase));
+            files.Insert(0, path);
+            Directory.CreateDirectory(StorageManager.DataFolder);
+            File.WriteAllLines(Path.Combine(StorageManager.DataFolder, listName), files.Take(MaxCount));
+        }
+
+        internal static List<string> GetRecentFiles(string listName)
+        {
+            var filePath = Path.Combine(StorageManager.DataFolder, listName);
+            return File.Exists(filePath) ? File.ReadAllLines(filePath).Where(line => line.Length > 0).ToList() : new List<string>();
         }
     }
 }

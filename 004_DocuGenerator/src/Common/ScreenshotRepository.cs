@@ -28,6 +28,11 @@ namespace Docu_Generator.Common
             get { return this.items.Count; }
         }
 
+        public IList<ScreenshotItem> Items
+        {
+            get { return this.items.AsReadOnly(); }
+        }
+
         public void Add(ScreenshotItem item)
         {
             this.items.Add(item);
