@@ -7,6 +7,7 @@ using Tordadex.Sft.WpfHelpers;
 using Tordadex.Sft.Threading;
 using System.IO;
 using Tordadex.Sft.Process.OSD;
+using FileAttributes = System.IO.FileAttributes;
 
 namespace Tordadex.Sft
 {
@@ -216,7 +217,7 @@ namespace Tordadex.Sft
 
             SaveSftSubDirsEntities(
                 sftParser.SftFile.DirmapEntryData[0].ID.ToString(),
-                packagePath + "\\" + sftParser.SftFile.DirmapEntryData[0].LongName,
+                Path.Combine(packagePath, sftParser.SftFile.DirmapEntryData[0].LongName),
                 sftParser);
             return true;
         }
@@ -247,7 +248,7 @@ namespace Tordadex.Sft
                 }
                 if (file.Type == DirmapEntryTypes.Directory)
                 {
-                    SaveSftSubDirsEntities(file.ID.ToString(), packagePath + "\\" + file.LongName, sftParser);
+                    SaveSftSubDirsEntities(file.ID.ToString(), Path.Combine(packagePath, file.LongName), sftParser);
                 }
                 else
                 {

@@ -1,8 +1,8 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using BusinessLayer.DiffModel;
-using BusinessLayer.TreeProcessing.ImportExport;
+using Tordadex.Sft.DiffSettings;
+using TRegKey = Tordadex.Sft.DiffSettings.RegKey;
 
 namespace AppV5FormatConverter
 {
@@ -15,9 +15,9 @@ namespace AppV5FormatConverter
 
             // Only the subkeys of each root key are walked, so values stored directly on a root
             // key are never converted.
-            foreach (var registryKey in returnObj.Registry.RootKeys)
+            foreach (var registryKey in returnObj.Registry.Keys)
             {
-                ValidateRegKeys(registryKey.SubKeys);
+                ValidateRegKeys(registryKey.Keys);
             }
 
             return returnObj;
@@ -41,7 +41,7 @@ namespace AppV5FormatConverter
                 {
                     foreach (var regValue in registryKey.Values)
                     {
-                        path = regValue.XmlValue.ToString();
+                        path = regValue.Value.ToString();
                         driveIndex = IsContainDrive(path);
                         // IsContainDrive also returns indexes above 1 for a drive after a
                         // non-alphanumeric character, but only a drive letter at the very start of
@@ -57,16 +57,16 @@ namespace AppV5FormatConverter
                                 rawData = path.ToCharArray();
                                 rawData[driveIndex] = char.ToUpper(driveToConvert);
                                 path = new string(rawData);
-                                regValue.XmlValue = path;
+                                regValue.Value = path;
                             }
                         }
                     }
                 }
 
                 // Recursion depth grows with the nesting depth of the registry tree.
-                if (registryKey.SubKeys.Any())
+                if (registryKey.Keys.Any())
                 {
-                    ValidateRegKeys(registryKey.SubKeys);
+                    ValidateRegKeys(registryKey.Keys);
                 }
             }
         }

@@ -7,7 +7,6 @@ using System.Xml.Serialization;
 using Tordadex.Sft.WpfHelpers;
 using System.Linq;
 using System.Diagnostics;
-using Tordadex.Sft.Process.SnapshotReaders;
 using System.Runtime.InteropServices;
 using System.Security;
 using System.Windows;
@@ -57,7 +56,7 @@ namespace Tordadex.Sft.Helpers
                 dump.Write(" │");
             }
 
-            VRDAttributes attrib = entries[iCurrent].Attributes;
+            VRDAttribs attrib = entries[iCurrent].Attributes;
 
             if (entries[iCurrent].EntryType == RegistryEntryType.RegistryKey)
             {
@@ -259,7 +258,7 @@ namespace Tordadex.Sft.Helpers
             var caller = stackTrace.GetFrame(1).GetMethod();
             var func = caller.Name;
             var cls = caller.DeclaringType.Name;
-            var filename = BindingHelper.Instance.OutputFolder + "\\dumps" + "\\" + cls + "_" + func + ".xml";
+            var filename = Path.Combine(BindingHelper.Instance.OutputFolder, "dumps", cls + "_" + func + ".xml");
             DumpToXml(obj, filename, false);
         }
 
@@ -271,7 +270,7 @@ namespace Tordadex.Sft.Helpers
             var cls = caller.DeclaringType.Name;
             // An empty or null mark gives the same name as the unmarked overload, so the two calls
             // write to the same file.
-            var filename = BindingHelper.Instance.OutputFolder + "\\dumps" + "\\" + cls + "_" + (string.IsNullOrEmpty(mark) ? "" : mark + "_") + func + ".xml";
+            var filename = Path.Combine(BindingHelper.Instance.OutputFolder, "dumps", cls + "_" + (string.IsNullOrEmpty(mark) ? "" : mark + "_") + func + ".xml");
             DumpToXml(obj, filename, true);
         }
 

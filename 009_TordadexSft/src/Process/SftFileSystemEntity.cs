@@ -4,13 +4,13 @@ using System.IO;
 using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Media.Imaging;
-using BusinessLayer.Service;
 using Tordadex.Sft.Helpers;
 using Task = System.Threading.Tasks.Task;
 using System.Reflection;
 using log4net;
 using System.Collections.Generic;
 using Tordadex.Sft.DiffSettings;
+using File = System.IO.File;
 
 namespace Tordadex.Sft.Process
 {

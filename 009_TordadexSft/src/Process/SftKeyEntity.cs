@@ -874,7 +874,7 @@ namespace Tordadex.Sft.Process
             // The path is taken from the register root with case-sensitive segment matches, and
             // null is returned at the first missing segment.
             var keys = path.Split("\\".ToCharArray());
-            var reg = EntitiesContainer.Entities.Register;
+            SftRegisterEntity reg = EntitiesContainer.Entities.Register;
             foreach (var part in keys)
             {
                 var tmp = ((SftKeyEntity)reg).RegisterEntities.Find(item => item.ShortName.Equals(part) && item is SftKeyEntity);

@@ -437,6 +437,18 @@ namespace Tordadex.Sft.Process
             switch (compression)
             {
                 case Compression.BZip2:
+                    try
+                    {
+                        using (MemoryStream ms = new MemoryStream())
+                        {
+                            ICSharpCode.SharpZipLib.BZip2.BZip2.Decompress(compressedStream, ms);
+                            uncompressedData = ms.ToArray();
+                        }
+                    }
+                    catch (Exception)
+                    {
+                        uncompressedData = data;
+                    }
                     break;
                 case Compression.ZLib:
                     try
@@ -490,7 +502,7 @@ namespace Tordadex.Sft.Process
                 || fileName.IndexOfAny(new[] { '\\', '/' }) >= 0
                 || fileName == "." || fileName == "..")
                 return false;
-            string fullPath = string.Format(@"{0}\{1}", path, fileName);
+            string fullPath = Path.Combine(path, fileName);
             if (fullPath.Length < 260)
             {
                 using (FileStream sourceFile = System.IO.File.Open(fullPath, FileMode.Create, FileAccess.Write, FileShare.None))

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.ComponentModel;
 using System.Diagnostics;
-using BusinessLayer.CommonEntities;
 
 namespace Tordadex.Sft.Process
 {
@@ -235,7 +234,7 @@ namespace Tordadex.Sft.Process
                 }
                 catch (Exception ex)
                 {
-                    Debug.WriteLine("RaisePropertyChanged: " + ex);
+                    System.Diagnostics.Debug.WriteLine("RaisePropertyChanged: " + ex);
                 }
             }
         }

@@ -17,6 +17,13 @@ namespace Tordadex.Sft.Process
         UserData = 0x04,
         UserConfig = 0x08,
         Permanent = 0x10,
-        Override = 0x20
+        Override = 0x20,
+        /// <summary>
+        /// Other names for the same flags: an isolated file is AppData, a merged entry carries no
+        /// Override flag, OVERRIDEN is Override.
+        /// </summary>
+        Isolated = AppData,
+        Merge = None,
+        OVERRIDEN = Override
     }
 }

@@ -14,6 +14,7 @@ namespace Tordadex.Sft.WpfHelpers {
 	using Tordadex.Sft.Process.OSD;
 
 	using BusinessLayer.Snapshots;
+	using Section = Tordadex.Sft.OptionsExplorer.Section;
 
 	/// <summary>
 	/// Process-wide singleton shared by every screen. The constructor is private, so all bindings

@@ -249,7 +249,7 @@ namespace Tordadex.Sft.Process.OSD
             imageSource.EndInit();
 
             var encoder = new PngBitmapEncoder();
-            var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "App-V Generator") + @"\Temp\DefaultIcon.ico";
+            var path = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.UserProfile), "App-V Generator") + @"\Temp\DefaultIcon.ico";
             if (File.Exists(path))
             {
                 File.Delete(path);

@@ -1,0 +1,10 @@
+namespace Tordadex.Sft.Utils
+{
+    public static class Win32Api
+    {
+        public static bool Is64BitOperatingSystem()
+        {
+            return System.Environment.Is64BitOperatingSystem;
+        }
+    }
+}
