@@ -12,4 +12,23 @@ namespace Tordadex.MsiEditor.Wpf.Notifications
         Warning,
         Notification
     }
+
+    /// <summary>
+    /// A message with the icon of its kind and an OK button (NotificationSupervisor shows it).
+    /// </summary>
+    public partial class NotificationControl : Window
+    {
+        public NotificationControl(string title, string text, IconType iconType)
+        {
+            InitializeComponent();
+            Title = title;
+            messageText.Text = text;
+            iconText.Text = iconType == IconType.Error ? "\u26D4" : iconType == IconType.Warning ? "\u26A0" : "\u2139";
+        }
+
+        private void OnOkClick(object sender, RoutedEventArgs e)
+        {
+            Close();
+        }
+    }
 }

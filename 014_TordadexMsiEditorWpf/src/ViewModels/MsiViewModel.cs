@@ -1229,7 +1229,7 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
                                     this.Msi,
                                     "Create New Component",
                                     featureComponentTable.TableName,
-                                    new List<string>() { TranslationByMarkupExtension.ResxTranslationProvider.TranslateFromResource("Create_new_component"), TranslationByMarkupExtension.ResxTranslationProvider.TranslateFromResource("link_component_to_feature") })
+                                    new List<string>() { TranslationByMarkupExtension.ResxTranslationProvider.TranslateFromResource("Create_New_Component"), TranslationByMarkupExtension.ResxTranslationProvider.TranslateFromResource("link_component_to_feature") })
                                     {
                                         RunFromSeparateThread = true
                                     };
@@ -1298,7 +1298,7 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
                                     this.Msi,
                                     "Create New Component",
                                     featureComponentTable.TableName,
-                                    new List<string>() { TranslationByMarkupExtension.ResxTranslationProvider.TranslateFromResource("Create_new_component"), TranslationByMarkupExtension.ResxTranslationProvider.TranslateFromResource("link_component_to_feature") })
+                                    new List<string>() { TranslationByMarkupExtension.ResxTranslationProvider.TranslateFromResource("Create_New_Component"), TranslationByMarkupExtension.ResxTranslationProvider.TranslateFromResource("link_component_to_feature") })
                                     {
                                         RunFromSeparateThread = true
                                     };
