@@ -215,7 +215,7 @@ namespace Tordadex.MsiEditor.Wpf.Helpers
         /// <summary>
         /// Depth-first search. With an empty childName, the first element of type T is returned.
         /// </summary>
-        public static T FindChild<T>(DependencyObject parent, string childName) where T : DependencyObject
+        public static T FindChild<T>(this DependencyObject parent, string childName) where T : DependencyObject
         {
             // Confirm parent is not null
             if (parent == null)
@@ -272,7 +272,7 @@ namespace Tordadex.MsiEditor.Wpf.Helpers
         /// All direct children are tested before any grandchild, then each child's subtree is
         /// searched in order. The result is not a global breadth-first match.
         /// </summary>
-        public static T FindFirstChild<T>(FrameworkElement element) where T : FrameworkElement
+        public static T FindFirstChild<T>(this FrameworkElement element) where T : FrameworkElement
         {
             int count = VisualTreeHelper.GetChildrenCount(element);
 

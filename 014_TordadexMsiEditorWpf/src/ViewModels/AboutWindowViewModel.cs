@@ -10,7 +10,7 @@ using Tordadex.MsiEditor.Wpf.Commands;
 using Tordadex.MsiEditor.Wpf.Configuration;
 using Tordadex.MsiEditor.Wpf.Helpers;
 using Tordadex.MsiEditor.Wpf.Licensing;
-using Tordadex.MsiEditor.Wpf.Resources;
+using AppvGenWpf.Licensing;
 using VALVINEX.Common.AboutWindow;
 using LogLevel = Tordadex.Common.Logging.LogLevel;
 
