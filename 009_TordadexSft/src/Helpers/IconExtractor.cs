@@ -3,6 +3,7 @@ using System.Runtime.InteropServices;
 using System.Drawing;
 using System.Drawing.IconLib;
 using TAFactory.IconPack;
+using Tordadex.Sft.Exe;
 
 
 namespace Tordadex.Sft.Helpers
@@ -15,20 +16,6 @@ namespace Tordadex.Sft.Helpers
         [DllImport("shell32.dll")]
         private static extern IntPtr SHGetFileInfo(string pszPath, uint dwFileAttributes, ref SHFILEINFO psfi, uint cbSizeFileInfo, uint uFlags);
 
-        /// <summary>
-        /// Layout must match the native SHFILEINFO: MAX_PATH (260) characters for the display name
-        /// and 80 for the type name.
-        /// </summary>
-        private struct SHFILEINFO
-        {
-            public IntPtr hIcon;
-            public IntPtr iIcon;
-            public uint dwAttributes;
-            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 260)]
-            public string szDisplayName;
-            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 80)]
-            public string szTypeName;
-        };
 
         internal enum IMAGE_TYPE : uint
         {

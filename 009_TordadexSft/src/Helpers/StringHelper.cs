@@ -32,6 +32,18 @@ namespace Tordadex.Sft.Helpers
         }
 
         /// <summary>
+        /// The name without the characters a file name may not hold: "a:b?.ico" gives "ab.ico".
+        /// </summary>
+        public static string TrimIllegalCharsFromFileName(string fileName)
+        {
+            var result = new StringBuilder(fileName.Length);
+            foreach (char c in fileName)
+                if (Array.IndexOf(System.IO.Path.GetInvalidFileNameChars(), c) < 0)
+                    result.Append(c);
+            return result.ToString();
+        }
+
+        /// <summary>
         /// Two upper-case hex digits per byte, no separators: { 0x0A, 0xFF } gives "0AFF".
         /// </summary>
         public static string ByteArrayToHexString(byte[] bytes)

@@ -16,7 +16,6 @@ using log4net;
 
 using BusinessLayer.Common.Messaging;
 
-using Tordadex.Commom.Localization;
 using Tordadex.Sft.Configuration;
 using Tordadex.Sft.DiffSettings;
 using Tordadex.Sft.Exe;
@@ -29,6 +28,10 @@ using Tordadex.Sft.WpfHelpers;
 using IWshRuntimeLibrary;
 
 using Environment = Tordadex.Sft.Process.OSD.Environment;
+using PkgsManifestData = Tordadex.Sft.Process.Manifest.Package;
+using File = System.IO.File;
+using FileAttributes = System.IO.FileAttributes;
+using Shortcut = Tordadex.Sft.Process.OSD.Shortcut;
 
 namespace Tordadex.Sft.Process
 {
@@ -585,7 +588,7 @@ namespace Tordadex.Sft.Process
 
                         // The duplicate check ignores case because the stored entries are
                         // lower-cased while exeStr may not be.
-                        if ((!is_cont) && (!targetsList.Contains(exeStr, StringComparer.CurrentCultureIgnoreCase)))
+                        if ((!is_cont) && (!targetsList.Contains(exeStr, System.StringComparer.CurrentCultureIgnoreCase)))
                             targetsList.Add(exeStr.ToLower());
                     };
                 }

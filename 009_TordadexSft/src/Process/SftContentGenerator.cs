@@ -12,6 +12,8 @@ using System.Xml.Serialization;
 using Tordadex.Sft.Helpers;
 using Tordadex.Sft.Utils;
 using Tordadex.Sft.Threading;
+using File = System.IO.File;
+using FileAttributes = System.IO.FileAttributes;
 
 namespace Tordadex.Sft.Process
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.IO;
-using Tordadex.Sft.Processing;
 using Tordadex.Sft.Helpers;
 using Ionic.Zlib;
 using Tordadex.Sft.WpfHelpers;

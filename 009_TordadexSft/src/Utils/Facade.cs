@@ -1,4 +1,5 @@
 using System;
+using MSILayer;
 
 namespace Tordadex.Sft.Utils
 {

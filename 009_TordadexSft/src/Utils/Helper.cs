@@ -4,6 +4,7 @@ using System.Reflection;
 using Tordadex.Sft.DiffSettings;
 using Tordadex.Sft.Process;
 using Microsoft.Win32;
+using Registry = Microsoft.Win32.Registry;
 
 namespace Tordadex.Sft.Utils
 {
@@ -16,6 +17,15 @@ namespace Tordadex.Sft.Utils
 		/// Logger.
 		/// </summary>
 		private static readonly ILog Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
+
+		/// <summary>
+		/// The enc attribute of a diff value: YES when its text is Base64.
+		/// </summary>
+		public enum Encoding
+		{
+			NO = 0,
+			YES = 1
+		}
 
 		/// <summary>
 		/// Gets the type of the registry value by diff value type.

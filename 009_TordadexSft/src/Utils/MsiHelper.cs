@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using MSILayer;
 
 namespace Tordadex.Sft.Utils
 {

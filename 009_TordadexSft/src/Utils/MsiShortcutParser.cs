@@ -6,6 +6,7 @@ namespace Tordadex.Sft.Utils
     using System.Linq;
     using System.Runtime.InteropServices;
     using System.Text;
+    using MSILayer;
 
     internal class MsiShortcutParser
     {

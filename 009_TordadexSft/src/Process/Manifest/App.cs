@@ -66,6 +66,40 @@ namespace Tordadex.Sft.Process.Manifest
         public TypeList TypeListList { get; set; }
     }
 
+    /// <summary>
+    /// The file types an app opens: one FILETYPE per extension, then the ProgIds of its descriptor.
+    /// </summary>
+    [Serializable]
+    public class TypeList
+    {
+        [XmlElement("FILETYPE")]
+        public List<Filetype> FiletypeList { get; set; }
+        [XmlArray("PROGIDLIST")]
+        [XmlArrayItem("PROGID")]
+        public OSD.ProgIdList ProgIdList { get; set; }
+
+        public TypeList()
+        {
+            FiletypeList = new List<Filetype>();
+            ProgIdList = new OSD.ProgIdList();
+        }
+    }
+
+    [Serializable]
+    public class Filetype
+    {
+        [XmlAttribute("EXT")]
+        public string Extension { get; set; }
+        [XmlAttribute("CONTENTTYPE")]
+        public string ContentType { get; set; }
+        [XmlAttribute("PERCEIVEDTYPE")]
+        public string PerceivedType { get; set; }
+        [XmlAttribute("PROGID")]
+        public string ProgId { get; set; }
+        [XmlAttribute("SHELLNEW")]
+        public string ShellNewEnabled { get; set; }
+    }
+
     [Serializable]
     public class Shortcut
     {
