@@ -1,6 +1,6 @@
 // Stand-in for the TAFactory.IconPack library, which NuGet does not serve: only the members the suite calls.
 // Icons are read from a file's resources through user32 (Windows); Merge joins the images of several icons
-// into one multi-image icon.
+// into one multi-image icon. The MSI editor (014) loads it by reflection from IconDll\TAFactory.IconPack.dll.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -36,6 +36,22 @@ namespace TAFactory.IconPack
             {
                 DestroyIcon(handles[0]);
             }
+        }
+
+        /// <summary>
+        /// Every icon in the file's resources, in their order, each in the size nearest to 32x32.
+        /// </summary>
+        public static List<Icon> ExtractAllIcons(string fileName)
+        {
+            var icons = new List<Icon>();
+            uint count = PrivateExtractIcons(fileName, 0, 0, 0, null, null, 0, 0);
+            for (int i = 0; i < count; i++)
+            {
+                var icon = ExtractBestFitIcon(fileName, i, new Size(32, 32));
+                if (icon != null)
+                    icons.Add(icon);
+            }
+            return icons;
         }
 
         /// <summary>

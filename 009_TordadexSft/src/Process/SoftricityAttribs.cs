@@ -24,6 +24,10 @@ namespace Tordadex.Sft.Process
         /// </summary>
         Isolated = AppData,
         Merge = None,
-        OVERRIDEN = Override
+        OVERRIDEN = Override,
+        /// <summary>
+        /// A transparent folder merges with the local one: it carries no more than AppData.
+        /// </summary>
+        Transparent = AppData
     }
 }

@@ -40,6 +40,18 @@ namespace Tordadex.Sft.Process
         NonDefaultValue = 0x00004000,
 
         /// <summary>
+        /// The editor's names: a deleted key carries Tombstone and a deleted value TombstoneValue,
+        /// as CpGenerator writes them; a key made in the editor merges with the local key
+        /// (KeyExplicit, as a key that is not overridden), an entry shown with data has HasValue
+        /// (AlwaysShow), and the unnamed value has no NonDefaultValue bit (Default).
+        /// </summary>
+        Tombstone = DeletedValue,
+        TombstoneValue = Reserved1,
+        KeyExplicit = NonDefaultValue,
+        AlwaysShow = HasValue,
+        Default = None,
+
+        /// <summary>
         /// OtherBit names cover every remaining bit so that unknown flags can still be shown by
         /// name.
         /// </summary>
