@@ -134,7 +134,7 @@ namespace Tests.Sft
         /// <summary>
         /// A section: its 4-letter tag, its whole size, revision 1, then the data.
         /// </summary>
-        static byte[] Section(string tag, byte[] data)
+        internal static byte[] Section(string tag, byte[] data)
         {
             var header = new byte[9];
             Encoding.ASCII.GetBytes(tag).CopyTo(header, 0);
@@ -187,12 +187,12 @@ namespace Tests.Sft
             return new KeyValuePair<SPSectionType, byte[]>(type, data);
         }
 
-        static void Put(byte[] buffer, int offset, uint value)
+        internal static void Put(byte[] buffer, int offset, uint value)
         {
             BitConverter.GetBytes(value).CopyTo(buffer, offset);
         }
 
-        static byte[] Concat(params byte[][] parts)
+        internal static byte[] Concat(params byte[][] parts)
         {
             var result = new MemoryStream();
             foreach (var part in parts)

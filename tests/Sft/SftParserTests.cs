@@ -10,7 +10,7 @@ namespace Tests.Sft
 {
     public class SftParserTests
     {
-        static SftParser Parse(byte[] package)
+        internal static SftParser Parse(byte[] package)
         {
             // The App-V Generator's worker sets the cancel hook before any parse.
             BgWorkersSft.ThreadCancel = () => false;

@@ -1449,7 +1449,7 @@ namespace Tordadex.Sft.Process
                 var defaultIconKey = progIdKey.RegisterEntities.Find(a => a.ShortName.Equals("defaultIcon", StringComparison.CurrentCultureIgnoreCase)) as SftKeyEntity;
                 if (defaultIconKey != null)
                 {
-                    var iconSource = defaultIconKey.GetValue("(Default)").ToString();
+                    var iconSource = defaultIconKey.GetValue("(Default)")?.ToString();
                     if (iconSource == null)
                     {
                         iconSource = getDefaultIcon();
@@ -1544,7 +1544,7 @@ namespace Tordadex.Sft.Process
                                        };
                         if (foundedProgId != null)
                         {
-                            if (foundedProgId.ShellCommandList.Items.IndexOf(item) > 0)
+                            if (foundedProgId.ShellCommandList.Items.IndexOf(item) < 0)
                             {
                                 foundedProgId.ShellCommandList.Items.Add(item);
                             }

@@ -279,6 +279,7 @@ namespace Tordadex.Sft.Process
         {
             if (string.IsNullOrEmpty(diffFileName))
                 throw new ArgumentNullException("diffFileName");
+            SpecialFolders.AssetDir = packageName;
 
             StreamReader sr = null;
             DiffFile df = null;
@@ -546,12 +547,7 @@ namespace Tordadex.Sft.Process
                         }
                         else // for long path name
                         {
-                            using (var stream = LongPathFileReader.Open(sftFileEntity.FullName, FileMode.Create, FileAccess.Write, FileShare.None))
-                            {
-                                //Revert after using all opperations on the file            
-                                sftFileEntity.FileStream = File.OpenRead(sftFileEntity.FullName);
-                                LongPathFileReader.Dispose();
-                            }
+                            sftFileEntity.FileStream = LongPathFileReader.OpenRead(sftFileEntity.FullName);
                         }
                         sftFileEntity.Size = sftFileEntity.FileStream.Length;
                     }
@@ -627,8 +623,7 @@ namespace Tordadex.Sft.Process
             if (diffSettings.Services != null && diffSettings.Services.Service != null &&
                         diffSettings.Services.Service.Count > 0)
             {
-                diffSettings.Services.Service.Find(item => item.Incl == true);
-                foreach (var service in diffSettings.Services.Service)
+                foreach (var service in diffSettings.Services.Service.FindAll(item => item.Incl == true))
                 {
                     string keyPath = String.Concat(@"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Services\sft-managed-services", "\\", service.Name);
                     AddKey(keyPath, diffSettings.Registry.Keys);

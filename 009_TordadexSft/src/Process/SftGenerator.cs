@@ -114,9 +114,9 @@ namespace Tordadex.Sft.Process
                     File.Delete(sftFilePath);
             }
 
-            // OpenWrite opens the name relative to the current working directory and does not
-            // truncate an existing file.
-            SftStream = File.OpenWrite(SftFileName);
+            // The name is relative to the current working directory; an existing file there is
+            // replaced.
+            SftStream = File.Create(SftFileName);
 
             try
             {

@@ -362,7 +362,7 @@ namespace Tordadex.Sft.Process
                 history.IEVersion = System.Text.Encoding.Unicode.GetString(cont.Data, iPos + 157 + (int)history.AccountNameSize + (int)history.HostnameSize + (int)history.SystemDirectoryPathSize + (int)history.WindowsDirectoryPathSize + (int)history.UserDirectoryPathSize + (int)history.dotNetVersionSize, (int)history.IEVersionSize);
                 history.MediaPlayerVersion = System.Text.Encoding.Unicode.GetString(cont.Data, iPos + 157 + (int)history.AccountNameSize + (int)history.HostnameSize + (int)history.SystemDirectoryPathSize + (int)history.WindowsDirectoryPathSize + (int)history.UserDirectoryPathSize + (int)history.dotNetVersionSize + (int)history.IEVersionSize, (int)history.MediaPlayerVersionSize);
 
-                history.EntrySize = 157u + history.AccountNameSize + history.HostnameSize + history.SystemDirectoryPathSize + history.WindowsDirectoryPathSize + history.UserDirectoryPathSize + history.dotNetVersionSize + history.IEVersionSize + history.MediaPlayerVersionSize;
+                history.EntrySize = BitConverter.ToUInt32(cont.Data, iPos);
 
                 cont.Histories.Add(history);
                 
