@@ -1,9 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Threading;
-using Tordadex.Commom.Localization;
 using Tordadex.Sft.Debug;
-using Tordadex.Sft.ExceptionHandling;
 using Tordadex.Sft.WpfHelpers;
 
 namespace AppvGenWpf.AdditionalForms

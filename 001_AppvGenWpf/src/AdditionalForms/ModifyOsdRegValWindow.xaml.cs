@@ -3,18 +3,19 @@ using System.Windows;
 using System.Windows.Controls;
 using Tordadex.Sft.Process;
 
-namespace AppvGenWpf.VirtualRegistry.WpfForms
+namespace AppvGenWpf.AdditionalForms
 {
     /// <summary>
-    /// Interaction logic for AddEditRegValue.xaml
+    /// Interaction logic for ModifyOsdRegValWindow.xaml: the value editor of the virtual registry
+    /// and of the OSD registry.
     /// </summary>
-    public partial class AddEditRegValue : Window
+    public partial class ModifyOsdRegValWindow : Window, IDisposable
     {
         /// <summary>
         /// The data type decides how okBtn_Click checks and converts the value text. isEdit makes
         /// the name read-only, so an edited value keeps its name.
         /// </summary>
-        public AddEditRegValue(RegistryDataType valueDataType, bool isEdit)
+        public ModifyOsdRegValWindow(RegistryDataType valueDataType, bool isEdit)
         {
             InitializeComponent();
 
@@ -23,6 +24,42 @@ namespace AppvGenWpf.VirtualRegistry.WpfForms
             {
                 this.nameTb.IsReadOnly = true;
             }
+            // A multi-string is edited one string a line.
+            if (valueDataType == RegistryDataType.REG_MULTI_SZ)
+            {
+                this.valueTb.AcceptsReturn = true;
+                this.valueTb.Height = 60;
+            }
+        }
+
+        public ModifyOsdRegValWindow(string name, string value, bool isEdit, RegistryDataType valueDataType)
+            : this(valueDataType, isEdit)
+        {
+            this.RegName = name;
+            this.RegValue = value;
+        }
+
+        public string RegName
+        {
+            get { return this.ValueName; }
+            set { this.ValueName = value; }
+        }
+
+        /// <summary>
+        /// The data as text, in the form SftValueEntity.ValueStr reads it.
+        /// </summary>
+        public string RegValue
+        {
+            get { return (string)this.ValueData; }
+            set { this.ValueData = value; }
+        }
+
+        /// <summary>
+        /// Nothing to release: ShowDialog has closed the window. Callers scope the dialog with
+        /// using.
+        /// </summary>
+        public void Dispose()
+        {
         }
 
         public String ValueName
