@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using AppvGenWpf.Configurations;
-using AppvGenWpf.Configurations.ApplVirtConfigurations;
 using System.Reflection;
 using System.Windows;
 using AppvGenWpf.Messaging;

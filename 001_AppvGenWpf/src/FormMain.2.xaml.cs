@@ -14,7 +14,6 @@ namespace AppvGenWpf
     using AppvGenWpf.AdditionalForms;
     using AppvGenWpf.Licensing;
     using BusinessLayer.Common.Messaging;
-    using Tordadex.Commom.Localization;
     using Tordadex.Sft;
     using Tordadex.Sft.Process;
     using Tordadex.Sft.Utils;

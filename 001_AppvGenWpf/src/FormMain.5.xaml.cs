@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using BusinessLayer.Common.Messaging;
 using BusinessLayer.Snapshots;
-using Tordadex.Commom.Collections;
 using Tordadex.Sft;
 using Tordadex.Sft.Process;
 using Tordadex.Sft.Process.OSD;

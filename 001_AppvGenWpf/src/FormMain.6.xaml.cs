@@ -11,7 +11,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Forms;
-using Tordadex.Commom.Localization;
 using AppvGenWpf.Generate;
 using Tordadex.Sft;
 using Tordadex.Sft.Debug;
@@ -21,8 +20,6 @@ using Tordadex.Sft.Process.OSD;
 using Tordadex.Sft.Process.SPRJ;
 using Tordadex.Sft.WpfHelpers;
 using Microsoft.Win32;
-using Repository;
-using RestoreFiles;
 using TAFactory.IconPack;
 using Tordadex.Sft.Utils;
 using AppvGenWpf.AdditionalForms;
@@ -31,9 +28,6 @@ using AppvGenWpf.Licensing;
 using AppvGenWpf.Threading;
 using Tordadex.Sft.DiffSettings;
 using BusinessLayer.Common.Messaging;
-using BusinessLayer.Common.Miscellaneous;
-using PackageSearch.ConfigurationManagement;
-using BusinessLayer.Common.Service;
 using System.Windows.Interop;
 
 namespace AppvGenWpf

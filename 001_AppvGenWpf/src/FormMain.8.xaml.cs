@@ -7,19 +7,10 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using AppvGenWpf.AdditionalForms;
-using BusinessLayer.Report;
-using BusinessLayer.VirtualRegistry;
-using Tordadex.EDMP.Print;
-using Tordadex.EDMP.XMLProvider;
 using Tordadex.Sft;
-using Tordadex.Sft.CmdArg;
 using Tordadex.Sft.Process;
-using Tordadex.Sft.Process.Appv;
-using SftTester.Backgrounds;
-using Tordadex.GuiWpf;
 using System.Windows.Threading;
 using Microsoft.Win32;
-using Tordadex.EDMP.SSPI;
 using System.ServiceProcess;
 using AppvGenWpf.VirtualServices;
 using AppvGenWpf.VirtualServices.WpfForms;
@@ -29,14 +20,9 @@ using AppvGenWpf.VirtualRegistry;
 using BusinessLayer.Common.Configurations;
 using System.Windows.Media.Effects;
 using System.Windows.Documents;
-using AppvGenWpf.AdditionalForms.DiffControl;
-using AppvGenWpf.AdditionalForms.DiffControl.Merge;
 using BusinessLayer.Common;
 using BusinessLayer.Common.Messaging;
 using BusinessLayer.Snapshots;
-using AppvGenWpf.Fses;
-using AppvGenWpf.AdditionalForms.Junction;
-using AppvGenWpf.AdditionalForms.Junction.Actions;
 namespace AppvGenWpf
 {
     public partial class FormMain : Window

@@ -7,29 +7,14 @@ using System.Windows.Media;
 
 using System.Windows.Resources;
 using System.Windows.Media.Imaging;
-using Tordadex.Sft.BusinessLayer.DL;
-using Tordadex.Sft.BusinessLayer.Common;
-using Tordadex.Sft.BusinessLayer.Common.SnapshotsCommon;
 
-using Tordadex.Common.Localization;
-using Tordadex.Sft.BusinessLayer.Snapshots.Snapshot;
-using Tordadex.Sft.BusinessLayer.Snapshots.OSD;
-using Tordadex.Sft.BusinessLayer.Snapshots.OSD.Utils;
-using Tordadex.Sft.BusinessLayer.Snapshots.Database;
-using Tordadex.Sft.BusinessLayer.Snapshots.Registry;
-using Tordadex.Sft.BusinessLayer.Snapshots.File;
-using Tordadex.Sft.BusinessLayer.Snapshots.Services;
-using Tordadex.Sft.BusinessLayer.Snapshots.Properties;
-using Tordadex.Sft.BusinessLayer.Snapshots.EnvVar;
 using Microsoft.Win32;
-using Tordadex.Sft.BusinessLayer.DL.Products;
 using System.Reflection;
-using Tordadex.Sft.BusinessLayer.Snapshots.UIData;
-using AppvGenWpf.Views;
 using System.Windows.Data;
 using log4net;
 using log4net.Appender;
-using Tordadex.Sft.GUIHelper.Crypto;
+using AppvGenWpf.Configurations;
+using AppvGenWpf.Licensing;
 
 
 namespace AppvGenWpf
@@ -45,331 +30,7 @@ namespace AppvGenWpf
 
         private static readonly ILog logger = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
-        // named layout elements
         FormMain Window_1;
-        Grid Grid_4;
-        Canvas banner;
-        Menu mainMenu;
-        MenuItem newFileMenuItem;
-        MenuItem openFileMenuItem;
-        MenuItem saveMenuItem;
-        MenuItem saveAsFileMenuItem;
-        MenuItem closeFileMenuItem;
-        MenuItem exitFileMenuItem;
-        MenuItem extractFilesToolsMenuItem;
-        MenuItem actionPoolToolsMenuItem;
-        MenuItem specialFolderListMenuItem;
-        MenuItem optionsToolsMenuItem;
-        MenuItem miAps;
-        TabControl mainTabControl;
-        TabItem generalManiTab;
-        GroupBox groupBoxPkgName;
-        Grid grid3;
-        TextBox pkgNameTB;
-        GroupBox groupBox3;
-        Grid grid4;
-        TextBox commentsTB;
-        GroupBox groupBox1;
-        Grid grid5;
-        Button browseOutputFolderBtn;
-        TextBox outputFolderTB;
-        GroupBox groupBox4;
-        Grid grid6;
-        Button browseAssetDirBtn;
-        TextBox assetDirTB;
-        GroupBox groupBox5;
-        Grid packageGuidGrid;
-        Button generateNewGuid;
-        TextBox guidTB;
-        CheckBox generateMsiCB;
-        CheckBox compressChackBox;
-        GroupBox groupBox6;
-        Label label7;
-        Label labelFilesCount;
-        Label label9;
-        Label labelFoldersCount;
-        Label label11;
-        Label labelServicesCount;
-        Label label13;
-        Label labelRegKeysCount;
-        Label label15;
-        Label labelSize;
-        Label label17;
-        Label labelRegValuesCount;
-        Label label19;
-        Label labelOsdScripts;
-        Label label21;
-        Label labelDscUsage;
-        TabItem osdMainTab;
-        System.Windows.Controls.Primitives.ToggleButton userModeOSDToggleButton;
-        System.Windows.Controls.Primitives.ToggleButton expertModeOSDToggleButton;
-        Canvas topCanvas;
-        TabControl OsdTabControl;
-        Button addOsdBtn;
-        Button removeOsdBtn;
-        TabControl OsdContentPresenterTabControl;
-        TabItem generalOsdTab;
-        StackPanel stackPanel1;
-        GroupBox groupBoxOsdSoftPkg;
-        Grid grid9;
-        Expander expander3;
-        TextBox softPkgGuidTb;
-        TextBlock textBlock14;
-        TextBox softPkgNameTb;
-        TextBox softPgkVersionTb;
-        TextBlock textBlock22;
-        TextBlock textBlock31;
-        GroupBox groupBoxOsdCodebase;
-        Grid grid7;
-        TextBox fileNameCodebaseTb;
-        TextBox parametersCodebaseTb;
-        TextBlock textBlock5;
-        TextBlock textBlock6;
-        TextBox hrefCodebaseTb;
-        TextBlock textBlock7;
-        Expander expander2;
-        TextBox guidCodebaseTb;
-        TextBlock textBlock4;
-        TextBox sysguardCodebaseTb;
-        TextBlock textBlock8;
-        TextBox sizeCodebaseTb;
-        TextBlock textBlock9;
-        GroupBox groupBoxOsdClienVersion;
-        Grid grid2;
-        TextBox clientVersionTb;
-        TextBlock textBlock2;
-        GroupBox groupBoxOsdInfo;
-        Grid grid8;
-        Expander expander4;
-        TextBox suitNameinfoTb;
-        TextBlock textBlock10;
-        TextBox titleInfoTb;
-        TextBox abstractInfoTb;
-        TextBlock textBlock1;
-        TextBlock textBlock3;
-        GroupBox groupBoxOsdAdvancedSettings;
-        Expander expander1;
-        GroupBox groupBox14;
-        RadioButton windowsSubsystemRb;
-        RadioButton consoleSubsystemRb;
-        GroupBox groupBox15;
-        CheckBox virtServicesDisabledCb;
-        CheckBox vfsDisabledCb;
-        CheckBox vrgDisabledCb;
-        CheckBox localInteractionCb;
-        GroupBox groupBox10;
-        TextBox disksizeTb;
-        GroupBox groupBox16;
-        TextBox memsizeTb;
-        GroupBox groupBox13;
-        RadioButton win16VmRb;
-        RadioButton win32VmRb;
-        RadioButton win64VmRb;
-        GroupBox groupBox17;
-        TextBox workingDirTb;
-        GroupBox groupBoxOsdOS;
-        CheckBox WinXpCb;
-        CheckBox WinXPx64Cb;
-        CheckBox Win2003TSCb;
-        CheckBox Win2003TSx64Cb;
-        CheckBox WinVistaCb;
-        CheckBox WinVistax64Cb;
-        CheckBox Win2008TSCb;
-        CheckBox Win2008TSx64Cb;
-        CheckBox Win2008R2TSx64Cb;
-        CheckBox Win7Cb;
-        CheckBox win7x64Cb;
-        CheckBox terminateChildrenCb;
-        Label label1;
-        RadioButton allOsdRb;
-        RadioButton currOsdRb;
-        TabItem scriptsOsdTab;
-        Grid grid10;
-        Button buttonOsdScriptsAdd;
-        Button buttonOsdActionsPool;
-        Button buttonOsdScriptsRemove;
-        ListBox listBoxScripts;
-        Button ButtonScriptUp;
-        Button ButtonScriptDown;
-        TabItem registryOsdTab;
-        TreeView treeViewOsdRegistry;
-        DataGrid dataGridOsdRegistry;
-        TabItem envVarOsdTab;
-        Grid grid14;
-        DataGrid dataGridOsdEnvironmentVariables;
-        Button buttonOsdEnvironmentVariablesAdd;
-        Button buttonOsdEnvironmentVariablesRemove;
-        TabItem hsortcutsOsdTab;
-        DataGrid dataGridOsdShortcuts;
-        Button buttonOsdShortcutsAdd;
-        Button buttonOsdShortcutsRemove;
-        TabItem fileExtOsdTab;
-        DataGrid dataGridOsdFileExtensions;
-        Button buttonOsdFileExtensionsAdd;
-        Button buttonOsdFileExtensionsRemove;
-        CheckBox checkBoxOsdFileExtensionsExpertMode;
-        TabItem progIdOsdTab;
-        DataGrid dataGridOsdProgID;
-        Button buttonOsdProgIDAdd;
-        Button buttonOsdProgIDRemove;
-        CheckBox checkBoxOsdProgIDExpertMode;
-        TabItem dependenciesOsdTab;
-        Button buttonOsdDependenciesAdd;
-        Button buttonOsdDependenciesImport;
-        Button buttonOsdDependenciesRemove;
-        DataGrid dataGridOsdDependencies;
-        TabControl OsdTabUserMode;
-        TextBox osdName;
-        TextBox osdVersion;
-        ComboBox hrefTypeComboBox;
-        CheckBox quickLaunchOSDCheckBox;
-        CheckBox sendToOSDCheckBox;
-        CheckBox desktopOSDCheckBox;
-        CheckBox startMenuOSDCheckBox;
-        TextBox startMenuOSDTextBox;
-        TabItem filesMainTab;
-        Grid grid21;
-        DataGrid dataGridFiles;
-        GroupBox groupBoxFilesAttributes;
-        ComboBox comboBoxFilesContext;
-        CheckBox checkBoxFilesOverriden;
-        CheckBox checkBoxFilesArchive;
-        CheckBox checkBoxFilesReadOnly;
-        CheckBox checkBoxFilesHidden;
-        CheckBox checkBoxFilesSystem;
-        TextBox textBoxFilesMapTo;
-        TextBox textBoxFilesPath;
-        Label label2;
-        Label label3;
-        TreeView treeViewFiles;
-        TabItem registryMainTAb;
-        Grid grid22;
-        GroupBox groupBoxRegistryAttributes;
-        CheckBox checkBoxRegistryOverride;
-        TreeView treeViewRegistry;
-        DataGrid dataGridRegistry;
-        TabItem servicesMainTab;
-        Grid grid20;
-        GroupBox groupBoxServices;
-        Button buttonServicesAdd;
-        Button buttonServicesRemove;
-        ListBox listViewServices;
-        GroupBox groupBoxServiceProperties;
-        Label labelS6;
-        Label labelServiceName;
-        Label labelS7;
-        Label labelS8;
-        TextBox textBoxServiceDisplayName;
-        TextBox textBoxServiceDescription;
-        Label labelS9;
-        TextBox textBoxServicePathToExecutable;
-        Label labelS10;
-        ComboBox comboBoxServiceStartupType;
-        GroupBox groupBoxS5;
-        RadioButton radioButtonServiceLocalSystemAccount;
-        RadioButton radioButtonServiceUserAccount;
-        TextBox textBoxServiceUserAccount;
-        TabItem propertiesMainTab;
-        Grid gridProperties;
-        GroupBox groupBox19;
-        TextBox textBoxPropertiesRuleset;
-        Button buttonPropertiesRulesetBrowse;
-        Button buttonPropertiesRulesetEdit;
-        Button btStartPropertiesSearch;
-        Button ExclusionsBtn;
-        ScrollViewer PropertiesInspectorScrollViewer;
-        ItemsControl optionExplorerTreeView;
-        DataGrid dataGridPropertiesTypes;
-        Expander LogExpander;
-        DockPanel logheader;
-        TextBlock GrayLinkText;
-        System.Windows.Documents.Hyperlink logFileLink;
-        TextBlock textBlock;
-        System.Windows.Shapes.Rectangle UnderLineRectangle;
-        GroupBox debugGroupBox;
-        ListView ListView_1;
-        GridView GridView_1;
-        ContextMenu LogsContextMenu;
-        MenuItem RemoveLF;
-        MenuItem JumpToFile;
-
-
-		public FormMain (System.Windows.Forms.Panel hotSpotTrackerPanel, System.Windows.Forms.ToolStrip toolStrip)
-		{
-			this.InitializeComponent();
-            ConnectNamedElements();
-
-            //configuring controls
-            (optionExplorerTreeView.FindName("expanderEvents") as Expander).IsExpanded = false;
-
-			foreach (Label lbl in tableLayoutFilePropretiesAttributes.Children) {
-			    lbl.Content = StringLocalizer.Txt(lbl.Content.ToString());
-			}
-            foreach (var lbl in comboBoxFilesContext.ItemsSource) {
-                (lbl as ComoboBoxItems).Content = StringLocalizer.Txt((lbl as ComoboBoxItems).Content.ToString());
-            }
-			foreach (var lbl in comboBoxServiceStartupType.ItemsSource) {
-			    (lbl as ComoboBoxItems).Content = StringLocalizer.Txt((lbl as ComoboBoxItems).Content.ToString());
-			}
-			foreach (var lbl in hrefTypeComboBox.ItemsSource) {
-			    (lbl as ComoboBoxItems).Content = StringLocalizer.Txt((lbl as ComoboBoxItems).Content.ToString());
-			}
-			foreach (var lbl in win16VmComboBox.ItemsSource) {
-			    (lbl as ComoboBoxItems).Content = StringLocalizer.Txt((lbl as ComoboBoxItems).Content.ToString());
-			}
-			foreach (var lbl in win32VmComboBox.ItemsSource) {
-			    (lbl as ComoboBoxItems).Content = StringLocalizer.Txt((lbl as ComoboBoxItems).Content.ToString());
-			}
-			foreach (var lbl in win64VmComboBox.ItemsSource) {
-			    (lbl as ComoboBoxItems).Content = StringLocalizer.Txt((lbl as ComoboBoxItems).Content.ToString());
-			}
-			foreach (System.Windows.Controls.MenuItem mi in mainMenu.Items) {
-			    mi.Header = StringLocalizer.Txt(mi.Header.ToString());
-			    foreach (var miItem in mi.Items) {
-                    if (miItem is System.Windows.Controls.MenuItem)
-                        (miItem as System.Windows.Controls.MenuItem).Header = StringLocalizer.Txt((miItem as System.Windows.Controls.MenuItem).Header.ToString());
-			    }
-			}
-            foreach (DataGridColumn col in dataGridRegistry.Columns.ToList()) {
-			    col.Header = StringLocalizer.Txt(col.Header.ToString());
-			}
-            (optionExplorerTreeView.FindName("expanderEvents") as Expander).Header = StringLocalizer.Txt("eventsLogLabel");
-            (optionExplorerTreeView.FindName("expander4") as Expander).Header = StringLocalizer.Txt("scripts");
-            (optionExplorerTreeView.FindName("expander5") as Expander).Header = StringLocalizer.Txt("registry");
-            (optionExplorerTreeView.FindName("expander6") as Expander).Header = StringLocalizer.Txt("environmentVariables");
-            (optionExplorerTreeView.FindName("expander7") as Expander).Header = StringLocalizer.Txt("shortcuts");
-            (optionExplorerTreeView.FindName("expander8") as Expander).Header = StringLocalizer.Txt("fileExtensions");
-            (optionExplorerTreeView.FindName("expander9") as Expander).Header = StringLocalizer.Txt("progIDs");
-            (optionExplorerTreeView.FindName("expanderDependencies") as Expander).Header = StringLocalizer.Txt("dependencies");
-
-                
-               
-            dataGridPackageProperties.DataContext = context.PackageProperties;
-            dataGridOsdRegistry.DataContext = context.Osd.Registry.Records;
-            dataGridOsdEnvironmentVariables.DataContext = context.Osd.EnvVars.Records;
-            dataGridOsdShortcuts.DataContext = context.Osd.Shortcuts.Items;
-            dataGridOsdFileExtensions.DataContext = context.Osd.FileExtensions;
-            dataGridOsdProgID.DataContext = context.Osd.ProgID;
-            dataGridOsdDependencies.DataContext = context.Osd.Dependencies;
-            dataGridFiles.DataContext = context.Files.Files;
-            dataGridRegistry.DataContext = context.Registry.Records;
-            listViewServices.DataContext = context.Services.Services;
-            dataGridPropertiesTypes.DataContext = context.Properties.Root.Children;
-
-            if (this.treeViewRegistry.HasItems)
-                this.treeViewRegistry.ItemsSource = context.Registry.Tree;
-            if (this.treeViewOsdRegistry.HasItems)
-                this.treeViewOsdRegistry.ItemsSource = context.Osd.Registry.Tree;
-
-
-            menusContextPoint = new System.Drawing.Point();
-            (mainTabControl.Template.FindName("HeaderPanel", mainTabControl) as Panel).Margin = new System.Windows.Thickness(-490, 8, 0, -6);
-            (mainTabControl.Template.FindName("HeaderPanel", mainTabControl) as Panel).Background = System.Windows.Media.Brushes.Transparent;
-
-            ColumnsOnClick = new System.Collections.Hashtable();
-            Message.Width = WrapPanel_1.Width + listViewEvents.Width -200;
-            FirstColumn.Width = 140;
-        }
 
         private void ConnectNamedElements()
         {
@@ -766,8 +427,6 @@ namespace AppvGenWpf
             this.Height -= 200;
             debugGroupBox.Visibility = Visibility.Hidden;
             ListView_1.Visibility = Visibility.Hidden;
-            GridView_1.Columns.Clear();
-            ListView_1.Items.Clear();
         }
 
         void LogExpander_Expanded(object sender, RoutedEventArgs e)
@@ -775,43 +434,6 @@ namespace AppvGenWpf
             this.Height += 200;
             ListView_1.Visibility = Visibility.Visible;
             debugGroupBox.Visibility = Visibility.Visible;
-           
-            var stream = Application.GetResourceStream(new Uri("file.ico", UriKind.Relative));
-            GridView_1.Columns.Clear();
-            ListView_1.Items.Clear();
-            int code = 0;
-            if (stream != null) {
-                foreach (string message in log) {
-                    
-                    BitmapFrame frame = BitmapDecoder.Create(stream.Stream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default).Frames[0];
-                    System.Windows.Controls.Image image = new System.Windows.Controls.Image();
-                    image.Source = frame;
-                    image.Stretch = Stretch.Fill;
-                    image.MaxHeight = 20;
-                    image.MaxWidth = 20;
-                    this.ListView_1.Items.Add(new { Image = image, Message = message, Code = code });
-                    code++;
-                }
-            }
-            else {
-                foreach (string message in log) {
-                    this.ListView_1.Items.Add(new { Image = " ", Message = message, Code = code });
-                    code++;
-                }
-            }
-
-            GridViewColumn gvc1 = new GridViewColumn();
-            gvc1.DisplayMemberBinding = new Binding("");
-            gvc1.Header = "";
-            gvc1.Width = 25;
-            gvc1.CellTemplate = (DataTemplate)this.Resources["RowTemplateOfficeAssistant"];
-            GridView_1.Columns.Add(gvc1);
-
-            GridViewColumn gvc2 = new GridViewColumn();
-            gvc2.DisplayMemberBinding = new Binding("Message");
-            gvc2.Header = "Message";
-            gvc2.Width = 2000;
-            GridView_1.Columns.Add(gvc2);
         }
 
          protected override void OnClosed(EventArgs e)
@@ -826,93 +448,45 @@ namespace AppvGenWpf
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
+            // The start is over: the progress window is owned by this window, and a licence form
+            // opened from now on (the trial limits) opens no second main window.
+            Application.Current.MainWindow = this;
+            TordadexLicense.Details.IsShowingOnStart = false;
             try {
-                pkgNameTB.Text = context.PackageName;
-                outputFolderTB.Text = context.OutputDirectory;
-                assetDirTB.Text = context.AssetsDirectory;
-                guidTB.Text = context.PackageGuid;
-                foreach (var alert in context.Alerts) {
-                    switch (alert.reasonCode) {
-                        case ReasonTypes.ProvidedDirectoryWasNotFoundException:
-                            context.PackageProperties.InstallationDirectory = context.Defaults.GetDefaultInstallationDirectory();
-                            break;
-                        case ReasonTypes.ProvidedGuidWasAcquiredException:
-                            context.Alert(logger, ReasonTypes.ProvidedGuidWasAcquiredException, "Provided GUID was acquired, may be not unique. It is recommended to use another GUID");
-                            break;
-                        case ReasonTypes.ProvidedGuidIsNotValidException:
-                            break;
-                        case ReasonTypes.OutputDirectoryHasContentException:
-                            context.Alert(logger, ReasonTypes.OutputDirectoryHasContentException, "Output directory is not empty and contains files. If you continue, this files will be deleted!");
-                            break;
-                        case ReasonTypes.OutputDirectoryIsIncorrectException:
-                            context.Alert(logger, ReasonTypes.OutputDirectoryIsIncorrectException, "Output directory doesn't exist!");
-                            break;
-                        case ReasonTypes.UnknownSystemException:
-                            context.Alert(logger, ReasonTypes.UnknownSystemException, "Unknown exception was thrown!");
-                            break;
-                        default:
-                            break;
-                    }
-                }
-                context.AlertsAreAcknowledged();
-                UpdateStatistics();
+                updateStatistics();
             }
             catch (Exception exp) {
                 logger.Error(exp);
             }
-            if (context.PackageProperties.GenerateMsi.ToLower() == "true") {
-                InstallAppIdentity.IsChecked = true;
-                InstallAppIdentity.IsEnabled = true;
-            }
-            else {
-                InstallAppIdentity.IsChecked = false;
-                InstallAppIdentity.IsEnabled = false;
-            }
             try {
-                if (Microsoft.Win32.Registry.GetValue(@"HKEY_CURRENT_USER\Software\Tordadex\Sft\AppvGen", "Disclamer", "false") is string && ((string)Microsoft.Win32.Registry.GetValue(@"HKEY_CURRENT_USER\Software\Tordadex\Sft\AppvGen", "Disclamer", "false")).Equals("True") == true) {
-                    context.Defaults.BuildType = BuildTypes.ProfessionalBuild;
+                if (TordadexLicense.Details.IsLicensed) {
                     EvaluationLicenceMenuItem.Visibility = System.Windows.Visibility.Collapsed;
                     BuyNowMenuItem.Visibility = System.Windows.Visibility.Collapsed;
-                    mainTabControl.Items.Remove(wizardTab);
-                    Message EvTitle = new Message("Header", "WelcomeAppVGen");
-                    Message EvText = new Message("Message", "WelcomeAppVGenEntrieLicense");
-                    LicenceForm.ShowForm(System.Windows.MessageBoxButton.OK, EvTitle, EvText, context.PackageProperties.PublicKey);
-                    if (LicenceForm.IsActiv && LicenceForm.Result == MessageBoxResult.OK) {
-                        if (mainTabControl.Items.Contains(wizardTab) == false)
-                            mainTabControl.Items.Insert(0, wizardTab);
-                        mainTabControl.SelectedItem = wizardTab;
-                    }
-                    else {
-                        mainTabControl.SelectedItem = generalManiTab;
-                    }
                 }
                 else {
-                    context.Defaults.BuildType = BuildTypes.EvaluationBuild;
                     EvaluationLicenceMenuItem.Visibility = System.Windows.Visibility.Visible;
                     BuyNowMenuItem.Visibility = System.Windows.Visibility.Visible;
-                    Message EvTitle = new Message("Header", "WelcomeAppVGen");
-                    Message EvText = new Message("Message", "WelcomeEvAppVGenEntrieLicense");
-                    LicenceForm.ShowForm(System.Windows.MessageBoxButton.OK, EvTitle, EvText, context.PackageProperties.PublicKey);
-                    if (LicenceForm.IsActiv) {
-                        if (LicenceForm.Result == MessageBoxResult.OK) {
-                            if (mainTabControl.Items.Contains(wizardTab) == false)
-                                mainTabControl.Items.Insert(0, wizardTab);
-                            mainTabControl.SelectedItem = wizardTab;
-                        }
-                    }
-                    else {
-                        mainTabControl.SelectedItem = generalManiTab;
-                    }
                 }
+                if (mainTabControl.Items.Contains(wizardTab) == false)
+                    mainTabControl.Items.Insert(0, wizardTab);
+                mainTabControl.SelectedItem = wizardTab;
             }
             catch (Exception exp) {
                 logger.Error(exp);
             }
+
+            // The command line: the snapshot wizard resumes after a reboot, or the given file
+            // opens (and is saved when /save asks for it, see saveIfArgumentSpec).
+            if (CommandLineArguments.ResumeSnapshot)
+                ResumeSnapshotWizard();
+            else if (CommandLineArguments.InputFile != null)
+                OpenFile(CommandLineArguments.InputFile);
         }
 
         private void Window_1_Closed(object sender, EventArgs e)
         {
-
+            // The hidden progress window would keep the program running.
+            Application.Current.Shutdown();
         }
     }
 }

@@ -5,17 +5,14 @@ using System.Windows.Controls;
 using AppvGenWpf.AdditionalForms;
 using Tordadex.Sft;
 using Tordadex.Sft.Process;
-using AppvGenWpf.Commom.Helpers;
 using Microsoft.Win32;
 using log4net;
 using System.Windows.Input;
 using System.Windows.Controls.Primitives;
 using Tordadex.Sft.Utils;
-using AppvGenWpf.AdditionalForms.WorkWithRegistryKeyManualyForms;
 using AppvGenWpf.OptionsExplorer.SubClasses;
 using Tordadex.Sft.OptionsExplorer;
 using System.Collections.ObjectModel;
-using Tordadex.Sft.Process.XML;
 using System.ComponentModel;
 using System.Windows.Forms;
 using ProgressBar = System.Windows.Controls.ProgressBar;
@@ -27,19 +24,9 @@ using Tordadex.Sft.ActionsPool;
 using System.ServiceProcess;
 using System.Windows.Threading;
 using AppvGenWpf.OptionsExplorer.SubClasses.Functional;
-using AppvGenWpf.Commom.Helpers.Loghandling;
-using AppvGenWpf.AppTemplates;
-using AppvGenWpf.AppTemplates.Processor.Action;
-using AppvGenWpf.AppTemplates.Processor;
-using AppvGenWpf.AppTemplates.Processor.UI.Help;
 using BusinessLayer.Common.Configurations;
 using AppvGenWpf.VirtualRegistry;
-using AppvGenWpf.VFS;
-using Tordadex.Sft.Utils.Entities.VFS;
 using TAFactory.IconPack;
-using AppvGenWpf.Commom.Helpers.GUITreeView;
-using AppvGenWpf.AdditionalForms.AdditionalXmlForEnvVarInEXE;
-using Tordadex.Sft.Utils.Entities;
 
 namespace AppvGenWpf
 {

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Windows.Controls;
 using AppvGenWpf.Configurations;
-using AppvGenWpf.Interfaces;
 using AppvGenWpf.Threading;
 using Tordadex.Sft.WpfHelpers;
 
