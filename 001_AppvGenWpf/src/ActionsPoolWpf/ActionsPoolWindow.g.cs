@@ -59,7 +59,7 @@ namespace AppvGenWpf.ActionsPoolWpf {
                 Tordadex.Sft.ActionsPool.XML.ActionsPoolItem selectedItem = System.Linq.Enumerable.FirstOrDefault<Tordadex.Sft.ActionsPool.XML.ActionsPoolItem>(ActionsPoolBindingHelper.Instance.Pool.ItemsList, (Tordadex.Sft.ActionsPool.XML.ActionsPoolItem r) => r.IsSelected);
                 using (ActionsPootEditorWindow editor = new ActionsPootEditorWindow(selectedItem, selectedItem.Name, selectedItem.Description, new System.Collections.ObjectModel.ObservableCollection<Tordadex.Sft.ActionsPool.XML.ActionsPoolItemResource>(selectedItem.ResourcesList))) {
                     editor.Owner = System.Windows.Window.GetWindow(this);
-                    editor.Show();
+                    editor.ShowDialog();
                 }
             }
         }
@@ -67,7 +67,7 @@ namespace AppvGenWpf.ActionsPoolWpf {
         private void buttonNew_Click(object sender, System.Windows.RoutedEventArgs e) {
             using (ActionsPootEditorWindow wnd = new ActionsPootEditorWindow()) {
                 wnd.Owner = System.Windows.Window.GetWindow(this);
-                wnd.Show();
+                wnd.ShowDialog();
                 if (wnd.DialogResult.HasValue && wnd.DialogResult.Value) {
                     Tordadex.Sft.ActionsPool.XML.ActionsPoolItem actionsPoolItem = new Tordadex.Sft.ActionsPool.XML.ActionsPoolItem();
                     actionsPoolItem.Name = ActionsPoolEditorBindingHelper.Instance.Name;

@@ -96,7 +96,7 @@ namespace AppvGenWpf.ActionsPoolWpf {
             using (ResourceEditorWindow window = new ResourceEditorWindow())
             {
                 window.Owner = System.Windows.Window.GetWindow(this);
-                window.Show();
+                window.ShowDialog();
             } 
         }
 
@@ -115,7 +115,7 @@ namespace AppvGenWpf.ActionsPoolWpf {
                     item.Protect, item.Source, item.Destination, item.CmdLine))
                 {
                     window.Owner = System.Windows.Window.GetWindow(this);
-                    window.Show();
+                    window.ShowDialog();
                 } 
             }
         }

@@ -12,6 +12,7 @@ namespace AppvGenWpf.OptionsExplorer.AdditionalForms
         public AddExclusionWindow()
         {
             InitializeComponent();
+            ExclusionTypeCB.ItemsSource = Enum.GetValues(typeof(Tordadex.Sft.OptionsExplorer.ExclusionType));
         }
 
         private void btnCancel_Click(object sender, RoutedEventArgs e)
