@@ -287,7 +287,7 @@ namespace AppvGenWpf
         {
             if (dataGridOsdProgID != null)
             {
-                if (dataGridOsdProgID.SelectedCells != null)
+                if (dataGridOsdProgID.SelectedCells != null && dataGridOsdProgID.SelectedCells.Count > 0)
                 {
                     // Hands the dialog a copy of the shell commands and their DDE settings, so
                     // cancelling the dialog leaves the ProgId's own list as it was.

@@ -39,7 +39,7 @@ namespace AppvGenWpf
         {
             if (node==null)
                 node = (SftKeyEntity)treeViewRegistry.Items[0];
-            foreach (var r in node.RegisterEntities.Reverse())
+            foreach (var r in Enumerable.Reverse(node.RegisterEntities))
             {      
                 SftKeyEntity node1;
                 node1=r as SftKeyEntity;if (node1==null) return;

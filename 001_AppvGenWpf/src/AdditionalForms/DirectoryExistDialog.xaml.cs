@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.ComponentModel;
 using AppvGenWpf;
-using AppvGenWpf.Interfaces;
 using AppvGenWpf.Threading;
 
 namespace AppvGenWpf.AdditionalForms

@@ -1,5 +1,4 @@
 using System;
-using Tordadex.Sft.Common.JobManagement;
 using Tordadex.Sft.WpfHelpers;
 
 namespace AppvGenWpf.AdditionalForms

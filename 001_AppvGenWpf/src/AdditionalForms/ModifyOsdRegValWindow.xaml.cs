@@ -131,7 +131,7 @@ namespace AppvGenWpf.AdditionalForms
             {
                 // DWORD data must parse as an unsigned 32-bit decimal, 0 to 4294967295. On failure
                 // the dialog stays open.
-                if (this.ValueDataType == RegistryDataType.REG_DWORD_LITTLE_ENDIAN)
+                if (this.ValueDataType == RegistryDataType.REG_DWORD)
                 {
                     uint iTemp;
                     if (!uint.TryParse(this.valueTb.Text, out iTemp))
@@ -141,7 +141,7 @@ namespace AppvGenWpf.AdditionalForms
                         return;
                     }
                 }
-                else if (this.ValueDataType == RegistryDataType.REG_Binary)
+                else if (this.ValueDataType == RegistryDataType.REG_BINARY)
                 {
                     // Binary data is read as hex digit pairs. An odd length gets a leading zero,
                     // so "ABC" becomes "0ABC" and gives bytes 0x0A, 0xBC. Convert.ToByte with base
@@ -160,7 +160,7 @@ namespace AppvGenWpf.AdditionalForms
                     }
                     this.ValueData = bval;
                 }
-                else if (this.ValueDataType == RegistryDataType.REG_MultiString)
+                else if (this.ValueDataType == RegistryDataType.REG_MULTI_SZ)
                 {
                     this.ValueData = this.valueTb.Text;
                 }
