@@ -38,9 +38,7 @@ namespace AppvGenWpf
 {
     public partial class FormMain : Window
     {
-        public delegate bool GetCheckBoxCheckedCallback(CheckBox tb);
         private delegate void DummyDelegate();
-        public delegate string GetTextBoxTextCallback(TextBox tb);
 
         private static readonly ILog Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
@@ -66,21 +64,6 @@ namespace AppvGenWpf
             }
         }
 
-        private struct Nodes
-        {
-            public string name;
-            public string parent;
-            public bool isUsed;
-
-            public Nodes(string name, string parent, bool isUsed)
-            {
-                this.name = name;
-                this.parent = parent;
-                this.isUsed = isUsed;
-            }
-
-
-        };
 
         public delegate Tordadex.Sft.Process.SftFileSystemEntity FindNextDeledate(string str, bool inFiles, bool inDirectories, bool matchWhole, bool matchCase);
         public delegate Tordadex.Sft.Process.SftRegisterEntity FindNextRegDeledate(string str, bool inKeys, bool inValues, bool inData, bool matchWhole, bool matchCase);

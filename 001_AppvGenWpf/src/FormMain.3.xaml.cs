@@ -600,26 +600,7 @@ namespace AppvGenWpf
         {
             if (openFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                string file = openFileDialog.FileName;
-                string extansions = System.IO.Path.GetExtension(file);
-                ClearSolution();
-                IsOpened = false;
-                if (extansions.Equals(".sft", StringComparison.CurrentCultureIgnoreCase))
-                {
-                    LoadSft(file, false);
-
-                }
-                else if (extansions.Equals(".osd", StringComparison.CurrentCultureIgnoreCase))
-                {
-                    LoadOsdFile(file);
-                }
-                else
-                {
-                    LoadDiffFile(file);
-                }
-                saveAsFileMenuItem.IsEnabled = true;
-                closeFileMenuItem.IsEnabled = true;
-                IsSaved = true;
+                OpenFile(openFileDialog.FileName);
             }
         }
 
@@ -864,6 +845,7 @@ namespace AppvGenWpf
         public FormMain()
         {
             InitializeComponent();
+            ConnectNamedElements();
             commonInit();
 
             BindingHelper.Instance.AppDispatcher = Dispatcher;

@@ -72,7 +72,7 @@ namespace AppvGenWpf
             groupBoxPkgName = (GroupBox)FindName("groupBoxPkgName");
             grid3 = (Grid)FindName("grid3");
             pkgNameTB = (TextBox)FindName("pkgNameTB");
-            pkgNameTB.TextChanged += pkgNameTB_TextChanged;
+            pkgNameTB.TextChanged += pkgNameTb_TextChanged;
             groupBox3 = (GroupBox)FindName("groupBox3");
             grid4 = (Grid)FindName("grid4");
             commentsTB = (TextBox)FindName("commentsTB");

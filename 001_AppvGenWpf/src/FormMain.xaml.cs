@@ -110,8 +110,6 @@ namespace AppvGenWpf
 
         #endregion
 
-        public bool IsSaved { get; set; }
-
         #region Files Explorer
         
         /// <summary>
