@@ -51,7 +51,7 @@ namespace AppvGenWpf.Generate
                 Execute(facade, directory, "INSTALLDIR", "ProgramFilesFolder", "PACKAGE|" + osdGen.PackageName + ":.");
                 Execute(facade, directory, "ICONS", "INSTALLDIR", "ICONS|" + osdGen.IconDirectory);
 
-                // The icons are the only files in a subfolder (osdGen lists them as "<package> Icons\x.ico").
+                // osdGen lists the icons as "<package> Icons\x.ico".
                 var files = new List<string> { sftGen.SftFileName };
                 files.AddRange(osdGen.FileNames);
                 for (int n = 1; n <= files.Count; n++)
@@ -59,7 +59,7 @@ namespace AppvGenWpf.Generate
                     string name = files[n - 1];
                     string key = "F" + n, component = "C" + n;
                     Execute(facade, "INSERT INTO `Component` (`Component`, `ComponentId`, `Directory_`, `Attributes`, `KeyPath`) VALUES (?, ?, ?, 0, ?)",
-                        component, NewGuid(), string.IsNullOrEmpty(Path.GetDirectoryName(name)) ? "INSTALLDIR" : "ICONS", key);
+                        component, NewGuid(), string.Equals(Path.GetDirectoryName(name), osdGen.IconDirectory, StringComparison.OrdinalIgnoreCase) ? "ICONS" : "INSTALLDIR", key);
                     Execute(facade, "INSERT INTO `FeatureComponents` (`Feature_`, `Component_`) VALUES ('Complete', ?)", component);
                     string extension = Path.GetExtension(name);
                     Execute(facade, "INSERT INTO `File` (`File`, `Component_`, `FileName`, `FileSize`, `Attributes`, `Sequence`) VALUES (?, ?, ?, ?, 0, ?)",
