@@ -29,7 +29,6 @@ using Tordadex.Sft.Utils;
 using Tordadex.Sft.WpfHelpers;
 using ZetaLongPaths;
 using Stream = System.IO.Stream;
-using WinForms = System.Windows.Forms;
 using TAFactory.IconPack;
 using System.ServiceProcess;
 using System.Windows.Markup;

@@ -158,7 +158,7 @@ namespace AppvGenWpf
 
                 SftKeyEntity newKey = new SftKeyEntity();
                 newKey.ShortName = newKName.Replace("#", num.ToString());
-                newKey.entryType = RegistryEntryType.Key;
+                newKey.entryType = RegistryEntryType.RegistryKey;
                 newKey.attributes = VRDAttribs.KeyExplicit;              
 
                 parent.AddKey(newKey, true);

@@ -667,7 +667,7 @@ namespace AppvGenWpf
                         Include = 1,
                         IsExpanded = mapged.Keys.ToList().FindIndex(p => p.ToUpper().Contains(String.Format("{0}\\", drive).ToUpper())) < 0 ? 0 : 1,
                         Path = string.Format("{0}\\", drive),
-                        Si = ((EntitiesContainer.Entities.FileSystem.ScAttributes | SftDirAttibutes.Transparent) == SftDirAttibutes.Transparent) ? (byte)3 : (byte)2,
+                        Si = ((EntitiesContainer.Entities.FileSystem.ScAttributes | SoftricityAttribs.Transparent) == SoftricityAttribs.Transparent) ? (byte)3 : (byte)2,
                         Cp = ExtractPath
                     };
                 }
@@ -681,7 +681,7 @@ namespace AppvGenWpf
                         Include = 1,
                         IsExpanded = mapged.Keys.ToList().FindIndex(p => p.ToUpper().Contains(String.Format("{0}\\", drive).ToUpper())) < 0 ? 0 : 1,
                         Path = string.Format("{0}\\", SpecialFolders.GetStandardFolderName(drive)),
-                        Si = ((EntitiesContainer.Entities.FileSystem.ScAttributes | SftDirAttibutes.Transparent) == SftDirAttibutes.Transparent) ? (byte)3 : (byte)2
+                        Si = ((EntitiesContainer.Entities.FileSystem.ScAttributes | SoftricityAttribs.Transparent) == SoftricityAttribs.Transparent) ? (byte)3 : (byte)2
                     };
                 }
 

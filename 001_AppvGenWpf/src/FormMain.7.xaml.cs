@@ -40,6 +40,8 @@ using Point = System.Windows.Point;
 using Rectangle = System.Drawing.Rectangle;
 using File = System.IO.File;
 using Registry = Tordadex.Sft.DiffSettings.Registry;
+using RegKey = Tordadex.Sft.DiffSettings.RegKey;
+using RegValue = Tordadex.Sft.DiffSettings.RegValue;
 using ZetaLongPaths;
 using System.Linq.Expressions;
 
@@ -210,7 +212,7 @@ namespace AppvGenWpf
                     Include = 1,
                     IsExpanded = haystack.Keys.ToList().FindIndex(d => d.StartsWith(String.Format("{0}\\", dir), StringComparison.CurrentCultureIgnoreCase)) < 0 ? 0 : 1,
                     Path = dir.Replace(string.Format(@"{0}\", sPath), string.Empty),
-                    Si = (byte?)(((int)(Tordadex.Sft.EntitiesContainer.Entities.FileSystem).ScAttributes | 0x20) == 0x20 ? 2 : 3)
+                    Si = ((int)(Tordadex.Sft.EntitiesContainer.Entities.FileSystem).ScAttributes | 0x20) == 0x20 ? 2 : 3
                 };
                 // The value stored in haystack, when non-empty, becomes the directory's Cp.
                 var cp = haystack.IndexOfKey(dir);
@@ -398,7 +400,7 @@ namespace AppvGenWpf
                         Include = 1,
                         md = fl.LastWriteTime.ToString("ssmmHHddMMyyyy"),
                         Name = file.Name,
-                        Si = (byte?)(((int)(file).ScAttributes | 0x20) == 0x20 ? 2 : 3),
+                        Si = ((int)(file).ScAttributes | 0x20) == 0x20 ? 2 : 3,
                         Size = file.Size,
                         Cp = file.FullName
                     };
@@ -621,7 +623,7 @@ namespace AppvGenWpf
                 MessageBox.Show(Messages.GetText("PLE_OPE_PAC_FIR"), Messages.GetText("ERR"), MessageBoxButton.OK, MessageBoxImage.Hand);
                 return;
             }
-            if (openVirtualRegistryImportFileDialog.ShowDialog() == DialogResult.OK)
+            if (openVirtualRegistryImportFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 // The lock is held only while the import is set up and the worker is started, not
                 // while it runs.

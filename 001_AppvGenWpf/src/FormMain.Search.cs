@@ -337,7 +337,7 @@ namespace AppvGenWpf
 
                     // Only string and expandable-string values with content are matched on their
                     // data. Names are matched for every value type.
-                    if ((((SftValueEntity)item).ValueType == RegistryDataType.RegSz || ((SftValueEntity)item).ValueType == RegistryDataType.RegExpandSz) &&
+                    if ((((SftValueEntity)item).ValueType == RegistryDataType.REG_SZ || ((SftValueEntity)item).ValueType == RegistryDataType.REG_EXPAND_SZ) &&
                         !string.IsNullOrEmpty((string)((SftValueEntity)item).Value))
                     {
                         // Parse RegistryEntry's value
@@ -345,7 +345,7 @@ namespace AppvGenWpf
                     }
 
                     // Handle multi sz
-                    if (((SftValueEntity)item).ValueType == RegistryDataType.RegMultiSz &&
+                    if (((SftValueEntity)item).ValueType == RegistryDataType.REG_MULTI_SZ &&
                         ((SftValueEntity)item).Value != null)
                     {
                         var sb = new StringBuilder();

@@ -150,7 +150,7 @@ namespace AppvGenWpf
                             // GetNewDir only creates the entry under the selected directory; it
                             // becomes part of the tree only through AddFolder below, after its
                             // mapping fields are filled in.
-                            var newDir = Tordadex.Sft.EntitiesContainer.GetNewDir(selectedDir, null);
+                            var newDir = Tordadex.Sft.EntitiesContainer.GetNewDir(selectedDir, (System.IO.DirectoryInfo)null);
 
                             // MapTo keeps the same "%Key%" form used in the lookup above, so a
                             // later run of this handler finds this folder and does not add it
@@ -179,7 +179,7 @@ namespace AppvGenWpf
             {
                 SftDirEntity selectedDir = (SftDirEntity)treeViewFiles.SelectedItem;
                 // The new folder gets its name from GetNewDir, since no name is passed here.
-                SftDirEntity newDir = Tordadex.Sft.EntitiesContainer.GetNewDir(selectedDir, null);
+                SftDirEntity newDir = Tordadex.Sft.EntitiesContainer.GetNewDir(selectedDir, (System.IO.DirectoryInfo)null);
                 selectedDir.AddFolder(newDir, true);
                 // The parent is expanded and deselected first so that the new child is visible and
                 // becomes the only selected node.

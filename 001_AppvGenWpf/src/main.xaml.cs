@@ -42,7 +42,7 @@ namespace AppvGenWpf
                         return;
                     }
 
-                    if (vrdEntry.EntryType == RegistryEntryType.Key) // create new regkey
+                    if (vrdEntry.EntryType == RegistryEntryType.RegistryKey) // create new regkey
                     {
                         var regKey = new SftKeyEntity
                         {
@@ -63,7 +63,7 @@ namespace AppvGenWpf
                             {
                                 attributes = VRDAttribs.AlwaysShow | VRDAttribs.Default,
                                 Name = "(Default)",
-                                entryType = RegistryEntryType.Value,
+                                entryType = RegistryEntryType.RegistryValue,
                                 ValueType = vrdEntry.ValueType
                             };
                             switch (vrdEntry.ValueType)
@@ -115,7 +115,7 @@ namespace AppvGenWpf
                         var regValue = new SftValueEntity
                         {
                             attributes = vrdEntry.Attributes,
-                            entryType = RegistryEntryType.Value,
+                            entryType = RegistryEntryType.RegistryValue,
                             Name = vrdEntry.Name,
                             IsVirtualize = vrdEntry.Virtualize == 1,
                             ValueType = vrdEntry.ValueType
@@ -450,7 +450,7 @@ namespace AppvGenWpf
                 var newNode = new SftKeyEntity
                 {
                     ShortName = newKeyName.Replace("#", number.ToString()),
-                    entryType = RegistryEntryType.Key,
+                    entryType = RegistryEntryType.RegistryKey,
                     attributes = VRDAttribs.AlwaysShow
                 };
                 // The new key gets the first free "New Key N" name. It is expanded, selected and
