@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using BusinessLayer.Common.Messaging;
 using BusinessLayer.Snapshots;
-using Tordadex.Commom.Collections;
 using Tordadex.Sft;
 using Tordadex.Sft.Process;
 using Tordadex.Sft.Process.OSD;
@@ -288,7 +287,7 @@ namespace AppvGenWpf
         {
             if (dataGridOsdProgID != null)
             {
-                if (dataGridOsdProgID.SelectedCells != null)
+                if (dataGridOsdProgID.SelectedCells != null && dataGridOsdProgID.SelectedCells.Count > 0)
                 {
                     // Hands the dialog a copy of the shell commands and their DDE settings, so
                     // cancelling the dialog leaves the ProgId's own list as it was.

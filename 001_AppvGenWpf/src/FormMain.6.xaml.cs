@@ -11,7 +11,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Forms;
-using Tordadex.Commom.Localization;
 using AppvGenWpf.Generate;
 using Tordadex.Sft;
 using Tordadex.Sft.Debug;
@@ -21,8 +20,6 @@ using Tordadex.Sft.Process.OSD;
 using Tordadex.Sft.Process.SPRJ;
 using Tordadex.Sft.WpfHelpers;
 using Microsoft.Win32;
-using Repository;
-using RestoreFiles;
 using TAFactory.IconPack;
 using Tordadex.Sft.Utils;
 using AppvGenWpf.AdditionalForms;
@@ -31,9 +28,6 @@ using AppvGenWpf.Licensing;
 using AppvGenWpf.Threading;
 using Tordadex.Sft.DiffSettings;
 using BusinessLayer.Common.Messaging;
-using BusinessLayer.Common.Miscellaneous;
-using PackageSearch.ConfigurationManagement;
-using BusinessLayer.Common.Service;
 using System.Windows.Interop;
 
 namespace AppvGenWpf
@@ -673,7 +667,7 @@ namespace AppvGenWpf
                         Include = 1,
                         IsExpanded = mapged.Keys.ToList().FindIndex(p => p.ToUpper().Contains(String.Format("{0}\\", drive).ToUpper())) < 0 ? 0 : 1,
                         Path = string.Format("{0}\\", drive),
-                        Si = ((EntitiesContainer.Entities.FileSystem.ScAttributes | SftDirAttibutes.Transparent) == SftDirAttibutes.Transparent) ? (byte)3 : (byte)2,
+                        Si = ((EntitiesContainer.Entities.FileSystem.ScAttributes | SoftricityAttribs.Transparent) == SoftricityAttribs.Transparent) ? (byte)3 : (byte)2,
                         Cp = ExtractPath
                     };
                 }
@@ -687,7 +681,7 @@ namespace AppvGenWpf
                         Include = 1,
                         IsExpanded = mapged.Keys.ToList().FindIndex(p => p.ToUpper().Contains(String.Format("{0}\\", drive).ToUpper())) < 0 ? 0 : 1,
                         Path = string.Format("{0}\\", SpecialFolders.GetStandardFolderName(drive)),
-                        Si = ((EntitiesContainer.Entities.FileSystem.ScAttributes | SftDirAttibutes.Transparent) == SftDirAttibutes.Transparent) ? (byte)3 : (byte)2
+                        Si = ((EntitiesContainer.Entities.FileSystem.ScAttributes | SoftricityAttribs.Transparent) == SoftricityAttribs.Transparent) ? (byte)3 : (byte)2
                     };
                 }
 

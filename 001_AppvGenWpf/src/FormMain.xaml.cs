@@ -5,17 +5,14 @@ using System.Windows.Controls;
 using AppvGenWpf.AdditionalForms;
 using Tordadex.Sft;
 using Tordadex.Sft.Process;
-using AppvGenWpf.Commom.Helpers;
 using Microsoft.Win32;
 using log4net;
 using System.Windows.Input;
 using System.Windows.Controls.Primitives;
 using Tordadex.Sft.Utils;
-using AppvGenWpf.AdditionalForms.WorkWithRegistryKeyManualyForms;
 using AppvGenWpf.OptionsExplorer.SubClasses;
 using Tordadex.Sft.OptionsExplorer;
 using System.Collections.ObjectModel;
-using Tordadex.Sft.Process.XML;
 using System.ComponentModel;
 using System.Windows.Forms;
 using ProgressBar = System.Windows.Controls.ProgressBar;
@@ -27,19 +24,9 @@ using Tordadex.Sft.ActionsPool;
 using System.ServiceProcess;
 using System.Windows.Threading;
 using AppvGenWpf.OptionsExplorer.SubClasses.Functional;
-using AppvGenWpf.Commom.Helpers.Loghandling;
-using AppvGenWpf.AppTemplates;
-using AppvGenWpf.AppTemplates.Processor.Action;
-using AppvGenWpf.AppTemplates.Processor;
-using AppvGenWpf.AppTemplates.Processor.UI.Help;
 using BusinessLayer.Common.Configurations;
 using AppvGenWpf.VirtualRegistry;
-using AppvGenWpf.VFS;
-using Tordadex.Sft.Utils.Entities.VFS;
 using TAFactory.IconPack;
-using AppvGenWpf.Commom.Helpers.GUITreeView;
-using AppvGenWpf.AdditionalForms.AdditionalXmlForEnvVarInEXE;
-using Tordadex.Sft.Utils.Entities;
 
 namespace AppvGenWpf
 {
@@ -123,8 +110,6 @@ namespace AppvGenWpf
 
         #endregion
 
-        public bool IsSaved { get; set; }
-
         #region Files Explorer
         
         /// <summary>
@@ -165,7 +150,7 @@ namespace AppvGenWpf
                             // GetNewDir only creates the entry under the selected directory; it
                             // becomes part of the tree only through AddFolder below, after its
                             // mapping fields are filled in.
-                            var newDir = Tordadex.Sft.EntitiesContainer.GetNewDir(selectedDir, null);
+                            var newDir = Tordadex.Sft.EntitiesContainer.GetNewDir(selectedDir, (System.IO.DirectoryInfo)null);
 
                             // MapTo keeps the same "%Key%" form used in the lookup above, so a
                             // later run of this handler finds this folder and does not add it
@@ -194,7 +179,7 @@ namespace AppvGenWpf
             {
                 SftDirEntity selectedDir = (SftDirEntity)treeViewFiles.SelectedItem;
                 // The new folder gets its name from GetNewDir, since no name is passed here.
-                SftDirEntity newDir = Tordadex.Sft.EntitiesContainer.GetNewDir(selectedDir, null);
+                SftDirEntity newDir = Tordadex.Sft.EntitiesContainer.GetNewDir(selectedDir, (System.IO.DirectoryInfo)null);
                 selectedDir.AddFolder(newDir, true);
                 // The parent is expanded and deselected first so that the new child is visible and
                 // becomes the only selected node.

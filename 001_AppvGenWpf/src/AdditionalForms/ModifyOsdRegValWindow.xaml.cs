@@ -3,18 +3,19 @@ using System.Windows;
 using System.Windows.Controls;
 using Tordadex.Sft.Process;
 
-namespace AppvGenWpf.VirtualRegistry.WpfForms
+namespace AppvGenWpf.AdditionalForms
 {
     /// <summary>
-    /// Interaction logic for AddEditRegValue.xaml
+    /// Interaction logic for ModifyOsdRegValWindow.xaml: the value editor of the virtual registry
+    /// and of the OSD registry.
     /// </summary>
-    public partial class AddEditRegValue : Window
+    public partial class ModifyOsdRegValWindow : Window, IDisposable
     {
         /// <summary>
         /// The data type decides how okBtn_Click checks and converts the value text. isEdit makes
         /// the name read-only, so an edited value keeps its name.
         /// </summary>
-        public AddEditRegValue(RegistryDataType valueDataType, bool isEdit)
+        public ModifyOsdRegValWindow(RegistryDataType valueDataType, bool isEdit)
         {
             InitializeComponent();
 
@@ -23,6 +24,42 @@ namespace AppvGenWpf.VirtualRegistry.WpfForms
             {
                 this.nameTb.IsReadOnly = true;
             }
+            // A multi-string is edited one string a line.
+            if (valueDataType == RegistryDataType.REG_MULTI_SZ)
+            {
+                this.valueTb.AcceptsReturn = true;
+                this.valueTb.Height = 60;
+            }
+        }
+
+        public ModifyOsdRegValWindow(string name, string value, bool isEdit, RegistryDataType valueDataType)
+            : this(valueDataType, isEdit)
+        {
+            this.RegName = name;
+            this.RegValue = value;
+        }
+
+        public string RegName
+        {
+            get { return this.ValueName; }
+            set { this.ValueName = value; }
+        }
+
+        /// <summary>
+        /// The data as text, in the form SftValueEntity.ValueStr reads it.
+        /// </summary>
+        public string RegValue
+        {
+            get { return (string)this.ValueData; }
+            set { this.ValueData = value; }
+        }
+
+        /// <summary>
+        /// Nothing to release: ShowDialog has closed the window. Callers scope the dialog with
+        /// using.
+        /// </summary>
+        public void Dispose()
+        {
         }
 
         public String ValueName
@@ -94,7 +131,7 @@ namespace AppvGenWpf.VirtualRegistry.WpfForms
             {
                 // DWORD data must parse as an unsigned 32-bit decimal, 0 to 4294967295. On failure
                 // the dialog stays open.
-                if (this.ValueDataType == RegistryDataType.REG_DWORD_LITTLE_ENDIAN)
+                if (this.ValueDataType == RegistryDataType.REG_DWORD)
                 {
                     uint iTemp;
                     if (!uint.TryParse(this.valueTb.Text, out iTemp))
@@ -104,7 +141,7 @@ namespace AppvGenWpf.VirtualRegistry.WpfForms
                         return;
                     }
                 }
-                else if (this.ValueDataType == RegistryDataType.REG_Binary)
+                else if (this.ValueDataType == RegistryDataType.REG_BINARY)
                 {
                     // Binary data is read as hex digit pairs. An odd length gets a leading zero,
                     // so "ABC" becomes "0ABC" and gives bytes 0x0A, 0xBC. Convert.ToByte with base
@@ -123,7 +160,7 @@ namespace AppvGenWpf.VirtualRegistry.WpfForms
                     }
                     this.ValueData = bval;
                 }
-                else if (this.ValueDataType == RegistryDataType.REG_MultiString)
+                else if (this.ValueDataType == RegistryDataType.REG_MULTI_SZ)
                 {
                     this.ValueData = this.valueTb.Text;
                 }
