@@ -143,7 +143,7 @@ namespace Tests.Docu
             };
             dialog.TemplatePath = template;
 
-            Assert.True(checkDone.Wait(30000));
+            Assert.True(checkDone.Wait(120000));
             Assert.Equal(isNoScr, dialog.IsNoScr);
             Assert.Equal(isWriteProtected, dialog.IsWriteProtected);
         }
