@@ -475,6 +475,10 @@ namespace AppvGenWpf
                 logger.Error(exp);
             }
 
+            // The Properties tab searches with the ruleset of the settings.
+            if (File.Exists(GeneralConfig.AppSettingsRuleset))
+                LoadRuleset(GeneralConfig.AppSettingsRuleset, false);
+
             // The command line: the snapshot wizard resumes after a reboot, or the given file
             // opens (and is saved when /save asks for it, see saveIfArgumentSpec).
             if (CommandLineArguments.ResumeSnapshot)

@@ -41,7 +41,8 @@ namespace AppvGenWpf.Configurations
             for (int i = 0; i < args.Length; i++)
             {
                 string arg = args[i];
-                if (!arg.StartsWith("/") && !arg.StartsWith("-"))
+                // A path that starts with '/' (Mono) is a file when one is there.
+                if (File.Exists(arg) || (!arg.StartsWith("/") && !arg.StartsWith("-")))
                 {
                     if (InputFile != null)
                         throw new CommnadLineArgumentsException("Only one file can be opened: " + arg);
@@ -74,6 +75,8 @@ namespace AppvGenWpf.Configurations
 
             if (InputFile == null && (SaveAfterLoad || PackageName != null || AssetDir != null))
                 throw new CommnadLineArgumentsException("/save, /name and /assetdir need a file to open." + Environment.NewLine + Usage);
+            if (SaveAfterLoad && Path.GetExtension(InputFile).Equals(".osd", StringComparison.OrdinalIgnoreCase))
+                throw new CommnadLineArgumentsException("/save needs a package (.sft) or a capture diff, not an OSD file." + Environment.NewLine + Usage);
             if (ResumeSnapshot && InputFile != null)
                 throw new CommnadLineArgumentsException("/s2 takes no file." + Environment.NewLine + Usage);
 
