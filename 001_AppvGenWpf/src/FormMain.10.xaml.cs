@@ -17,8 +17,6 @@ using Tordadex.Sft.Debug;
 using Tordadex.Sft.Process;
 using Tordadex.Sft.Process.OSD;
 using Tordadex.Sft.WpfHelpers;
-using Tordadex.Sft.Fsr;
-using Tordadex.Sft.TextHandler;
 using Tordadex.Sft.WpfHelpers.Converters;
 using Tordadex.Sft.Utils;
 using Application = System.Windows.Application;
@@ -32,12 +30,7 @@ using Thread = System.Threading.Thread;
 using Timer = System.Timers.Timer;
 using UserControl = System.Windows.Controls.UserControl;
 using Tordadex.Sft.OptionsExplorer;
-using AppvGenWpf.UserControls.Frames;
-using AppvGenWpf.UserControls.Frames.Scripting;
 using BusinessLayer.Snapshots;
-using Tordadex.Sft.Time;
-using AppvGenWpf.UserControls.Frames.OsdParameters;
-using AppvGenWpf.UserControls.Dialogs;
 using BusinessLayer.Common;
 using TreeView = System.Windows.Controls.TreeView;
 
@@ -45,9 +38,7 @@ namespace AppvGenWpf
 {
     public partial class FormMain : Window
     {
-        public delegate bool GetCheckBoxCheckedCallback(CheckBox tb);
         private delegate void DummyDelegate();
-        public delegate string GetTextBoxTextCallback(TextBox tb);
 
         private static readonly ILog Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
@@ -73,21 +64,6 @@ namespace AppvGenWpf
             }
         }
 
-        private struct Nodes
-        {
-            public string name;
-            public string parent;
-            public bool isUsed;
-
-            public Nodes(string name, string parent, bool isUsed)
-            {
-                this.name = name;
-                this.parent = parent;
-                this.isUsed = isUsed;
-            }
-
-
-        };
 
         public delegate Tordadex.Sft.Process.SftFileSystemEntity FindNextDeledate(string str, bool inFiles, bool inDirectories, bool matchWhole, bool matchCase);
         public delegate Tordadex.Sft.Process.SftRegisterEntity FindNextRegDeledate(string str, bool inKeys, bool inValues, bool inData, bool matchWhole, bool matchCase);

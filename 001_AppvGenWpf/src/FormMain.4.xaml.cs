@@ -12,15 +12,8 @@ using System.Windows.Controls;
 using System.Xml;
 using AppvGenWpf.AdditionalForms;
 using AppvGenWpf.Configurations;
-using AppvGenWpf.LanguageCulture;
-using AppvGenWpf.Processes;
-using BusinessLayer.Common.Exceptions;
-using BusinessLayer.Common.Helpers.ManageDependencies;
 using BusinessLayer.Common.Messaging;
-using BusinessLayer.Common.Singleton;
-using BusinessLayer.Snapshots.BusinessObjects;
 using Tordadex.Sft;
-using Tordadex.Sft.Exceptions;
 using Tordadex.Sft.Helpers;
 using Tordadex.Sft.Process;
 using Tordadex.Sft.Process.OSD;
@@ -28,7 +21,6 @@ using Tordadex.Sft.Utils;
 using Tordadex.Sft.WpfHelpers;
 using log4net;
 using Microsoft.Win32;
-using ActionsDataType = Tordadex.Sft.Process.OSD.ActionsDataType;
 using Application = System.Windows.Application;
 using ListBox = System.Windows.Controls.ListBox;
 using MessageBox = System.Windows.MessageBox;
@@ -166,7 +158,7 @@ namespace AppvGenWpf
 
                 SftKeyEntity newKey = new SftKeyEntity();
                 newKey.ShortName = newKName.Replace("#", num.ToString());
-                newKey.entryType = RegistryEntryType.Key;
+                newKey.entryType = RegistryEntryType.RegistryKey;
                 newKey.attributes = VRDAttribs.KeyExplicit;              
 
                 parent.AddKey(newKey, true);

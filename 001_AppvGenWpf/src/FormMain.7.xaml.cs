@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using BusinessLayer.Common.Configurations;
 using BusinessLayer.Common.Messaging;
 using BusinessLayer.Snapshots;
-using Tordadex.Commom.Localization;
 using Tordadex.Sft;
 using Tordadex.Sft.Utils;
 using System.ComponentModel;
@@ -24,7 +23,6 @@ using System.Windows.Media;
 using AppvGenWpf.Configurations;
 using Tordadex.Sft.DiffSettings;
 using Tordadex.Sft.Threading;
-using Tordadex.Sft.Utils.MsiUtils;
 using System.Diagnostics;
 using System.Windows.Forms;
 using System.Linq;
@@ -40,9 +38,10 @@ using Image = System.Windows.Controls.Image;
 using ComboBox = System.Windows.Controls.ComboBox;
 using Point = System.Windows.Point;
 using Rectangle = System.Drawing.Rectangle;
-using Snapshot = Tordadex.Sft.Snapshots.Snapshot;
 using File = System.IO.File;
 using Registry = Tordadex.Sft.DiffSettings.Registry;
+using RegKey = Tordadex.Sft.DiffSettings.RegKey;
+using RegValue = Tordadex.Sft.DiffSettings.RegValue;
 using ZetaLongPaths;
 using System.Linq.Expressions;
 
@@ -213,7 +212,7 @@ namespace AppvGenWpf
                     Include = 1,
                     IsExpanded = haystack.Keys.ToList().FindIndex(d => d.StartsWith(String.Format("{0}\\", dir), StringComparison.CurrentCultureIgnoreCase)) < 0 ? 0 : 1,
                     Path = dir.Replace(string.Format(@"{0}\", sPath), string.Empty),
-                    Si = (byte?)(((int)(Tordadex.Sft.EntitiesContainer.Entities.FileSystem).ScAttributes | 0x20) == 0x20 ? 2 : 3)
+                    Si = ((int)(Tordadex.Sft.EntitiesContainer.Entities.FileSystem).ScAttributes | 0x20) == 0x20 ? 2 : 3
                 };
                 // The value stored in haystack, when non-empty, becomes the directory's Cp.
                 var cp = haystack.IndexOfKey(dir);
@@ -401,7 +400,7 @@ namespace AppvGenWpf
                         Include = 1,
                         md = fl.LastWriteTime.ToString("ssmmHHddMMyyyy"),
                         Name = file.Name,
-                        Si = (byte?)(((int)(file).ScAttributes | 0x20) == 0x20 ? 2 : 3),
+                        Si = ((int)(file).ScAttributes | 0x20) == 0x20 ? 2 : 3,
                         Size = file.Size,
                         Cp = file.FullName
                     };
@@ -624,7 +623,7 @@ namespace AppvGenWpf
                 MessageBox.Show(Messages.GetText("PLE_OPE_PAC_FIR"), Messages.GetText("ERR"), MessageBoxButton.OK, MessageBoxImage.Hand);
                 return;
             }
-            if (openVirtualRegistryImportFileDialog.ShowDialog() == DialogResult.OK)
+            if (openVirtualRegistryImportFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 // The lock is held only while the import is set up and the worker is started, not
                 // while it runs.
