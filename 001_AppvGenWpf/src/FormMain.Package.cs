@@ -71,8 +71,6 @@ namespace AppvGenWpf
             {
                 LoadDiffFile(file);
             }
-            saveAsFileMenuItem.IsEnabled = true;
-            closeFileMenuItem.IsEnabled = true;
             IsSaved = true;
         }
 
@@ -83,6 +81,12 @@ namespace AppvGenWpf
         private void LoadSft(string file, bool isReload)
         {
             BindingHelper.Instance.OpenedFileName = file;
+            if (isReload)
+            {
+                // The package just saved is read again from the output folder.
+                BindingHelper.Instance.OutputFolder = Path.GetDirectoryName(file);
+                BindingHelper.Instance.SftName = Path.GetFileNameWithoutExtension(file);
+            }
             if (string.IsNullOrEmpty(BindingHelper.Instance.PackageName))
             {
                 BindingHelper.Instance.PackageName = Path.GetFileNameWithoutExtension(file);
@@ -92,6 +96,8 @@ namespace AppvGenWpf
             SftLength = stream.Length;
             BindingHelper.Instance.CanExtract = true;
 
+            saveAsFileMenuItem.IsEnabled = true;
+            closeFileMenuItem.IsEnabled = true;
             BgWorkers.Instance.TreadCancel = false;
             LoadSftBgWorker();
             loadSftBgWorker.RunWorkerAsync(new object[] { stream, isReload });
@@ -101,6 +107,8 @@ namespace AppvGenWpf
         private void LoadOsdFile(string file)
         {
             BindingHelper.Instance.OpenedFileName = file;
+            saveAsFileMenuItem.IsEnabled = true;
+            closeFileMenuItem.IsEnabled = true;
             BgWorkers.Instance.TreadCancel = false;
             LoadOsdBgWorker();
             loadOsdBgWorker.RunWorkerAsync(new object[] { file, Path.GetDirectoryName(file), false });
@@ -124,6 +132,8 @@ namespace AppvGenWpf
             SpecialFolders.AssetDir = assetDir;
             BindingHelper.Instance.AssetDir = assetDir;
 
+            saveAsFileMenuItem.IsEnabled = true;
+            closeFileMenuItem.IsEnabled = true;
             BgWorkers.Instance.TreadCancel = false;
             LoadDiffBgWorker();
             loadDiffBgWorker.RunWorkerAsync(new[] { assetDir, packageName, file });
@@ -681,7 +691,6 @@ namespace AppvGenWpf
         {
             if (((TextBox)sender).IsKeyboardFocused)
             {
-                OsdTabControl.Items.Refresh();
                 IsSaved = false;
             }
         }
