@@ -52,7 +52,8 @@ namespace AppvGenWpf
         }
 
         /// <summary>
-        /// Shows the ruleset's sections (switched on when new) and the hits of the last search.
+        /// Shows the ruleset's sections (switched on when new; the tab lists BindingHelper's) and the
+        /// hits of the last search.
         /// </summary>
         private void RefreshProperties()
         {
@@ -65,8 +66,11 @@ namespace AppvGenWpf
                     section.Mode = true;
                 }
             }
-            dataGridPropertiesTypes.ItemsSource = BindingHelper.Instance.Sections;
-            optionExplorerTreeView.ItemsSource = SearchEntities.OptExplorer.FileCollection.Cast<object>().Concat(SearchEntities.OptExplorer.RegCollection).ToList();
+            // One row a hit: the rule, the text found, where (a file's folder or a key) and in what.
+            dataGridPropertiesTypes.ItemsSource = SearchEntities.OptExplorer.FileCollection
+                .Select(f => new { Rule = f.Match.MatchId, Found = f.Match.Value, f.Path, Name = f.File.Value, f.File.Line, Value = string.Empty })
+                .Concat(SearchEntities.OptExplorer.RegCollection
+                .Select(r => new { Rule = r.Match.MatchId, Found = r.Match.Value, r.Path, r.Name, Line = 0UL, r.Value })).ToList();
         }
 
         /// <summary>
