@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows;
 using System.Windows.Documents;
 using System.Windows.Shapes;
-using Tordadex.Sft.BLL;
 using BusinessLayer.Snapshots;
 using AppvGenWpf.Configurations;
 using Tordadex.Sft.WpfHelpers;
