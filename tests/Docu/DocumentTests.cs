@@ -24,7 +24,7 @@ namespace Tests.Docu
     {
         private const string SecondNote = @"{\rtf1\ansi\ansicpg1252{\fonttbl{\f0 Arial;}}{\colortbl;\red0\green0\blue0;}\f0 Gr\'fc\'dfe\par {\b Zweite} \u8364?Zeile\par}";
 
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "DocuDocumentTests");
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "DocuDocumentTests" + System.Diagnostics.Process.GetCurrentProcess().Id);
 
         public DocumentTests()
         {

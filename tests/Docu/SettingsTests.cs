@@ -16,7 +16,7 @@ namespace Tests.Docu
     {
         public SettingsTests()
         {
-            var folder = Path.Combine(Path.GetTempPath(), "DocuGeneratorTests");
+            var folder = Path.Combine(Path.GetTempPath(), "DocuGeneratorTests" + System.Diagnostics.Process.GetCurrentProcess().Id);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", folder);
             if (Directory.Exists(StorageManager.DataFolder))
             {
