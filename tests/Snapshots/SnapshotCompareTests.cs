@@ -13,6 +13,15 @@ using File = System.IO.File;
 
 namespace Tests.Snapshots
 {
+    /// <summary>
+    /// IniFileParser keeps its parse state in static fields: its users run alone.
+    /// </summary>
+    [CollectionDefinition("IniFileParser", DisableParallelization = true)]
+    public class IniFileParserCollection
+    {
+    }
+
+    [Collection("IniFileParser")]
     public class SnapshotCompareTests : INotifySnapshotProcess
     {
         private readonly string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
