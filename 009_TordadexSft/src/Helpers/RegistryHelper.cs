@@ -40,6 +40,22 @@ namespace Tordadex.Sft.Helpers
         public static bool NormalMode { get; set; }
 
         /// <summary>
+        /// The virtual registry root of a hive named in a capture diff: HKEY_LOCAL_MACHINE gives
+        /// MACHINE, HKEY_CURRENT_USER USER, HKEY_USERS USERS; other names stay as they are.
+        /// </summary>
+        public static string GetRegisterKeyName(string path)
+        {
+            string hive = path.Split('\\')[0];
+            if (hive.Equals("HKEY_LOCAL_MACHINE", StringComparison.OrdinalIgnoreCase))
+                return "MACHINE";
+            if (hive.Equals("HKEY_CURRENT_USER", StringComparison.OrdinalIgnoreCase))
+                return "USER";
+            if (hive.Equals("HKEY_USERS", StringComparison.OrdinalIgnoreCase))
+                return "USERS";
+            return hive;
+        }
+
+        /// <summary>
         /// Turns a virtual registry path into the real one: \REGISTRY\MACHINE\X gives
         /// HKEY_LOCAL_MACHINE\X, \REGISTRY\USER\%SFT_SID%\X HKEY_CURRENT_USER\X and
         /// \REGISTRY\USER\S-1-5-18\X HKEY_USERS\S-1-5-18\X. Other paths come back without their

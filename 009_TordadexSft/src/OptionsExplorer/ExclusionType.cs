@@ -5,5 +5,9 @@ namespace Tordadex.Sft.OptionsExplorer
     /// </summary>
     public enum ExclusionType
     {
+        /// <summary>A file or folder of the package (AreaType.FS of a ruleset).</summary>
+        FS,
+        /// <summary>A registry key of the package (AreaType.REG of a ruleset).</summary>
+        REG
     }
 }

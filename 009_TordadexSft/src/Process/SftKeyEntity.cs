@@ -182,7 +182,7 @@ namespace Tordadex.Sft.Process
         {
             this.entryType = obj.entryType;
             this.attributes = obj.attributes;
-            this.Name = obj.Name;
+            this.ShortName = obj.Name;
 
             // Copies the list, not the entities, so the child objects are shared with the source
             // key.

@@ -29,7 +29,7 @@ namespace Tordadex.Sft.Process.OSD
             {
                 attributes = VRDAttribs.VirtualValue,
                 entryType = RegistryEntryType.RegistryKey,
-                Name = string.Format(@"REGISTRY\MACHINE\{0}\{1}", key, subKey),
+                ShortName = string.Format(@"REGISTRY\MACHINE\{0}\{1}", key, subKey),
                 RegisterEntities = getValues(key + "\\" + subKey)
             };
             return entity;
