@@ -986,6 +986,7 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
             try
             {
                 this.Msi.Save(destinationFilePath);
+                Msi.UndoRedoHistory.ReloadZeroIndex();
                 GeneralConfig.ChangeMutex(destinationFilePath);
                 this.OnPropertyChanged("FileName");
                 this.OnPropertyChanged("FilePath");
