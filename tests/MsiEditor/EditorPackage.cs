@@ -27,12 +27,15 @@ namespace Tests.MsiEditor
             "INSERT INTO `_Validation` (`Table`, `Column`, `Nullable`, `Category`) VALUES ('Feature', 'Title', 'Y', 'Formatted')",
         };
 
-        public static string Create()
+        /// <summary>
+        /// The package, with these statements run after the standard ones.
+        /// </summary>
+        public static string Create(params string[] extraSql)
         {
             var dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             Directory.CreateDirectory(dir);
             var path = Path.Combine(dir, "editor.msi");
-            TestPackage.Run("msibuild", "\"" + path + "\"" + string.Concat(Sql.Select(q => " -q \"" + q.Replace("`", "\\`") + "\"")));
+            TestPackage.Run("msibuild", "\"" + path + "\"" + string.Concat(Sql.Concat(extraSql).Select(q => " -q \"" + q.Replace("`", "\\`") + "\"")));
             return path;
         }
     }

@@ -374,7 +374,8 @@ namespace Tordadex.MsiEditor
 
         internal static string GetTableName(MsiStandardTables table)
         {
-            return table == MsiStandardTables.Validation ? "_Validation" : table.ToString();
+            string name = table.ToString();
+            return table == MsiStandardTables.Validation ? "_Validation" : name.EndsWith("Table") ? name.Substring(0, name.Length - 5) : name;
         }
 
         internal void OnMsiChanged(MsiTable table, MsiRow row, MsiColumn column, MsiChangeType changeType)
