@@ -142,6 +142,32 @@ namespace Tests.MsiEditor
         }
 
         [Fact]
+        public async Task TreeItemsRenameAndRemoveTheirRowsUndoably()
+        {
+            using (var msi = new Msi(EditorPackage.Create(Tables)))
+            {
+                var maps = await Loaded(msi);
+                Find(maps.FeatureMap.FeatureTree, "Features\\Main\\Sub").EditedName = "Tooling";
+                Find(maps.RegistryMap.RegistryTree, "HKLM\\Software\\Demo").EditedName = "Demo2";
+                Find(maps.DirectoryMap.DirectoryTree, "TARGETDIR\\ProgramFilesFolder\\Demo App").EditedName = "Demo Two";
+                Assert.NotNull(msi.Tables["FeatureComponents"].Rows.GetByKeys("Tooling", "Tools"));
+                Assert.Equal(new[] { "Software\\Demo2", "Software\\Demo2\\Sub" }, msi.Tables["Registry"].Rows.Select(row => row["Key"]));
+                Assert.EndsWith("|Demo Two:SRC", (string)msi.Tables["Directory"].Rows.GetByKeys("INSTALLDIR")["DefaultDir"]);
+                Assert.Equal("ProgramFilesFolder\\Demo Two\\bin", maps.DirectoryMap["BIN"].FullTargetPath);
+
+                Find(maps.FeatureMap.FeatureTree, "Features\\Main\\Tooling\\Tools").DeleteLinkedMapItems();
+                Assert.Null(msi.Tables["Component"].Rows.GetByKeys("Tools"));
+                Assert.Equal(new[] { 1, 0, 1, 5 }, new[] { "FeatureComponents", "File", "Registry", "Directory" }.Select(name => msi.Tables[name].Rows.Count));
+                Assert.Equal(4, msi.UndoRedoHistory.Count);
+
+                msi.UndoRedoHistory.UndoHistory();
+                Assert.NotNull(msi.Tables["FeatureComponents"].Rows.GetByKeys("Sub", "Tools"));
+                Assert.Equal("ProgramFilesFolder\\Demo App\\bin\\tool.exe", maps.FileMap["ToolExe"].FileTargetPath);
+                Assert.Equal(new[] { "RegPath", "RegSub" }, ((RegistryTreeItem)Find(maps.RegistryMap.RegistryTree, "HKLM\\Software\\Demo")).FindMapItemsInSubKeys().Select(item => item.MapItemId));
+            }
+        }
+
+        [Fact]
         public async Task ConfigurationAndHelperDescribeTheColumns()
         {
             using (var msi = new Msi(EditorPackage.Create(Tables)))
