@@ -273,6 +273,7 @@ namespace AppvGenWpf
             binding.SaveNewInstance = false;
             binding.SelectedOsd = null;
             binding.CanExtract = false;
+            binding.CreateMsiPackage = GeneralConfig.MSIGenerate;
             binding.LockedFiles.Clear();
 
             treeViewFiles.ItemsSource = null;
