@@ -9,6 +9,11 @@
  * products, components or shortcuts. msi.targets builds it and maps msi.dll to it with a Mono <dllmap>.
  */
 #include <libmsi.h>
+#include <gsf/gsf-infile-msole.h>
+#include <gsf/gsf-input-memory.h>
+#include <gsf/gsf-input-stdio.h>
+#include <gsf/gsf-outfile-msole.h>
+#include <gsf/gsf-output-stdio.h>
 #include <stdint.h>
 #include <stdlib.h>
 #include <string.h>
@@ -129,6 +134,21 @@ static char *utf8(const void *s, int wide)
 #define WA(ret, name, params, args) \
     ret name##W params { const int wide = 1; args } \
     ret name##A params { const int wide = 0; args }
+
+/* libgsf and libmsi register their GObject types on first use, without a lock: two threads opening
+ * their first packages at once can register a type twice and crash. Register them when the library loads. */
+__attribute__((constructor)) static void register_types(void)
+{
+    g_type_ensure(gsf_input_stdio_get_type());
+    g_type_ensure(gsf_input_memory_get_type());
+    g_type_ensure(gsf_infile_msole_get_type());
+    g_type_ensure(gsf_output_stdio_get_type());
+    g_type_ensure(gsf_outfile_msole_get_type());
+    g_type_ensure(libmsi_database_get_type());
+    g_type_ensure(libmsi_query_get_type());
+    g_type_ensure(libmsi_record_get_type());
+    g_type_ensure(libmsi_summary_info_get_type());
+}
 
 /* ---- databases ---- */
 
