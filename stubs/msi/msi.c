@@ -9,11 +9,7 @@
  * products, components or shortcuts. msi.targets builds it and maps msi.dll to it with a Mono <dllmap>.
  */
 #include <libmsi.h>
-#include <gsf/gsf-infile-msole.h>
-#include <gsf/gsf-input-memory.h>
-#include <gsf/gsf-input-stdio.h>
-#include <gsf/gsf-outfile-msole.h>
-#include <gsf/gsf-output-stdio.h>
+#include <gsf/gsf-utils.h>
 #include <stdint.h>
 #include <stdlib.h>
 #include <string.h>
@@ -139,11 +135,7 @@ static char *utf8(const void *s, int wide)
  * their first packages at once can register a type twice and crash. Register them when the library loads. */
 __attribute__((constructor)) static void register_types(void)
 {
-    g_type_ensure(gsf_input_stdio_get_type());
-    g_type_ensure(gsf_input_memory_get_type());
-    g_type_ensure(gsf_infile_msole_get_type());
-    g_type_ensure(gsf_output_stdio_get_type());
-    g_type_ensure(gsf_outfile_msole_get_type());
+    gsf_init();
     g_type_ensure(libmsi_database_get_type());
     g_type_ensure(libmsi_query_get_type());
     g_type_ensure(libmsi_record_get_type());
