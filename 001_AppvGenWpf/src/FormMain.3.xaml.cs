@@ -18,29 +18,18 @@ using AppvGenWpf.AdditionalForms;
 using AppvGenWpf.Configurations;
 using AppvGenWpf.Licensing;
 using AppvGenWpf.Messaging;
-using AppvGenWpf.Settings;
 using AppvGenWpf.Threading;
-using BusinessLayer.Common.Extensions;
 using BusinessLayer.Common.Messaging;
-using BusinessLayer.Sows;
-using BusinessLayer.Sows.Dto;
-using BusinessLayer.Sows.ObjectModel;
-using FileCopy;
-using Tordadex.Commom.Localization;
 using Tordadex.Sft;
 using Tordadex.Sft.CheckBoxInvoke;
-using Tordadex.Sft.DockerVolume;
 using Tordadex.Sft.Process;
 using Tordadex.Sft.Process.OSD;
 using Tordadex.Sft.TextBoxInvoke;
 using Tordadex.Sft.Utils;
 using Tordadex.Sft.WpfHelpers;
 using ZetaLongPaths;
-using ProgressBar = Tordadex.Sft.WpfHelpers.ProgressBar;
 using Stream = System.IO.Stream;
-using WinForms = System.Windows.Forms;
 using TAFactory.IconPack;
-using IconPackIconControl = TAFactory.IconPack.IconPackIconControl;
 using System.ServiceProcess;
 using System.Windows.Markup;
 using System.Windows.Shapes;
@@ -610,26 +599,7 @@ namespace AppvGenWpf
         {
             if (openFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                string file = openFileDialog.FileName;
-                string extansions = System.IO.Path.GetExtension(file);
-                ClearSolution();
-                IsOpened = false;
-                if (extansions.Equals(".sft", StringComparison.CurrentCultureIgnoreCase))
-                {
-                    LoadSft(file, false);
-
-                }
-                else if (extansions.Equals(".osd", StringComparison.CurrentCultureIgnoreCase))
-                {
-                    LoadOsdFile(file);
-                }
-                else
-                {
-                    LoadDiffFile(file);
-                }
-                saveAsFileMenuItem.IsEnabled = true;
-                closeFileMenuItem.IsEnabled = true;
-                IsSaved = true;
+                OpenFile(openFileDialog.FileName);
             }
         }
 
@@ -874,6 +844,7 @@ namespace AppvGenWpf
         public FormMain()
         {
             InitializeComponent();
+            ConnectNamedElements();
             commonInit();
 
             BindingHelper.Instance.AppDispatcher = Dispatcher;

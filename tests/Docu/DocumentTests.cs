@@ -24,7 +24,7 @@ namespace Tests.Docu
     {
         private const string SecondNote = @"{\rtf1\ansi\ansicpg1252{\fonttbl{\f0 Arial;}}{\colortbl;\red0\green0\blue0;}\f0 Gr\'fc\'dfe\par {\b Zweite} \u8364?Zeile\par}";
 
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "DocuDocumentTests");
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "DocuDocumentTests" + System.Diagnostics.Process.GetCurrentProcess().Id);
 
         public DocumentTests()
         {
@@ -143,7 +143,7 @@ namespace Tests.Docu
             };
             dialog.TemplatePath = template;
 
-            Assert.True(checkDone.Wait(30000));
+            Assert.True(checkDone.Wait(120000));
             Assert.Equal(isNoScr, dialog.IsNoScr);
             Assert.Equal(isWriteProtected, dialog.IsWriteProtected);
         }

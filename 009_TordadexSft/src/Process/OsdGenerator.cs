@@ -16,7 +16,6 @@ using log4net;
 
 using BusinessLayer.Common.Messaging;
 
-using Tordadex.Commom.Localization;
 using Tordadex.Sft.Configuration;
 using Tordadex.Sft.DiffSettings;
 using Tordadex.Sft.Exe;
@@ -29,6 +28,10 @@ using Tordadex.Sft.WpfHelpers;
 using IWshRuntimeLibrary;
 
 using Environment = Tordadex.Sft.Process.OSD.Environment;
+using PkgsManifestData = Tordadex.Sft.Process.Manifest.Package;
+using File = System.IO.File;
+using FileAttributes = System.IO.FileAttributes;
+using Shortcut = Tordadex.Sft.Process.OSD.Shortcut;
 
 namespace Tordadex.Sft.Process
 {
@@ -585,7 +588,7 @@ namespace Tordadex.Sft.Process
 
                         // The duplicate check ignores case because the stored entries are
                         // lower-cased while exeStr may not be.
-                        if ((!is_cont) && (!targetsList.Contains(exeStr, StringComparer.CurrentCultureIgnoreCase)))
+                        if ((!is_cont) && (!targetsList.Contains(exeStr, System.StringComparer.CurrentCultureIgnoreCase)))
                             targetsList.Add(exeStr.ToLower());
                     };
                 }
@@ -1446,7 +1449,7 @@ namespace Tordadex.Sft.Process
                 var defaultIconKey = progIdKey.RegisterEntities.Find(a => a.ShortName.Equals("defaultIcon", StringComparison.CurrentCultureIgnoreCase)) as SftKeyEntity;
                 if (defaultIconKey != null)
                 {
-                    var iconSource = defaultIconKey.GetValue("(Default)").ToString();
+                    var iconSource = defaultIconKey.GetValue("(Default)")?.ToString();
                     if (iconSource == null)
                     {
                         iconSource = getDefaultIcon();
@@ -1541,7 +1544,7 @@ namespace Tordadex.Sft.Process
                                        };
                         if (foundedProgId != null)
                         {
-                            if (foundedProgId.ShellCommandList.Items.IndexOf(item) > 0)
+                            if (foundedProgId.ShellCommandList.Items.IndexOf(item) < 0)
                             {
                                 foundedProgId.ShellCommandList.Items.Add(item);
                             }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.IO;
-using Tordadex.Sft.Processing;
 using Tordadex.Sft.Helpers;
 using Ionic.Zlib;
 using Tordadex.Sft.WpfHelpers;
@@ -115,9 +114,9 @@ namespace Tordadex.Sft.Process
                     File.Delete(sftFilePath);
             }
 
-            // OpenWrite opens the name relative to the current working directory and does not
-            // truncate an existing file.
-            SftStream = File.OpenWrite(SftFileName);
+            // The name is relative to the current working directory; an existing file there is
+            // replaced.
+            SftStream = File.Create(SftFileName);
 
             try
             {
