@@ -1,6 +1,5 @@
 using System.Windows.Controls;
 using System.Windows.Markup;
-using Tordadex.MsiEditor.Wpf.Models;
 
 namespace Tordadex.MsiEditor.Wpf.Controls
 {

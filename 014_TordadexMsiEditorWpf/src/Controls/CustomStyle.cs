@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Media;
-using Tordadex.Common.Localization;
-using Tordadex.MsiEditor.Wpf.Composite.Infrastructure;
+using TranslationByMarkupExtension;
 using Tordadex.MsiEditor.Wpf.Helpers;
-using Tordadex.MsiEditor.Wpf.Localization;
 
 namespace Tordadex.MsiEditor.Wpf.Controls
 {

@@ -10,7 +10,7 @@ namespace Tordadex.MsiEditor.Wpf.Controls
         /// Window.
         /// </summary>
         public static readonly DependencyProperty DragMouseIconProperty =
-        DependencyProperty.RegisterAttached("DragMouseIcon", typeof(bool), typeof(ItemsControlExtensions), new UIPropertyMetadata(false, OnDragMouseIconChanged));
+        DependencyProperty.RegisterAttached("DragMouseIcon", typeof(bool), typeof(DragMouseIconClass), new UIPropertyMetadata(false, OnDragMouseIconChanged));
 
       
 

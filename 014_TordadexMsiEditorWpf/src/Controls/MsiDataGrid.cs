@@ -22,7 +22,7 @@ namespace Tordadex.MsiEditor.Wpf.Controls
 	{
 		public static readonly DependencyProperty ShowEmptyTablesProperty =
 			DependencyProperty.Register("ShowEmptyTables", typeof(bool), typeof(MsiDataGrid),
-										new UIPropertyMetadata(null));
+										new UIPropertyMetadata(false));
 
 		public static readonly DependencyProperty InsertRowCommandProperty =
 			DependencyProperty.Register("InsertRowCommand", typeof(ICommand), typeof(MsiDataGrid),

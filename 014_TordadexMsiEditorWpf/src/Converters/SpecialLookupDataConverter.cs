@@ -30,9 +30,9 @@ namespace Tordadex.MsiEditor.Wpf.Converters
                         LookupHelper lookupHelper = view.Row.Table.Msi.LookupHelper;
                         // In FeatureComponents the Component column uses the lookup of the
                         // Component table's Component_ column.
-                        if (tableName.Equals(MsiStandartTables.MsiCustomTables.FeatureComponents.ToString()) && columnName.Equals("Component"))
+                        if (tableName.Equals(Lookup.MsiStandartTables.MsiCustomTables.FeatureComponents.ToString()) && columnName.Equals("Component"))
                         {
-                            tableName = MsiStandartTables.MsiStandardTables.Component.ToString();
+                            tableName = Lookup.MsiStandartTables.MsiStandardTables.Component.ToString();
                             columnName = "Component_";
                         }
                         // Until the helper is loaded the result is null, so the cell shows no

@@ -6,11 +6,10 @@ using Tordadex.Common.Logging;
 using Tordadex.MsiEditor.Exceptions;
 using Tordadex.MsiEditor.Extensions;
 using Tordadex.MsiEditor.Lookup.LookupMaps;
-using Tordadex.MsiEditor.Model;
 using Tordadex.MsiEditor.Schema;
 using Tordadex.MsiEditor.UndoRedo;
 using Tordadex.MsiEditor.Wpf.Commands;
-using Tordadex.MsiEditor.Wpf.TranslationByMarkupExtension;
+using TranslationByMarkupExtension;
 using Tordadex.MsiEditor.Wpf.ViewModels.SelectionList;
 
 namespace Tordadex.MsiEditor.Wpf.ViewModels

@@ -5,7 +5,6 @@ using System.Linq;
 using Tordadex.MsiEditor.Lookup;
 using Tordadex.MsiEditor.Lookup.ConfigurationXmlStructure;
 using Tordadex.MsiEditor.Lookup.LookupMaps;
-using Tordadex.MsiEditor.Model;
 using Tordadex.MsiEditor.SoftValidation;
 using Tordadex.MsiEditor.UndoRedo;
 using System.Windows;

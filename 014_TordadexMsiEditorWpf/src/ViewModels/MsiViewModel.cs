@@ -2395,7 +2395,11 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
                                FilePath = ofd.FileName,
                                Size = inputFileInfo.Length
                            };
-            selectedTable.Rows[cellParameters.RowIndex][cellParameters.ColumnName] = msiBind;
+            MsiRow row = selectedTable.Rows[cellParameters.RowIndex];
+            MsiColumn column = selectedTable.Columns[cellParameters.ColumnName];
+            var operation = new EditCellOperation(row, column, row[column.IndexOf], msiBind);
+            operation.Do();
+            this.Msi.UndoRedoHistory.Do(operation);
         }
 
         void SaveBinaryToFile(object parameter)

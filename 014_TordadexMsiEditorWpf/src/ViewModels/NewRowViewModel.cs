@@ -6,7 +6,6 @@ using System.ComponentModel;
 using System.Collections.ObjectModel;
 using Tordadex.MsiEditor.Lookup.ConfigurationXmlStructure;
 using Tordadex.MsiEditor.SoftValidation;
-using Tordadex.MsiEditor.UI.Validation;
 
 namespace Tordadex.MsiEditor.Wpf.ViewModels
 {

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Tordadex.MsiEditor.Core.Helpers;
 
 namespace Tordadex.MsiEditor.Wpf.Views
 {
