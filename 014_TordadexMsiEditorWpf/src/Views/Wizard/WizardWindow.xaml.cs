@@ -15,6 +15,14 @@ namespace Tordadex.MsiEditor.Wpf.Views.Wizard
 		public WizardWindow()
 		{
 			InitializeComponent();
+			// Each view marked with ViewModelDataTemplate shows its view model as CurrentStep.
+			foreach (var view in GetType().Assembly.GetTypes())
+			{
+				foreach (ViewModelDataTemplateAttribute mark in view.GetCustomAttributes(typeof(ViewModelDataTemplateAttribute), false))
+				{
+					Resources.Add(new DataTemplateKey(mark.ViewModelType), new DataTemplate(mark.ViewModelType) { VisualTree = new FrameworkElementFactory(view) });
+				}
+			}
             // Deferred to SourceInitialized, the first point at which the window's native handle
             // exists.
             this.SourceInitialized += (x, y) => this.HideMinimizeAndMaximizeButtons(); 
@@ -33,6 +41,7 @@ namespace Tordadex.MsiEditor.Wpf.Views.Wizard
 			{
 				this.Close();
 			};
+			Closed += (s, e) => view_model.Dispose();
 
 			// Start runs only after RequestClose is hooked, so a close requested while starting
 			// still closes the window.

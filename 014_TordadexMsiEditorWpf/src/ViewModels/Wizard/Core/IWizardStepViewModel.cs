@@ -6,7 +6,7 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels.Wizard.Core
     /// <summary>
     /// Interface for a step in a wizard.
     /// </summary>
-    public interface IWizardStepViewModel : INotifyPropertyChanged
+    public interface IWizardStepViewModel : INotifyPropertyChanged, IDisposable
     {
         /// <summary>
         /// Represents a business functionality performed by this step, i.e. business task of this step

@@ -25,7 +25,7 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels.Wizard.Core
         /// With no predicate the command is always enabled, so handlers are not attached to
         /// RequerySuggested at all.
         /// </summary>
-        public event EventHandler CanExecuteChanged
+        public event System.EventHandler CanExecuteChanged
         {
             add
             {
