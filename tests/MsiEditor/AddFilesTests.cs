@@ -1,0 +1,161 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Tordadex.MsiEditor;
+using Tordadex.MsiEditor.FileOperations;
+using Tordadex.MsiEditor.UndoRedo;
+using Xunit;
+
+namespace Tests.MsiEditor
+{
+    public class AddFilesTests
+    {
+        [Fact]
+        public void FilesOfAFolderGoIntoThePackageAsOneUndoableOperation()
+        {
+            var folder = Folder("a.txt", "Long File Name.txt", "Long File Name 2.txt", @"sub\b.dat", "core.dll");
+            using (var msi = new Msi(EditorPackage.Create()))
+            {
+                var import = new Import(msi, "TARGETDIR");
+                import.Add(folder, "a.txt", "Long File Name.txt", "Long File Name 2.txt");
+                import.Add(import.NewDirectory("sub"), Path.Combine(folder, "sub"), "b.dat");
+                var core = import.Add(folder, "core.dll").Single();
+                core.ComponentName = "Core";
+                core.UpdateComponents();
+                var operation = import.Run(new InfoContainer());
+
+                Assert.Equal(new[] { "Core|TARGETDIR", "TARGETDIR|TARGETDIR", "sub|sub" }, Rows(msi, "Component", "Component", "Directory_"));
+                Assert.Equal("a.txt", msi.Tables["Component"].Rows.GetByKeys("TARGETDIR")["KeyPath"]);
+                Assert.Equal(new[] { "Main|Core", "Main|TARGETDIR", "Main|sub" }, Rows(msi, "FeatureComponents", "Feature_", "Component_"));
+                Assert.Equal(new[] { "sub|TARGETDIR|sub" }, Rows(msi, "Directory", "Directory", "Directory_Parent", "DefaultDir"));
+                Assert.Equal(
+                    new[] { "Long_File_Name.txt|TARGETDIR|LONGFI~1.TXT|Long File Name.txt|2", "Long_File_Name_2.txt|TARGETDIR|LONGFI~2.TXT|Long File Name 2.txt|3", "a.txt|TARGETDIR|a.txt|1", "b.dat|sub|b.dat|4", "core.dll|Core|core.dll|5" },
+                    Rows(msi, "File", "File", "Component_", "FileName", "Sequence"));
+                Assert.Equal(new[] { "1|5|" }, Rows(msi, "Media", "DiskId", "LastSequence", "Cabinet"));
+
+                msi.UndoRedoHistory.UndoHistory();
+                Assert.Null(msi.Tables["File"]);
+                Assert.Null(msi.Tables["Directory"]);
+                Assert.Equal(new[] { "Core|TARGETDIR" }, Rows(msi, "Component", "Component", "Directory_"));
+                Assert.Equal(new[] { "Main|Core" }, Rows(msi, "FeatureComponents", "Feature_", "Component_"));
+
+                msi.UndoRedoHistory.ReloadTill(operation);
+                Assert.Equal(5, msi.Tables["File"].Rows.Count);
+            }
+        }
+
+        [Fact]
+        public void LaterFilesGoOnANewCabinetOrRaiseTheLastSequenceOfTheChosenDisk()
+        {
+            var folder = Folder("a.txt", "b.txt", "c.txt");
+            using (var msi = new Msi(EditorPackage.Create()))
+            {
+                new Import(msi, "TARGETDIR").Run(new InfoContainer(), folder, "a.txt");
+                var newCabinet = new Import(msi, "TARGETDIR").Run(new InfoContainer { IsCompressed = true, IsNewCabRequired = true }, folder, "b.txt");
+                new Import(msi, "TARGETDIR").Run(new InfoContainer { IsCompressed = true, SelectedDiskId = "2" }, folder, "c.txt");
+
+                Assert.Equal(new[] { "1|1|", "2|3|Data2.cab" }, Rows(msi, "Media", "DiskId", "LastSequence", "Cabinet"));
+                Assert.Equal(new[] { "a.txt|1", "b.txt|2", "c.txt|3" }, Rows(msi, "File", "File", "Sequence"));
+                msi.UndoRedoHistory.ReloadTill(newCabinet);
+                Assert.Equal(new[] { "1|1|", "2|2|Data2.cab" }, Rows(msi, "Media", "DiskId", "LastSequence", "Cabinet"));
+            }
+        }
+
+        [Fact]
+        public void AnIniFileGoesToTheIniFileTableUnderItsOwnComponent()
+        {
+            var folder = Folder("app.ini", "notes.ini");
+            File.WriteAllText(Path.Combine(folder, "app.ini"), "; settings\r\n[Main]\r\nPath = C:\\App\r\nMode=2\r\n\r\n[Extra]\r\nOn=1\r\n");
+            using (var msi = new Msi(EditorPackage.Create()))
+            {
+                var import = new Import(msi, "TARGETDIR");
+                var files = import.Add(folder, "app.ini", "notes.ini");
+                Assert.True(files[0].CanBeParsedAsIni);
+                Assert.False(files[1].CanBeParsedAsIni);
+                files[0].IsIgnored = true;
+                import.Run(new InfoContainer { IniFiles = new List<IniFile> { new IniFile(files[0].SourcePath, "TARGETDIR") } });
+
+                Assert.Equal(new[] { "app1|app.ini|TARGETDIR|Main|Mode|2|IniFile", "app2|app.ini|TARGETDIR|Extra|On|1|IniFile", "app|app.ini|TARGETDIR|Main|Path|C:\\App|IniFile" },
+                             Rows(msi, "IniFile", "IniFile", "FileName", "DirProperty", "Section", "Key", "Value", "Component_"));
+                Assert.Equal(new[] { "notes.ini" }, Rows(msi, "File", "File"));
+                Assert.Contains("Main|IniFile", Rows(msi, "FeatureComponents", "Feature_", "Component_"));
+            }
+        }
+
+        static string Folder(params string[] files)
+        {
+            var folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            foreach (var file in files.Select(name => Path.Combine(folder, name.Replace('\\', Path.DirectorySeparatorChar))))
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(file));
+                File.WriteAllText(file, file);
+            }
+
+            return folder;
+        }
+
+        static string[] Rows(Msi msi, string table, params string[] columns)
+        {
+            return msi.Tables[table].Rows.Select(row => string.Join("|", columns.Select(column => row[column]))).OrderBy(text => text, System.StringComparer.Ordinal).ToArray();
+        }
+
+        /// <summary>
+        /// The containers of an import as the wizard makes them: the destination directory, new
+        /// directories under it, files with the components UpdateComponents gives them.
+        /// </summary>
+        class Import
+        {
+            readonly Msi msi;
+            readonly DirectoryInfoContainer root;
+            readonly List<DirectoryInfoContainer> directories = new List<DirectoryInfoContainer>();
+            readonly List<ComponentInfoContainer> components = new List<ComponentInfoContainer>();
+            readonly List<FileInfoContainer> files = new List<FileInfoContainer>();
+
+            public Import(Msi msi, string directory)
+            {
+                this.msi = msi;
+                root = new DirectoryInfoContainer(directory, null, msi, false, directories) { IsRoot = true };
+            }
+
+            public DirectoryInfoContainer NewDirectory(string name)
+            {
+                var directory = new DirectoryInfoContainer(name, root.KeyName, msi, true, directories);
+                directories.Add(directory);
+                return directory;
+            }
+
+            public List<FileInfoContainer> Add(string folder, params string[] names)
+            {
+                return Add(root, folder, names);
+            }
+
+            public List<FileInfoContainer> Add(DirectoryInfoContainer directory, string folder, params string[] names)
+            {
+                var added = names.Select(name => new FileInfoContainer(Path.Combine(folder, name), directory, msi, files) { ComponentInfos = components }).ToList();
+                added.ForEach(file => { file.UpdateComponents(); files.Add(file); });
+                return added;
+            }
+
+            public AddFilesOperation Run(InfoContainer info, string folder, params string[] names)
+            {
+                Add(folder, names);
+                return Run(info);
+            }
+
+            public AddFilesOperation Run(InfoContainer info)
+            {
+                components.ForEach(component => component.Feature = "Main");
+                info.Components = components;
+                info.Directories = directories;
+                info.Files = files.Where(file => !file.IsIgnored && file.Component == null).ToList();
+                info.Feature = "Main";
+                var operations = new BuildOperations(msi, info);
+                var operation = new AddFilesOperation(operations.EditCellOperations, operations.AddTablesOperations, operations.NewRows, msi);
+                msi.UndoRedoHistory.Do(operation);
+                operation.Do();
+                ShortNamesHelper.ResetShortFileNamesCounter();
+                return operation;
+            }
+        }
+    }
+}
