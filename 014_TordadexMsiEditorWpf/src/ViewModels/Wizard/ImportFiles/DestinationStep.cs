@@ -3,12 +3,10 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using Tordadex.MsiEditor.FileOperations;
-using Tordadex.MsiEditor.Plugins.Generation;
 using Tordadex.MsiEditor.Wpf.Commands;
 using Tordadex.MsiEditor.Wpf.ViewModels.Wizard.Core;
 using Tordadex.Common.Logging;
 using Tordadex.MsiEditor.Lookup;
-using Tordadex.Common.Util;
 using Tordadex.MsiEditor.Lookup.LookupMaps;
 
 namespace Tordadex.MsiEditor.Wpf.ViewModels.Wizard.ImportFiles

@@ -8,10 +8,8 @@ using Tordadex.MsiEditor.FileOperations;
 using TranslationByMarkupExtension;
 using Tordadex.MsiEditor.FileOperations.Shortcuts;
 using Tordadex.MsiEditor.Lookup.LookupMaps;
-using Tordadex.MsiEditor.Registry;
-using Tordadex.MsiEditor.Wpf.Licensing;
+using AppvGenWpf.Licensing;
 using Tordadex.MsiEditor.Wpf.Helpers;
-using Tordadex.MsiEditor.Wpf.ViewModels.Editor;
 using Tordadex.MsiEditor.Lookup;
 
 namespace Tordadex.MsiEditor.Wpf.ViewModels.Wizard.ImportFiles

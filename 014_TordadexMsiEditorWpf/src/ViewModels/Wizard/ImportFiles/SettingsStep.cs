@@ -1,7 +1,4 @@
 using Tordadex.MsiEditor.Lookup.SpecialLookups;
-using Tordadex.MsiEditor.Lookup.SpecialLookups.Validators;
-using Tordadex.MsiEditor.Validation;
-using Tordadex.MsiEditor.Validation.Core;
 using Tordadex.MsiEditor.Wpf.Commands;
 using Tordadex.MsiEditor.Wpf.ViewModels.Wizard.Core;
 using System.Collections.Generic;

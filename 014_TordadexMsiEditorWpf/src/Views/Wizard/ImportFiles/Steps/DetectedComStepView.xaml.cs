@@ -9,6 +9,7 @@ namespace Tordadex.MsiEditor.Wpf.Views.Wizard.ImportFiles.Steps
 	/// <summary>
 	/// Interaction logic for DetectedComStepView.xaml
 	/// </summary>
+	[ViewModelDataTemplate(typeof(DetectedComStep))]
 	public partial class DetectedComStepView : UserControl
 	{
 		public DetectedComStepView()

@@ -1,5 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
+using Tordadex.MsiEditor.Wpf.ViewModels.Wizard.Core;
+using Tordadex.MsiEditor.Wpf.ViewModels.Wizard.ImportFiles;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 
@@ -8,6 +10,7 @@ namespace Tordadex.MsiEditor.Wpf.Views.Wizard.ImportFiles.Steps
 	/// <summary>
 	/// Interaction logic for SelectFilesStepView.xaml
 	/// </summary>
+	[ViewModelDataTemplate(typeof(SelectFilesStep))]
 	public partial class SelectFilesStepView : UserControl
 	{
 		public SelectFilesStepView()
