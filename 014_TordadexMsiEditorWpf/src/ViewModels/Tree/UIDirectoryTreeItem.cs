@@ -1,15 +1,12 @@
-using System.Linq;
 using Tordadex.MsiEditor.Lookup.LookupMaps;
 using Tordadex.MsiEditor.Lookup.LookupMaps.Tree;
-using Tordadex.MsiEditor.UndoRedo;
 using Tordadex.MsiEditor.Wpf.ViewModels.Trees;
 
 namespace Tordadex.MsiEditor.Wpf.ViewModels.Tree
 {
     /// <summary>
     /// A folder of the Files tab's tree (a DirectoryTreeItem of the directory map). Giving it an
-    /// EditedName renames the folder: the DefaultDir of its Directory row takes the new long name
-    /// through the history.
+    /// EditedName renames the folder, unless the edit was given up (IsCancelEdit).
     /// </summary>
     public class UIDirectoryTreeItem : UITreeItemBase
     {
@@ -84,18 +81,10 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels.Tree
 
             set
             {
-                var row = ((DirectoryTreeItem)CurrentItem).IdList.Select(item => item.CurrentMsiRow)
-                                                          .FirstOrDefault(directory => directory["DefaultDir"].ToString().Split(':')[0].Split('|').Last() != ".");
-                if (IsCancelEdit || IsSystemFolder || string.IsNullOrEmpty(value) || value == Name || row == null)
+                if (!IsCancelEdit)
                 {
-                    return;
+                    ((DirectoryTreeItem)CurrentItem).EditedName = value;
                 }
-
-                string defaultDir = row["DefaultDir"].ToString();
-                int source = defaultDir.IndexOf(':');
-                var operation = new EditCellOperation(row, row.Table.Columns["DefaultDir"], defaultDir, Tordadex.MsiEditor.Helpers.Helper.GetComplexFileName(value, null) + (source < 0 ? string.Empty : defaultDir.Substring(source)));
-                row.Table.UndoRedoHistory.Do(operation);
-                operation.Do();
             }
         }
 
