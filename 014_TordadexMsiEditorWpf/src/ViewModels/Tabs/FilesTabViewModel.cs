@@ -82,6 +82,7 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels.Tabs
             this.currentMsi = msi;
 
             this.directoryTreeViewModel = new DirectoryTreeViewModel(this.Msi);
+            this.FilteredFileTableViewModel = new MsiTableViewModel { Table = msi.FileSystemCustomTable };
 
             // Refreshes the standard folder list whenever the lookup maps change, so folders just
             // added drop out of the offer.
@@ -221,7 +222,7 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels.Tabs
                 return;
             }
 
-            var dirTable = Msi.Tables[MsiStandartTables.MsiStandardTables.Directory.ToString()];
+            var dirTable = Msi.Tables[Lookup.MsiStandartTables.MsiStandardTables.Directory.ToString()];
             if (dirTable == null)
             {
                 return;
