@@ -29,6 +29,8 @@ namespace Tests.RegFileParser
             var count = key.Values.Single(v => v.Name == "Count");
             Assert.Equal(RegistryDataType.REG_DWORD, count.RegType);
             Assert.Equal(RegistryDataType.REG_BINARY, key.Values.Single(v => v.Name == "Data").RegType);
+            Assert.Equal("01,02,ff", key.Values.Single(v => v.Name == "Data").HexData);
+            Assert.Null(key.Values.Single(v => v.Name == string.Empty).HexData);
             Assert.Equal(3, parser.RegistryEntriesList.Count(e => e.RegistryType == NodeType.RegValue));
             Assert.Empty(parser.ErrorList);
         }

@@ -186,6 +186,19 @@ namespace VALVINEX.Common.RegFileParser.RegistryNodes
 
         public RegistryDataType RegType { get; set; }
 
+        /// <summary>
+        /// The bytes of a value kept as bytes (hex, binary and resource types, or text with control
+        /// characters), comma-separated as after "hex:", e.g. "01,02,ff"; null for a number or text.
+        /// </summary>
+        public string HexData
+        {
+            get
+            {
+                string text = regValue is RegValueBinary ? regValue.RegFileString(RegistryDataType.REG_BINARY, 5) : null;
+                return text == null ? null : text.Substring(text.IndexOf(':') + 1);
+            }
+        }
+
         public string Text
         {
             get

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using Tordadex.MsiEditor.Core.Services;
 using Tordadex.MsiEditor.ImportRegistryFile;
 using VALVINEX.Common.RegFileParser;
 
