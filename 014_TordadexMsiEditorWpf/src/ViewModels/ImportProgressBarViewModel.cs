@@ -59,7 +59,7 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
         {
             get
             {
-                return Tordadex.MsiEditor.Wpf.TranslationByMarkupExtension.ResxTranslationProvider.TranslateFromResource("ImportRegFileApplying");
+                return TranslationByMarkupExtension.ResxTranslationProvider.TranslateFromResource("ImportRegFileApplying");
             }
             set { }
         }

@@ -13,7 +13,9 @@ using Tordadex.MsiEditor.Lookup;
 using Tordadex.MsiEditor.Lookup.MsiStandartTables;
 using Tordadex.MsiEditor.Wpf.Licensing;
 using Tordadex.MsiEditor.Wpf.Views;
-using Tordadex.MsiEditor.Wpf.TranslationByMarkupExtension;
+using TranslationByMarkupExtension;
+using Tordadex.MsiEditor.ImportRegistryFile;
+using AppvGenWpf.Licensing;
  
 
 namespace Tordadex.MsiEditor.Wpf.ViewModels

@@ -14,6 +14,8 @@ namespace Tordadex.MsiEditor.Wpf.Views
 			// Both paths go to the view model exactly as given; nothing here checks them.
 			SelectIconViewModel vm = new SelectIconViewModel(filePath, msiTempFolder);
 			DataContext = vm;
+			// The icons of the file given are read once the window is shown.
+			Loaded += (s, e) => vm.LoadCommand.Execute(null);
 		}
 	}
 }

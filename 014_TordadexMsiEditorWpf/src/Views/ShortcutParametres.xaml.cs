@@ -1,3 +1,4 @@
+using System.Windows;
 using System.Windows.Controls;
 using Tordadex.MsiEditor.Wpf.Controls;
 using Tordadex.MsiEditor.Wpf.ViewModels;
@@ -215,6 +216,18 @@ namespace Tordadex.MsiEditor.Wpf.Views
 			if (e.Key == System.Windows.Input.Key.Delete)
 			{
 				vm.DeleteSelectedRowsCommand.Execute(null);
+			}
+		}
+
+		/// <summary>
+		/// Hands the grid's selection to the view model, whose Delete removes it.
+		/// </summary>
+		private void dgTable_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
+		{
+			var vm = this.DataContext as ImportRegFileViewModel;
+			if (vm != null)
+			{
+				vm.GrdSelectionChangedCommand.Execute(dgTable.SelectedItems);
 			}
 		}
 

@@ -10,6 +10,7 @@ namespace Tordadex.MsiEditor.Wpf.Views.Wizard.ImportRegFile.ImportRegFileSteps
     /// <summary>
     /// Interaction logic for ImportSettingsView.xaml
     /// </summary>
+    [ViewModelDataTemplate(typeof(ViewModels.Wizard.ImportRegFile.ImportSettingsReg))]
     public partial class ImportSettingsView : UserControl
     {
         public ImportSettingsView()
