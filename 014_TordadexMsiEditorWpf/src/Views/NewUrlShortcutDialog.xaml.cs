@@ -1,9 +1,6 @@
 using System;
 using System.Windows;
-using Tordadex.MsiEditor.Core.ViewModels;
 using Tordadex.MsiEditor.Wpf.ViewModels;
-using Tordadex.MsiEditor.Core.Helpers;
-using Tordadex.Common.Localization;
 
 namespace Tordadex.MsiEditor.Wpf.Views
 {

@@ -1,7 +1,6 @@
 using Tordadex.MsiEditor.Wpf.ViewModels;
 using System.Windows;
 using Tordadex.MsiEditor.Wpf.ViewModels.Tree;
-using Tordadex.Common.Localization;
 
 namespace Tordadex.MsiEditor.Wpf.Views
 {
@@ -11,6 +10,14 @@ namespace Tordadex.MsiEditor.Wpf.Views
         {
             // No DataContext is assigned here, so bindings use whatever the creator sets.
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// The tree's selection is the dialog's choice.
+        /// </summary>
+        private void TreeViewSelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
+        {
+            ((SelectFileOrFolderDialogViewModel)DataContext).SelectedTagetTreeItem = e.NewValue as UITargetTreeItem;
         }
     }
 }

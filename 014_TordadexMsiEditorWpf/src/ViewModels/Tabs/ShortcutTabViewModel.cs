@@ -7,12 +7,8 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels.Tabs
     using System.Windows.Input;
     using Common.Logging;
     using ImportShortcut;
-    using Interfaces;
     using Microsoft.Win32;
-    using Performance.Utils;
-    using Tables;
     using UndoRedo;
-    using UndoRedo.ViewUpdateMessages;
     using Helpers;
     using Lookup;
     using Lookup.MsiStandartTables;
@@ -21,7 +17,6 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels.Tabs
     using Commands;
     using Configuration;
     using Views;
-    using Localization.Common;
     using TableHelper = Tordadex.MsiEditor.Helpers.TableHelper;
     using MsiHelper = Tordadex.MsiEditor.Helpers.Helper;
 
