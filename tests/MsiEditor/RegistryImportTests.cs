@@ -6,7 +6,6 @@ using System.Text;
 using Tordadex.MsiEditor;
 using Tordadex.MsiEditor.ImportRegistryFile;
 using Tordadex.MsiEditor.Lookup.MsiStandartTables;
-using Tordadex.MsiEditor.Registry;
 using Tordadex.MsiEditor.UndoRedo;
 using Xunit;
 

@@ -8,7 +8,6 @@ using Tordadex.MsiEditor.UndoRedo;
 using Tordadex.MsiEditor.Wpf.Commands;
 using Tordadex.MsiEditor.Wpf.Notifications;
 using Microsoft.Win32;
-using Tordadex.MsiEditor.Registry;
 using Tordadex.MsiEditor.Lookup;
 using Tordadex.MsiEditor.Lookup.MsiStandartTables;
 using Tordadex.MsiEditor.Wpf.Licensing;

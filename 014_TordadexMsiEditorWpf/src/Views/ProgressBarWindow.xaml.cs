@@ -4,14 +4,15 @@ using Tordadex.MsiEditor.Wpf.ViewModels;
 namespace Tordadex.MsiEditor.Wpf.Views
 {
     /// <summary>
-    /// Shows a .reg parse or import while it runs; it closes when the operation ends.
+    /// Shows a background run of an import (ImportProgressBarViewModel) and closes when it ends.
     /// </summary>
     public partial class ProgressBarWindow : Window
     {
-        public ProgressBarWindow(ImportProgressBarViewModel viewModel)
+        public ProgressBarWindow(ImportProgressBarViewModel model)
         {
             InitializeComponent();
-            viewModel.CloseWindowEvent += Close;
+            DataContext = model;
+            model.CloseWindowEvent += Close;
         }
     }
 }

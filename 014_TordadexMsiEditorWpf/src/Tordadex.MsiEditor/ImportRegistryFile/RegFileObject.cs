@@ -1,11 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Tordadex.MsiEditor.ImportRegistryFile;
 using VALVINEX.Common.RegFileParser;
 using VALVINEX.Common.RegFileParser.RegistryNodes;
 
-namespace Tordadex.MsiEditor.Registry
+namespace Tordadex.MsiEditor.ImportRegistryFile
 {
     /// <summary>
     /// A value of a .reg file as the importer types it: Type "REG_BINARY" and "REG_QWORD" with
