@@ -99,5 +99,28 @@ namespace Tests.MsiEditor
                 Assert.Equal(before, msi.Tables["Component"].Rows.Count);
             }
         }
+
+        [Fact]
+        public void ValuesTakeTheDefaultComponentOrTheComponentOfTheirKeyAndACancelWritesNothing()
+        {
+            const string acme = "REGEDIT4\r\n\r\n[HKEY_LOCAL_MACHINE\\SOFTWARE\\Acme]\r\n\"A\"=\"1\"\r\n";
+            using (var msi = new Msi(EditorPackage.Create()))
+            {
+                Import(msi, Parse(acme), "Core");
+                Assert.Equal("Core", msi.Tables["Registry"].Rows.Single()["Component_"]);
+
+                var items = Parse(acme + "\r\n[HKEY_LOCAL_MACHINE\\SOFTWARE\\Other]\r\n\"B\"=\"2\"\r\n");
+                var operation = new ImportRegFileOperation(msi) { RegItems = items, SelectedNewFeatureName = "Main" };
+                operation.UpdateComponentFields();
+                operation.AddNewComponents(items);
+                Assert.Equal("Core", items.Single(i => i.ValueName == "A").Component);
+                Assert.StartsWith("reg", items.Single(i => i.ValueName == "B").Component);
+
+                operation.isCanceled = true;
+                operation.Do();
+                Assert.Single(msi.Tables["Registry"].Rows);
+                Assert.Equal(1, msi.Tables["Component"].Rows.Count);
+            }
+        }
     }
 }
