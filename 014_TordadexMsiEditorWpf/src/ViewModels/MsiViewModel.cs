@@ -142,6 +142,7 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
             this.applicationTabViewModel = new ApplicationTabViewModel(this.Msi);
             this.applicationTabViewModel.MadeChangesToSummaryInfo += (sender, args) => this.SetIsMsiChanged(true);
             this.shortcutTabViewModel = new ShortcutTabViewModel(this.Msi);
+            this.FilteredRegistryTableViewModel = new MsiTableViewModel { Table = this.Msi.RegistryCustomTable };
         }
 
         private void OnPropertyFiltersIsChanged(object sender, EventArgs arg)
@@ -465,6 +466,7 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
                 }
 
                 this.selectedRegistryInTree = value;
+                this.FilterRegistryValues();
                 this.OnPropertyChanged("SelectedRegistryInTree");
                 this.OnPropertyChanged("RegistryCustomTable");
             }
@@ -2586,6 +2588,14 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
                 });
         }
 
+        /// <summary>
+        /// The registry tab lists the values of the selected key and the keys below it.
+        /// </summary>
+        void FilterRegistryValues()
+        {
+            this.Msi.RegistryCustomTable.SelectedItemIDs = this.selectedRegistryInTree == null ? null : new HashSet<string>(this.selectedRegistryInTree.FindMapItemsInSubKeys().Select(item => item.MapItemId));
+        }
+
         void OnRegistryMapsUpdated(object sender, EventArgs e)
         {
             if (this.Msi == null || this.Msi.LookupMaps.RegistryMap.RegistryTree == null)
@@ -2598,6 +2608,7 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
                 () =>
                 {
                     RegistryTree = new ObservableCollection<RegistryTreeItem>(registry);
+                    this.FilterRegistryValues();
                     // The first hive is selected only when nothing is selected yet.
                     if (SelectedRegistryInTree == null && RegistryTree.Count > 0)
                     {

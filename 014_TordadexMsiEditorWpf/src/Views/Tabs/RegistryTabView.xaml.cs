@@ -16,6 +16,24 @@ namespace Tordadex.MsiEditor.Wpf.Views.Tabs
 		public RegistryTabView()
 		{
 			InitializeComponent();
+			// The values are a view over the Registry table that does not report its changes: the
+			// list is read again whenever the view's rows are.
+			DataContextChanged += (sender, e) =>
+			{
+				var viewModel = DataContext as ViewModels.MsiViewModel;
+				if (viewModel != null)
+				{
+					viewModel.RegistryCustomTable.Update += (table, args) => Dispatcher.BeginInvoke(new System.Action(ValuesGrid.Items.Refresh));
+				}
+			};
+		}
+
+		/// <summary>
+		/// Opens the window that adds a value to the selected key.
+		/// </summary>
+		private void NewValueClick(object sender, System.Windows.RoutedEventArgs e)
+		{
+			new CreateRegValueWindow { DataContext = DataContext, Owner = System.Windows.Window.GetWindow(this) }.ShowDialog();
 		}
 
 		/// <summary>
