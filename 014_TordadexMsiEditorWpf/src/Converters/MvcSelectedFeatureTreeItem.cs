@@ -9,8 +9,8 @@ using Tordadex.MsiEditor.Wpf.ViewModels;
 namespace Tordadex.MsiEditor.Wpf.Converters
 {
     /// <summary>
-    /// Passes the feature tree selection to the current view, but only for feature, component and
-    /// file items.
+    /// Passes the feature tree selection to the current view, but only for feature, component,
+    /// file and component child items.
     /// </summary>
     public class MvcSelectedFeatureTreeItem : IMultiValueConverter
     {
@@ -30,7 +30,8 @@ namespace Tordadex.MsiEditor.Wpf.Converters
             // Other item types are ignored, leaving the last valid selection in place.
             if (selectedFeatureTreeItem.TreeItemType == TreeItemType.Feature ||
                 selectedFeatureTreeItem.TreeItemType == TreeItemType.Component ||
-                selectedFeatureTreeItem.TreeItemType == TreeItemType.File)
+                selectedFeatureTreeItem.TreeItemType == TreeItemType.File ||
+                selectedFeatureTreeItem.TreeItemType == TreeItemType.ComponentChild)
                 viewModel.CurrentView.SelectedItemInFeatureComponentTree = selectedFeatureTreeItem;
             return null;
         }

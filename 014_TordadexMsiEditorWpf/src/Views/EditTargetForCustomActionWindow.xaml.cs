@@ -7,7 +7,7 @@ namespace Tordadex.MsiEditor.Wpf.Views
         #region Constructors
 
         public EditTargetForCustomActionWindow(
-            CustomActionDetailsViewModel CustomActionDetailsViewModel)
+            EditTargetForCustomActionViewModel CustomActionDetailsViewModel)
         {
             this.InitializeComponent();
 

@@ -1,10 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Tordadex.MsiEditor.Controls;
-using Tordadex.MsiEditor.Core;
-using Tordadex.MsiEditor.Core.Storage;
-using Tordadex.MsiEditor.Core.ViewModels;
-using Tordadex.MsiEditor.Interfaces;
 using Tordadex.Common.Logging;
 using Tordadex.MsiEditor.Wpf.ViewModels;
 

@@ -1,8 +1,13 @@
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using Tordadex.Common.Logging;
-using Tordadex.Common.Localization;
+using TranslationByMarkupExtension;
+using Tordadex.MsiEditor.Lookup.LookupMaps;
+using Tordadex.MsiEditor.Wpf.Controls;
+using Tordadex.MsiEditor.Wpf.Helpers;
+using Tordadex.MsiEditor.Wpf.ViewModels;
 
 namespace Tordadex.MsiEditor.Wpf.Views.Tabs {
     /// <summary>
@@ -37,5 +42,24 @@ namespace Tordadex.MsiEditor.Wpf.Views.Tabs {
                 item.Focus();
             }
         } 
+
+        /// <summary>
+        ///     Return or Tab ends renaming a tree item: the name is taken when it has no validation
+        ///     error. Escape gives the renaming up.
+        /// </summary>
+        private void TextBox_KeyDown(object sender, KeyEventArgs e) {
+            var contentControl = sender as ContentControl;
+            var treeItem = contentControl == null ? null : contentControl.DataContext as TreeItemBase;
+            if (treeItem == null || !treeItem.IsInEdit)
+                return;
+            if (e.Key == Key.Escape) {
+                ((MsiViewModel)DataContext).CancelRenameFeatureComponentCommand.Execute(treeItem);
+            } else if (e.Key == Key.Return || e.Key == Key.Tab) {
+                var validationControl = contentControl.FindFirstChild<CustomValidationControl>();
+                treeItem.IsInEdit = false;
+                if (!validationControl.HasError)
+                    treeItem.EditedName = validationControl.MainText;
+            }
+        }
     }
 }
