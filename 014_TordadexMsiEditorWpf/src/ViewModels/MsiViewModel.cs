@@ -137,6 +137,7 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
 
             this.FiltersForMsiCustomPropertyTable = new MsiCustomPropertyTableFilters();
             this.FiltersForMsiCustomPropertyTable.SomePropertyIsChanged += OnPropertyFiltersIsChanged;
+            this.Msi.PropertyCustomTable.Filters = this.FiltersForMsiCustomPropertyTable;
 
             this.filesTabViewModel = new FilesTabViewModel(this.Msi);
             this.applicationTabViewModel = new ApplicationTabViewModel(this.Msi);
