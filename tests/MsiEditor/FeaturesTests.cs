@@ -1,7 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using Tordadex.MsiEditor;
 using Tordadex.MsiEditor.CustomAction;
+using Tordadex.MsiEditor.Lookup.LookupMaps;
 using Tordadex.MsiEditor.UndoRedo;
 using Xunit;
 
@@ -9,6 +11,53 @@ namespace Tests.MsiEditor
 {
     public class FeaturesTests
     {
+        /// <summary>
+        /// A feature, then a component of it, made as the features tab makes them: the feature
+        /// row alone, the component and its link as one group.
+        /// </summary>
+        [Fact]
+        public async Task ANewFeatureWithAComponentLandsInTheTreeAndTheTables()
+        {
+            var path = EditorPackage.Create();
+            using (var msi = new Msi(path))
+            {
+                var loaded = new TaskCompletionSource<bool>();
+                msi.OnCompletelyLoaded += (sender, e) => loaded.TrySetResult(true);
+                if (!msi.LookupMaps.IsLoaded)
+                {
+                    await loaded.Task;
+                }
+
+                var feature = msi.Tables["Feature"].NewRow();
+                feature["Feature"] = "NewFeature1";
+                feature["Level"] = 1;
+                feature["Attributes"] = 0;
+                feature["Display"] = 1;
+                feature["Directory_"] = "TARGETDIR";
+                Run(msi, new AddRowOperation(feature));
+                var component = msi.Tables["Component"].NewRow();
+                component["Component"] = "NewComponent1";
+                component["ComponentId"] = "{9F3B2C1D-0000-4000-8000-000000000001}";
+                component["Directory_"] = "TARGETDIR";
+                component["Attributes"] = 0;
+                var link = msi.Tables["FeatureComponents"].NewRow();
+                link["Feature_"] = "NewFeature1";
+                link["Component_"] = "NewComponent1";
+                Run(msi, new GroupOperation(new List<BaseUndoRedo> { new AddRowOperation(component), new AddRowOperation(link) }, msi, "Create New Component", "FeatureComponents"));
+
+                var node = TreeItemBase.FindTreeItem(msi.LookupMaps.FeatureMap.FeatureTree, "Features\\NewFeature1\\NewComponent1", false);
+                Assert.Equal(TreeItemType.Component, node.TreeItemType);
+                msi.Save();
+            }
+
+            using (var msi = new Msi(path))
+            {
+                Assert.Equal((short)1, msi.Tables["Feature"].Rows.GetByKeys("NewFeature1")["Display"]);
+                Assert.Equal("TARGETDIR", msi.Tables["Component"].Rows.GetByKeys("NewComponent1")["Directory_"]);
+                Assert.NotNull(msi.Tables["FeatureComponents"].Rows.GetByKeys("NewFeature1", "NewComponent1"));
+            }
+        }
+
         [Fact]
         public void ACustomActionLandsWithItsSequenceRowAndUndoesAsOne()
         {
@@ -95,6 +144,12 @@ namespace Tests.MsiEditor
                 Assert.Equal("Tordadex", msi.SummaryInformation.Info.Author);
                 Assert.Equal(200, msi.SummaryInformation.PageCount);
             }
+        }
+
+        static void Run(Msi msi, BaseUndoRedo operation)
+        {
+            msi.UndoRedoHistory.Do(operation);
+            operation.Do();
         }
     }
 }
