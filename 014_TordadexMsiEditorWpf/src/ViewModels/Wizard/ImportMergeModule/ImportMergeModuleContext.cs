@@ -218,6 +218,8 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels.Wizard.ImportMergeModule
 		{
 			// The operation works on a snapshot of the list, so later edits to MergeModules do not
 			// change what is imported.
+			// Each module is merged under the directory and feature chosen in the settings.
+			mergeModules.ForEach(x => { x.Directory = Directory; x.Feature = Feature; });
 			var msmOperation = new MergeModuleOperation(CurrentMsi, mergeModules.ToList());
 			// The merge runs off the calling thread; the continuation runs whether it fails or not
 			// and handles both outcomes.

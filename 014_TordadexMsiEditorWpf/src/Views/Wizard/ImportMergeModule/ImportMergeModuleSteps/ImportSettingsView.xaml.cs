@@ -1,8 +1,10 @@
 using System.Windows.Controls;
 using Tordadex.MsiEditor.Wpf.ViewModels.Wizard.Core;
+using Tordadex.MsiEditor.Wpf.ViewModels.Wizard.ImportMergeModule;
 
 namespace Tordadex.MsiEditor.Wpf.Views.Wizard.ImportMergeModule.ImportMergeModuleSteps
 {
+    [ViewModelDataTemplate(typeof(ImportSettingsStep))]
     public partial class ImportSettings : UserControl
     {
         public ImportSettings()
