@@ -2690,7 +2690,7 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
                    !this.Msi.IsReadOnlyMode;
         }
 
-        public void MsiSelectTable(MsiTable sender, MsiRow row, MsiColumn column)
+        public void MsiSelectTable(MsiTable sender, MsiRow row, MsiColumn column = null)
         {
             if (sender != null)
             {
