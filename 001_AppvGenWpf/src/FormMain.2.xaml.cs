@@ -694,7 +694,11 @@ namespace AppvGenWpf
                     this.sftParser.Process(out guid);
                     BindingHelper.Instance.PackageGuid = guid;
 
-                    var destination = folder.SelectedPath + "\\" + ((SftDirEntity)this.treeViewFiles.SelectedItem).Name;
+                    var destination = this.ExportDestination(folder.SelectedPath + "\\" + ((SftDirEntity)this.treeViewFiles.SelectedItem).Name, folder);
+                    if (destination == null)
+                    {
+                        return;
+                    }
                     System.IO.Directory.CreateDirectory(destination);
                     this.Cursor = System.Windows.Input.Cursors.Wait;
                     this.ExportFolder(destination, (SftDirEntity)this.treeViewFiles.SelectedItem, this.sftParser);
@@ -731,15 +735,15 @@ namespace AppvGenWpf
                 else
                 {
                     // An entry with an Id is read from the package; one with an empty Id was added
-                    // from disk and is copied from its FullName. File.Copy throws if the target
-                    // already exists.
+                    // from disk and is copied from its FullName. Both replace a file of that name
+                    // (a merge into an existing folder).
                     if (file.Id != Guid.Empty)
                     {
                         sftParser.SaveFile(destinationFolder, file.Id);
                     }
                     else
                     {
-                        File.Copy(file.FullName, destinationFolder + "\\" + file.Name);
+                        File.Copy(file.FullName, destinationFolder + "\\" + file.Name, true);
                     }
 
                     ++this.extractedFilesCount;

@@ -37,7 +37,7 @@ namespace AppvGenWpf
                         string valType = regVal.ValueType.ToString();
 
                         // Builds the text shown in the edit dialog. REG_MULTI_SZ strings are
-                        // joined one per line, REG_DWORD uses ValueStr, and other types use
+                        // joined one per line, REG_BINARY uses ValueStr, and other types use
                         // Value.ToString() or an empty string when Value is null.
                         switch (regVal.ValueType)
                         {
@@ -55,7 +55,7 @@ namespace AppvGenWpf
                                     }
                                     break;
                                 }
-                            case RegistryDataType.REG_DWORD:
+                            case RegistryDataType.REG_BINARY:
                                 oldVal = regVal.ValueStr;
                                 break;
                             default:

@@ -711,6 +711,7 @@ namespace AppvGenWpf
                     {
                         var serv = new Tordadex.Sft.DiffSettings.Service
                                    {
+                                       Name = service.ShortName,
                                        Description = descrition,
                                        DisplayName = displayName,
                                        Si = 3,

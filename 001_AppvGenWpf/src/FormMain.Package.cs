@@ -429,13 +429,48 @@ namespace AppvGenWpf
                 Guid packageGuid;
                 parser.Process(out packageGuid);
                 var root = EntitiesContainer.Entities.FileSystem;
-                var destination = Path.Combine(folderBrowserExtractPath.SelectedPath, root.Name);
+                var destination = ExportDestination(Path.Combine(folderBrowserExtractPath.SelectedPath, root.Name), folderBrowserExtractPath);
+                if (destination == null)
+                {
+                    return;
+                }
                 Directory.CreateDirectory(destination);
                 Cursor = Cursors.Wait;
                 ExportFolder(destination, root, parser);
                 Cursor = null;
                 Log.Info(string.Format(Messages.GetText("EXP_TO_SUC_FIN"), destination));
             }
+        }
+
+        /// <summary>
+        /// The folder an export writes into, asked for when it exists already: Merge writes into it,
+        /// Overwrite empties it first, Change folder picks another place for it; null when nothing is
+        /// to be written (Ignore, Cancel).
+        /// </summary>
+        private string ExportDestination(string destination, System.Windows.Forms.FolderBrowserDialog picker)
+        {
+            while (Directory.Exists(destination))
+            {
+                new DirectoryExistDialog(destination) { Owner = this }.ShowDialog();
+                switch (DirectoryExistsDialogModel.Instance.Action)
+                {
+                    case DirExistAction.ActionMerge:
+                        return destination;
+                    case DirExistAction.ActionOverride:
+                        Directory.Delete(destination, true);
+                        break;
+                    case DirExistAction.ActionChange:
+                        if (picker.ShowDialog() != System.Windows.Forms.DialogResult.OK)
+                        {
+                            return null;
+                        }
+                        destination = Path.Combine(picker.SelectedPath, Path.GetFileName(destination));
+                        break;
+                    default:
+                        return null;
+                }
+            }
+            return destination;
         }
 
         /// <summary>
@@ -853,9 +888,14 @@ namespace AppvGenWpf
             }));
         }
 
+        /// <summary>
+        /// Opens the file the log is written to: log4net.config names it in the folder of
+        /// GeneralConfig.LogFilePath.
+        /// </summary>
         private void logFileLink_Click(object sender, RoutedEventArgs e)
         {
-            OpenLink(GeneralConfig.LogFilePath);
+            var file = log4net.LogManager.GetRepository().GetAppenders().OfType<log4net.Appender.FileAppender>().Select(a => a.File).FirstOrDefault();
+            OpenLink(file ?? GeneralConfig.LogFilePath);
         }
 
         /// <summary>

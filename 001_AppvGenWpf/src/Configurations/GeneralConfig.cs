@@ -128,9 +128,8 @@ namespace AppvGenWpf.Configurations
                 ApsPage = "http://aps.example/";
             }
 
-            // getPathValue reads the application config, not the per-user file loaded above. A
-            // per-user path setting is therefore not read back, and the default is used unless the
-            // application config holds a value whose directory exists.
+            // The path settings come from the per-user file loaded above (what Save writes); the
+            // default is used unless it holds a value whose directory exists.
             PathToExtract = getPathValue("PathToExtract", UserProfile + @"\Packages");
             TempFolder = getPathValue("TempFolder", UserProfile + @"\Temp");
 
@@ -139,14 +138,15 @@ namespace AppvGenWpf.Configurations
             // later to the startup folder are not copied over an existing folder.
             if (!Directory.Exists(LocalAppData + "\\" + ResourcesFolder))
             {
-                // The "AppSettingsRuleset" key is reused to find the source folder. When it is
-                // empty, the source is StartupPath\ResourcesFolder.
-                CopyDirectory(getPathValue("AppSettingsRuleset", Application.StartupPath + @"\" + ResourcesFolder), LocalAppData + "\\" + ResourcesFolder, false);
+                // The source folder is found through the application config's "AppSettingsRuleset"
+                // key (never the user's ruleset). When it is empty, the source is
+                // StartupPath\ResourcesFolder.
+                CopyDirectory(getPathValue("AppSettingsRuleset", Application.StartupPath + @"\" + ResourcesFolder, true), LocalAppData + "\\" + ResourcesFolder, false);
             }
             FiltersPath = getPathValue("FiltersPath", LocalAppData + "\\Filters");
             if (!Directory.Exists(FiltersPath))
             {
-                CopyDirectory(getPathValue("FiltersPath", Application.StartupPath + @"\Filters"), FiltersPath, false);
+                CopyDirectory(getPathValue("FiltersPath", Application.StartupPath + @"\Filters", true), FiltersPath, false);
             }
             string tmpValOf5 = config.AppSettings.Settings["Language"].Value;
             // Enum.Parse throws on an unknown name and is not caught here. An empty value gives
@@ -301,12 +301,14 @@ namespace AppvGenWpf.Configurations
         }
 
         /// <summary>
-        /// Returns the default when the key is empty or when the directory part of the stored path
-        /// does not exist. The file itself is not checked.
+        /// Reads the per-user file, or with installed the application config (where the folders
+        /// that the first start copies come from). Returns the default when the key is empty or
+        /// when the directory part of the stored path does not exist. The file itself is not checked.
         /// </summary>
-        private static string getPathValue(string key, string defaultValue)
+        private static string getPathValue(string key, string defaultValue, bool installed = false)
         {
-            string settingValue = ConfigurationManager.AppSettings[key];
+            var setting = config.AppSettings.Settings[key];
+            string settingValue = installed ? ConfigurationManager.AppSettings[key] : setting == null ? null : setting.Value;
             if (string.IsNullOrEmpty(settingValue)) return defaultValue;
             string dirVarName = Path.GetDirectoryName(settingValue);
             if (!Directory.Exists(dirVarName)) return defaultValue;
