@@ -80,7 +80,7 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
 
             // Assumes MainWindowViewModel and CurrentView are set; there is no null check on this
             // path.
-            GeneralConfig.MainWindowViewModel.CurrentView.MsiSelectTable(SelectedLink.CurrentRow.Table, SelectedLink.CurrentRow);
+            GeneralConfig.MainWindowViewModel.CurrentView.MsiSelectTable(SelectedLink.CurrentRow.Table, SelectedLink.CurrentRow, null);
         }
 
         /// <summary>
