@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
+using System.Windows.Media;
 using Tordadex.MsiEditor.Lookup;
 using Tordadex.MsiEditor.Wpf.Controls.DataEditors;
 
@@ -75,6 +77,38 @@ namespace Tordadex.MsiEditor.Wpf.Controls
             return base.PrepareCellForEdit(editingElement, editingEventArgs);
         }
 
+        /// <summary>
+        /// Writes what the editor's text boxes hold to the row.
+        /// </summary>
+        protected override bool CommitCellEdit(FrameworkElement editingElement)
+        {
+            foreach (var textBox in TextBoxes(editingElement))
+            {
+                textBox.CommitToRow();
+            }
+
+            return base.CommitCellEdit(editingElement);
+        }
+
+        private static IEnumerable<MsiTextBox> TextBoxes(DependencyObject parent)
+        {
+            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(parent); i++)
+            {
+                var child = VisualTreeHelper.GetChild(parent, i);
+                if (child is MsiTextBox)
+                {
+                    yield return (MsiTextBox)child;
+                }
+                else
+                {
+                    foreach (var textBox in TextBoxes(child))
+                    {
+                        yield return textBox;
+                    }
+                }
+            }
+        }
+
         private FrameworkElement Prepare(DataTemplate template, object dataItem, CellMode mode)
         {
             var element = template == null || DataPath == null ? null : template.LoadContent() as FrameworkElement;
@@ -84,6 +118,7 @@ namespace Tordadex.MsiEditor.Wpf.Controls
             }
 
             var rowView = dataItem as MsiRowView;
+            element.DataContext = dataItem;
             var binding = new Binding(DataPath) { Mode = BindingMode.OneWay };
             if (mode == CellMode.Display && NumericMode == NumericMode.Hex)
             {

@@ -21,12 +21,25 @@ namespace Tordadex.MsiEditor.Wpf.Controls
         /// </summary>
         private void MsiRowViewOnLostFocus(MsiRowView rowView, RoutedEventArgs e)
         {
-            var row = rowView.Row;
-            var column = ColumnName == null ? null : row.Table.Columns[ColumnName];
             bool isError = IsErrorValue;
             DisposeToolTipContent();
             base.OnLostFocus(e);
-            if (column == null || isError || IsReadOnly || column.DataType == typeof(MsiBinary) || row.IndexOf < 0 || row.Table.Msi.IsReadOnlyMode)
+            if (!isError)
+            {
+                CommitToRow();
+            }
+        }
+
+        /// <summary>
+        /// Writes the text to the grid row of the box (see MsiRowViewOnLostFocus); MsiTemplateColumn
+        /// calls it when the grid commits the cell.
+        /// </summary>
+        internal void CommitToRow()
+        {
+            var rowView = DataContext as MsiRowView;
+            var row = rowView == null ? null : rowView.Row;
+            var column = row == null || ColumnName == null ? null : row.Table.Columns[ColumnName];
+            if (column == null || IsErrorValue || IsReadOnly || column.DataType == typeof(MsiBinary) || row.IndexOf < 0 || row.Table.Msi.IsReadOnlyMode)
             {
                 return;
             }

@@ -206,7 +206,14 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
             Helpers.DispatcherHelper.CheckBeginInvokeOnUI(() =>
                 {
                     ICollectionView collectionView = CollectionViewSource.GetDefaultView(view);
-                    collectionView.Filter = view.IsFiltered ? item => view.PassesFilters((MsiRowView)item) : (Predicate<object>)null;
+                    try
+                    {
+                        collectionView.Filter = view.IsFiltered ? item => view.PassesFilters((MsiRowView)item) : (Predicate<object>)null;
+                    }
+                    catch (InvalidOperationException)
+                    {
+                        // While a cell is edited the view cannot filter: the filters apply at the next ReloadFilters.
+                    }
                 });
         }
     }
