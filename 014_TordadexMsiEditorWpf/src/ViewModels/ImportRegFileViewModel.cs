@@ -8,12 +8,13 @@ using Tordadex.MsiEditor.UndoRedo;
 using Tordadex.MsiEditor.Wpf.Commands;
 using Tordadex.MsiEditor.Wpf.Notifications;
 using Microsoft.Win32;
-using Tordadex.MsiEditor.Registry;
 using Tordadex.MsiEditor.Lookup;
 using Tordadex.MsiEditor.Lookup.MsiStandartTables;
 using Tordadex.MsiEditor.Wpf.Licensing;
 using Tordadex.MsiEditor.Wpf.Views;
-using Tordadex.MsiEditor.Wpf.TranslationByMarkupExtension;
+using TranslationByMarkupExtension;
+using Tordadex.MsiEditor.ImportRegistryFile;
+using AppvGenWpf.Licensing;
  
 
 namespace Tordadex.MsiEditor.Wpf.ViewModels
