@@ -5,6 +5,7 @@ using System.Windows.Input;
 using Tordadex.MsiEditor.Wpf.Helpers;
 using TranslationByMarkupExtension;
 using Tordadex.MsiEditor.Wpf.ViewModels;
+using Tordadex.MsiEditor.Wpf.ViewModels.Tabs;
 using Tordadex.MsiEditor.Wpf.ViewModels.Tree;
 using Tordadex.MsiEditor.Wpf.Controls;
 
@@ -18,6 +19,12 @@ namespace Tordadex.MsiEditor.Wpf.Views.Tabs {
         /// </summary>
         public FilesTabView() {
             InitializeComponent();
+            // The file view tells of new rows through its Update event; the grid reads them again.
+            DataContextChanged += (sender, e) => {
+                var viewModel = e.NewValue as FilesTabViewModel;
+                if (viewModel != null)
+                    viewModel.FileSystemCustomTable.Update += (table, args) => Dispatcher.BeginInvoke(new System.Action(FilesGrid.Items.Refresh));
+            };
         }
 
         
