@@ -4,7 +4,9 @@ using System.Threading.Tasks;
 using Tordadex.MsiEditor;
 using Tordadex.MsiEditor.CustomAction;
 using Tordadex.MsiEditor.Lookup.LookupMaps;
+using Tordadex.MsiEditor.SoftValidation;
 using Tordadex.MsiEditor.UndoRedo;
+using Tordadex.MsiEditor.Wpf.Configuration;
 using Xunit;
 
 namespace Tests.MsiEditor
@@ -94,6 +96,11 @@ namespace Tests.MsiEditor
                 Assert.Equal("TARGET", item.CustomAction.Source);
                 Assert.Equal("[ProductName]", item.CustomAction.Target);
                 Assert.True(CustomActionHelper.GetSequenceItems(msi, "InstallExecuteSequence").Single(i => i.Action == "NewCustomAction1").HasCustomAction);
+                string message;
+                var config = new SoftValidationConfig(GeneralConfig.SoftValidationConfigXmlPath);
+                Assert.True(CustomActionHelper.ValidateActionName(item.Action, out message, config));
+                Assert.False(CustomActionHelper.ValidateActionSource("1 target", out message, config));
+                Assert.NotEmpty(message);
             }
         }
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Tordadex.MsiEditor.Helpers;
+using Tordadex.MsiEditor.SoftValidation;
 using Tordadex.MsiEditor.UndoRedo;
 
 namespace Tordadex.MsiEditor.CustomAction
@@ -13,6 +14,24 @@ namespace Tordadex.MsiEditor.CustomAction
     public static class CustomActionHelper
     {
         public static readonly string[] SequenceTables = { "InstallExecuteSequence", "InstallUISequence", "AdminExecuteSequence", "AdminUISequence", "AdvtExecuteSequence" };
+
+        /// <summary>
+        /// A custom action's name is an identifier (key of CustomAction and the sequence tables);
+        /// message says why not.
+        /// </summary>
+        public static bool ValidateActionName(string name, out string message, SoftValidationConfig config)
+        {
+            return config.ValidateIdentifier(name, out message);
+        }
+
+        /// <summary>
+        /// A custom action's source is an identifier: a key of Binary, File or Directory, or a
+        /// property; message says why not.
+        /// </summary>
+        public static bool ValidateActionSource(string source, out string message, SoftValidationConfig config)
+        {
+            return config.ValidateIdentifier(source, out message);
+        }
 
         /// <summary>
         /// The rows of a sequence table by their Sequence number; none when the table is missing.
