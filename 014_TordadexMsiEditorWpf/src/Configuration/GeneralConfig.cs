@@ -9,6 +9,7 @@ using System.Threading;
 using System.Windows;
 using System.Xml.Linq;
 using Tordadex.Common.Logging;
+using Tordadex.MsiEditor.Lookup.ConfigurationXmlStructure;
 
 namespace Tordadex.MsiEditor.Wpf.Configuration
 {
@@ -22,6 +23,8 @@ namespace Tordadex.MsiEditor.Wpf.Configuration
         private static Mutex documentMutex;
 
         private static readonly Dictionary<string, string> userSettings = new Dictionary<string, string>();
+
+        private static LookupConfig lookupConfiguration;
 
         static GeneralConfig()
         {
@@ -75,6 +78,14 @@ namespace Tordadex.MsiEditor.Wpf.Configuration
         public static string ActiveScriptingScriptletsPath { get; private set; }
 
         public static string PluginsPath { get; private set; }
+
+        /// <summary>
+        /// The lookup configuration of no particular package (its standard folders).
+        /// </summary>
+        public static LookupConfig LookupConfiguration
+        {
+            get { return lookupConfiguration ?? (lookupConfiguration = new LookupConfig()); }
+        }
 
         public static string PathToLog
         {

@@ -137,11 +137,13 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
 
             this.FiltersForMsiCustomPropertyTable = new MsiCustomPropertyTableFilters();
             this.FiltersForMsiCustomPropertyTable.SomePropertyIsChanged += OnPropertyFiltersIsChanged;
+            this.Msi.PropertyCustomTable.Filters = this.FiltersForMsiCustomPropertyTable;
 
             this.filesTabViewModel = new FilesTabViewModel(this.Msi);
             this.applicationTabViewModel = new ApplicationTabViewModel(this.Msi);
             this.applicationTabViewModel.MadeChangesToSummaryInfo += (sender, args) => this.SetIsMsiChanged(true);
             this.shortcutTabViewModel = new ShortcutTabViewModel(this.Msi);
+            this.FilteredRegistryTableViewModel = new MsiTableViewModel { Table = this.Msi.RegistryCustomTable };
         }
 
         private void OnPropertyFiltersIsChanged(object sender, EventArgs arg)
@@ -465,6 +467,7 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
                 }
 
                 this.selectedRegistryInTree = value;
+                this.FilterRegistryValues();
                 this.OnPropertyChanged("SelectedRegistryInTree");
                 this.OnPropertyChanged("RegistryCustomTable");
             }
@@ -2395,7 +2398,11 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
                                FilePath = ofd.FileName,
                                Size = inputFileInfo.Length
                            };
-            selectedTable.Rows[cellParameters.RowIndex][cellParameters.ColumnName] = msiBind;
+            MsiRow row = selectedTable.Rows[cellParameters.RowIndex];
+            MsiColumn column = selectedTable.Columns[cellParameters.ColumnName];
+            var operation = new EditCellOperation(row, column, row[column.IndexOf], msiBind);
+            operation.Do();
+            this.Msi.UndoRedoHistory.Do(operation);
         }
 
         void SaveBinaryToFile(object parameter)
@@ -2586,6 +2593,14 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
                 });
         }
 
+        /// <summary>
+        /// The registry tab lists the values of the selected key and the keys below it.
+        /// </summary>
+        void FilterRegistryValues()
+        {
+            this.Msi.RegistryCustomTable.SelectedItemIDs = this.selectedRegistryInTree == null ? null : new HashSet<string>(this.selectedRegistryInTree.FindMapItemsInSubKeys().Select(item => item.MapItemId));
+        }
+
         void OnRegistryMapsUpdated(object sender, EventArgs e)
         {
             if (this.Msi == null || this.Msi.LookupMaps.RegistryMap.RegistryTree == null)
@@ -2598,6 +2613,7 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
                 () =>
                 {
                     RegistryTree = new ObservableCollection<RegistryTreeItem>(registry);
+                    this.FilterRegistryValues();
                     // The first hive is selected only when nothing is selected yet.
                     if (SelectedRegistryInTree == null && RegistryTree.Count > 0)
                     {
@@ -2674,7 +2690,7 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
                    !this.Msi.IsReadOnlyMode;
         }
 
-        public void MsiSelectTable(MsiTable sender, MsiRow row, MsiColumn column)
+        public void MsiSelectTable(MsiTable sender, MsiRow row, MsiColumn column = null)
         {
             if (sender != null)
             {
