@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using Tordadex.MsiEditor.Lookup;
+using MsiStandartTables = Tordadex.MsiEditor.Lookup.MsiStandartTables;
 using Tordadex.MsiEditor.Wpf.Helpers;
 
 namespace Tordadex.MsiEditor.Wpf.Controls
