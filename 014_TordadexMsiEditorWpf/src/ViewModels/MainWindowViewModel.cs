@@ -18,7 +18,7 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
     /// The main window: the open package (CurrentView), the menu's commands, the recent files,
     /// the selected tab and the busy box.
     /// </summary>
-    public class MainWindowViewModel : ViewModelBase
+    public partial class MainWindowViewModel : ViewModelBase
     {
         private const string ProductTitle = "MSI Editor";
         private const string PackageFilter = "Windows Installer package (*.msi)|*.msi|All files (*.*)|*.*";
@@ -43,7 +43,6 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
             CloseCommand = new Command(param => CloseMsi(), param => CurrentView != null);
             ExitCommand = new Command(param => GeneralConfig.MainWindow.Close());
             OptionsCommand = new Command(param => new OptionsDialog { Owner = GeneralConfig.MainWindow }.ShowDialog());
-            AboutCommand = new Command(param => new AboutView { Owner = GeneralConfig.MainWindow }.ShowDialog());
             CancelCommand = new Command(param => DoCancelAction(), param => DoCancelAction != null);
         }
 
@@ -64,8 +63,6 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
         public Command ExitCommand { get; private set; }
 
         public Command OptionsCommand { get; private set; }
-
-        public Command AboutCommand { get; private set; }
 
         public Command CancelCommand { get; private set; }
 
