@@ -134,9 +134,7 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels.Tabs
 
                 if (this.FileSystemCustomTable != null && this.selectedDirectoryInTree != null)
                 {
-                    // The file table shows the files of every id linked to the chosen tree node,
-                    // not just one directory id.
-                    this.FileSystemCustomTable.SelectedItemIDs = new HashSet<string>(((DirectoryTreeItem)this.selectedDirectoryInTree.CurrentItem).IdList.Select(id => id.MapItemId));
+                    FilterFiles();
                 }
                 this.OnPropertyChanged("SelectedDirectoryInTree");
                 this.OnPropertyChanged("FileSystemCustomTable");
@@ -319,7 +317,24 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels.Tabs
 
             // The update may be raised off the UI thread, so the list is set through the
             // dispatcher. Only standard folders not yet in the package are offered, sorted by id.
-            DispatcherHelper.CheckBeginInvokeOnUI(() => { StandartFolderList = Msi.LookupConfig.RootDirectories.Where(el => !el.IsExistInCurrentMsi).OrderBy(x => x.DirecotryId); });
+            DispatcherHelper.CheckBeginInvokeOnUI(() => { StandartFolderList = Msi.LookupConfig.RootDirectories.Where(el => !el.IsExistInCurrentMsi).OrderBy(x => x.DirecotryId); FilterFiles(); });
+        }
+
+        /// <summary>
+        /// The file table shows the files (File and IniFile rows) of every directory id linked to
+        /// the chosen tree node, not just one directory id.
+        /// </summary>
+        private void FilterFiles()
+        {
+            if (this.selectedDirectoryInTree == null)
+            {
+                return;
+            }
+
+            var directories = new HashSet<string>(((DirectoryTreeItem)this.selectedDirectoryInTree.CurrentItem).IdList.Select(id => id.MapItemId));
+            var maps = this.Msi.LookupMaps;
+            this.FileSystemCustomTable.SelectedItemIDs = new HashSet<string>(maps.FileMap.Values.Concat(maps.IniFileMap.Values)
+                .Where(file => file.DirectoryMapItem != null && directories.Contains(file.DirectoryMapItem.MapItemId)).Select(file => file.MapItemId));
         }
 
         private bool CanUseAddStandardFolder()
