@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using AppvGenWpf.Configurations;
+using System.Reflection;
 using Xunit;
 
 namespace Tests.AppvGen
@@ -55,15 +55,20 @@ namespace Tests.AppvGen
 
         public class Settings : MarshalByRefObject
         {
+            // The MSI editor compiles a GeneralConfig of the same name for 001's licensing classes, so
+            // the program's is taken from its own assembly.
+            private static readonly Type GeneralConfig =
+                typeof(AppvGenWpf.Configurations.CommandLineArguments).Assembly.GetType("AppvGenWpf.Configurations.GeneralConfig");
+
             public void SavePathToExtract(string path)
             {
-                GeneralConfig.PathToExtract = path;
-                GeneralConfig.Save();
+                GeneralConfig.GetProperty("PathToExtract").SetValue(null, path);
+                GeneralConfig.GetMethod("Save", BindingFlags.Public | BindingFlags.Static).Invoke(null, null);
             }
 
             public string PathToExtract()
             {
-                return GeneralConfig.PathToExtract;
+                return (string)GeneralConfig.GetProperty("PathToExtract").GetValue(null);
             }
         }
     }
