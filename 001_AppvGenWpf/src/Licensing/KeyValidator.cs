@@ -24,7 +24,11 @@ namespace AppvGenWpf.Licensing
 
         static KeyValidator()
         {
+#if MSIEDITOR
+            validProductIDs.Add((uint)InternalProductId.MsiEditor);
+#else
             validProductIDs.Add(0);
+#endif
 
             validResellerIDs.Add(0);
             validResellerIDs.Add(1);

@@ -276,6 +276,14 @@ namespace AppvGenWpf.Licensing
         }
 
         /// <summary>
+        /// The word that goes with DaysLeft.
+        /// </summary>
+        public string DayLeft
+        {
+            get { return this.DaysLeft == 1 ? "day" : "days"; }
+        }
+
+        /// <summary>
         /// Gets the number of remaining subscription days.
         /// </summary>
         public int DaysLeft
