@@ -4,6 +4,7 @@ using System.Linq;
 using Tordadex.MsiEditor;
 using Tordadex.MsiEditor.FileOperations;
 using Tordadex.MsiEditor.UndoRedo;
+using Tordadex.MsiEditor.Wpf.ViewModels.Wizard.ImportFiles;
 using Xunit;
 
 namespace Tests.MsiEditor
@@ -14,12 +15,12 @@ namespace Tests.MsiEditor
         public void FilesOfAFolderGoIntoThePackageAsOneUndoableOperation()
         {
             var folder = Folder("a.txt", "Long File Name.txt", "Long File Name 2.txt", @"sub\b.dat", "core.dll");
-            using (var msi = new Msi(EditorPackage.Create()))
+            using (var msi = Package())
             {
-                var import = new Import(msi, "TARGETDIR");
-                import.Add(folder, "a.txt", "Long File Name.txt", "Long File Name 2.txt");
+                var import = new Import(msi);
+                import.Add(import.Root, folder, "a.txt", "Long File Name.txt", "Long File Name 2.txt");
                 import.Add(import.NewDirectory("sub"), Path.Combine(folder, "sub"), "b.dat");
-                var core = import.Add(folder, "core.dll").Single();
+                var core = import.Add(import.Root, folder, "core.dll").Single();
                 core.ComponentName = "Core";
                 core.UpdateComponents();
                 var operation = import.Run(new InfoContainer());
@@ -27,7 +28,7 @@ namespace Tests.MsiEditor
                 Assert.Equal(new[] { "Core|TARGETDIR", "TARGETDIR|TARGETDIR", "sub|sub" }, Rows(msi, "Component", "Component", "Directory_"));
                 Assert.Equal("a.txt", msi.Tables["Component"].Rows.GetByKeys("TARGETDIR")["KeyPath"]);
                 Assert.Equal(new[] { "Main|Core", "Main|TARGETDIR", "Main|sub" }, Rows(msi, "FeatureComponents", "Feature_", "Component_"));
-                Assert.Equal(new[] { "sub|TARGETDIR|sub" }, Rows(msi, "Directory", "Directory", "Directory_Parent", "DefaultDir"));
+                Assert.Equal(new[] { "ProgramMenuFolder|TARGETDIR", "TARGETDIR|", "sub|TARGETDIR" }, Rows(msi, "Directory", "Directory", "Directory_Parent"));
                 Assert.Equal(
                     new[] { "Long_File_Name.txt|TARGETDIR|LONGFI~1.TXT|Long File Name.txt|2", "Long_File_Name_2.txt|TARGETDIR|LONGFI~2.TXT|Long File Name 2.txt|3", "a.txt|TARGETDIR|a.txt|1", "b.dat|sub|b.dat|4", "core.dll|Core|core.dll|5" },
                     Rows(msi, "File", "File", "Component_", "FileName", "Sequence"));
@@ -35,7 +36,7 @@ namespace Tests.MsiEditor
 
                 msi.UndoRedoHistory.UndoHistory();
                 Assert.Null(msi.Tables["File"]);
-                Assert.Null(msi.Tables["Directory"]);
+                Assert.Equal(new[] { "ProgramMenuFolder|TARGETDIR", "TARGETDIR|" }, Rows(msi, "Directory", "Directory", "Directory_Parent"));
                 Assert.Equal(new[] { "Core|TARGETDIR" }, Rows(msi, "Component", "Component", "Directory_"));
                 Assert.Equal(new[] { "Main|Core" }, Rows(msi, "FeatureComponents", "Feature_", "Component_"));
 
@@ -48,11 +49,11 @@ namespace Tests.MsiEditor
         public void LaterFilesGoOnANewCabinetOrRaiseTheLastSequenceOfTheChosenDisk()
         {
             var folder = Folder("a.txt", "b.txt", "c.txt");
-            using (var msi = new Msi(EditorPackage.Create()))
+            using (var msi = Package())
             {
-                new Import(msi, "TARGETDIR").Run(new InfoContainer(), folder, "a.txt");
-                var newCabinet = new Import(msi, "TARGETDIR").Run(new InfoContainer { IsCompressed = true, IsNewCabRequired = true }, folder, "b.txt");
-                new Import(msi, "TARGETDIR").Run(new InfoContainer { IsCompressed = true, SelectedDiskId = "2" }, folder, "c.txt");
+                new Import(msi).Run(new InfoContainer(), folder, "a.txt");
+                var newCabinet = new Import(msi).Run(new InfoContainer { IsCompressed = true, IsNewCabRequired = true }, folder, "b.txt");
+                new Import(msi).Run(new InfoContainer { IsCompressed = true, SelectedDiskId = "2" }, folder, "c.txt");
 
                 Assert.Equal(new[] { "1|1|", "2|3|Data2.cab" }, Rows(msi, "Media", "DiskId", "LastSequence", "Cabinet"));
                 Assert.Equal(new[] { "a.txt|1", "b.txt|2", "c.txt|3" }, Rows(msi, "File", "File", "Sequence"));
@@ -66,20 +67,34 @@ namespace Tests.MsiEditor
         {
             var folder = Folder("app.ini", "notes.ini");
             File.WriteAllText(Path.Combine(folder, "app.ini"), "; settings\r\n[Main]\r\nPath = C:\\App\r\nMode=2\r\n\r\n[Extra]\r\nOn=1\r\n");
-            using (var msi = new Msi(EditorPackage.Create()))
+            using (var msi = Package())
             {
-                var import = new Import(msi, "TARGETDIR");
-                var files = import.Add(folder, "app.ini", "notes.ini");
+                var import = new Import(msi);
+                var files = import.Add(import.Root, folder, "app.ini", "notes.ini");
                 Assert.True(files[0].CanBeParsedAsIni);
                 Assert.False(files[1].CanBeParsedAsIni);
-                files[0].IsIgnored = true;
-                import.Run(new InfoContainer { IniFiles = new List<IniFile> { new IniFile(files[0].SourcePath, "TARGETDIR") } });
+                import.Context.IniManager.Add(new IniFile(files[0].SourcePath, "INSTALLDIR"));
+                import.Context.UpdateIniTreatment(import.Context.IniTreatement);
+                Assert.True(files[0].IsIgnored);
+                Assert.False(files[1].IsIgnored);
+                import.Run(new InfoContainer { IniFiles = import.Context.IniManager });
 
                 Assert.Equal(new[] { "app1|app.ini|TARGETDIR|Main|Mode|2|IniFile", "app2|app.ini|TARGETDIR|Extra|On|1|IniFile", "app|app.ini|TARGETDIR|Main|Path|C:\\App|IniFile" },
                              Rows(msi, "IniFile", "IniFile", "FileName", "DirProperty", "Section", "Key", "Value", "Component_"));
                 Assert.Equal(new[] { "notes.ini" }, Rows(msi, "File", "File"));
                 Assert.Contains("Main|IniFile", Rows(msi, "FeatureComponents", "Feature_", "Component_"));
             }
+        }
+
+        /// <summary>
+        /// The test package with the standard folders (TARGETDIR), and a history that starts after them.
+        /// </summary>
+        static Msi Package()
+        {
+            var msi = new Msi(EditorPackage.Create());
+            Tordadex.MsiEditor.Helpers.Helper.CheckAndCreateStandartFolders(msi);
+            msi.UndoRedoHistory.ClearStack();
+            return msi;
         }
 
         static string Folder(params string[] files)
@@ -100,58 +115,53 @@ namespace Tests.MsiEditor
         }
 
         /// <summary>
-        /// The containers of an import as the wizard makes them: the destination directory, new
-        /// directories under it, files with the components UpdateComponents gives them.
+        /// An import into TARGETDIR for the feature Main as the wizard's steps make it through its
+        /// context: the destination and new directories under it, the files of a directory; then
+        /// the rows through BuildOperations and AddFilesOperation, as the wizard's finish does.
         /// </summary>
         class Import
         {
-            readonly Msi msi;
-            readonly DirectoryInfoContainer root;
-            readonly List<DirectoryInfoContainer> directories = new List<DirectoryInfoContainer>();
-            readonly List<ComponentInfoContainer> components = new List<ComponentInfoContainer>();
-            readonly List<FileInfoContainer> files = new List<FileInfoContainer>();
-
-            public Import(Msi msi, string directory)
+            public Import(Msi msi)
             {
-                this.msi = msi;
-                root = new DirectoryInfoContainer(directory, null, msi, false, directories) { IsRoot = true };
+                Context = new ImportFilesWizardContext(msi, "TARGETDIR", "Main", string.Empty);
+                Root = Context.GetCurrentFolderObject();
+                Context.DirectoriesManager.Add(Root);
             }
+
+            public ImportFilesWizardContext Context { get; private set; }
+
+            public DirectoryInfoContainer Root { get; private set; }
 
             public DirectoryInfoContainer NewDirectory(string name)
             {
-                var directory = new DirectoryInfoContainer(name, root.KeyName, msi, true, directories);
-                directories.Add(directory);
+                var directory = new DirectoryInfoContainer(name, Root.KeyName, Context.CurrentMsi, true, Context.DirectoriesManager);
+                Context.DirectoriesManager.Add(directory);
                 return directory;
-            }
-
-            public List<FileInfoContainer> Add(string folder, params string[] names)
-            {
-                return Add(root, folder, names);
             }
 
             public List<FileInfoContainer> Add(DirectoryInfoContainer directory, string folder, params string[] names)
             {
-                var added = names.Select(name => new FileInfoContainer(Path.Combine(folder, name), directory, msi, files) { ComponentInfos = components }).ToList();
-                added.ForEach(file => { file.UpdateComponents(); files.Add(file); });
-                return added;
+                var files = Context.MakeFileInfoContainers(names.Select(name => Path.Combine(folder, name)), directory);
+                Context.Files.AddRange(files);
+                return files;
             }
 
             public AddFilesOperation Run(InfoContainer info, string folder, params string[] names)
             {
-                Add(folder, names);
+                Add(Root, folder, names);
                 return Run(info);
             }
 
             public AddFilesOperation Run(InfoContainer info)
             {
-                components.ForEach(component => component.Feature = "Main");
-                info.Components = components;
-                info.Directories = directories;
-                info.Files = files.Where(file => !file.IsIgnored && file.Component == null).ToList();
-                info.Feature = "Main";
-                var operations = new BuildOperations(msi, info);
-                var operation = new AddFilesOperation(operations.EditCellOperations, operations.AddTablesOperations, operations.NewRows, msi);
-                msi.UndoRedoHistory.Do(operation);
+                Context.ComponentInfoContainers.ForEach(component => component.Feature = Context.Feature);
+                info.Components = Context.ComponentInfoContainers;
+                info.Directories = Context.DirectoriesManager.Where(directory => directory != Root).ToList();
+                info.Files = Context.Files.Where(file => !file.IsIgnored && file.Component == null).ToList();
+                info.Feature = Context.Feature;
+                var operations = new BuildOperations(Context.CurrentMsi, info);
+                var operation = new AddFilesOperation(operations.EditCellOperations, operations.AddTablesOperations, operations.NewRows, Context.CurrentMsi);
+                Context.CurrentMsi.UndoRedoHistory.Do(operation);
                 operation.Do();
                 ShortNamesHelper.ResetShortFileNamesCounter();
                 return operation;
