@@ -8,6 +8,7 @@ using Tordadex.MsiEditor.Wpf.ViewModels;
 using Tordadex.MsiEditor.Wpf.ViewModels.Tabs;
 using Tordadex.MsiEditor.Wpf.ViewModels.Tree;
 using Tordadex.MsiEditor.Wpf.Controls;
+using Tordadex.MsiEditor.Wpf.Controls.ValidationRules;
 
 namespace Tordadex.MsiEditor.Wpf.Views.Tabs {
     /// <summary>
@@ -27,7 +28,17 @@ namespace Tordadex.MsiEditor.Wpf.Views.Tabs {
             };
         }
 
-        
+        /// <summary>
+        /// A folder's new name must not be empty nor the name of another folder beside it.
+        /// </summary>
+        private void EditBoxLoaded(object sender, RoutedEventArgs e) {
+            var editBox = (CustomValidationControl)sender;
+            if (editBox.ErrorValidationRules.Count == 0) {
+                editBox.ErrorValidationRules.Add(new NotEmptyValidationRule());
+                editBox.ErrorValidationRules.Add(new ExistedDirectoryTreeItemChildValidationRule());
+            }
+        }
+
         /// <summary>
         /// Handle Key Down Event in Text Box within the Hierarchy Tree View Control
         /// </summary>
