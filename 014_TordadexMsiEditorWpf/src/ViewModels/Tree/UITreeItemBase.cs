@@ -131,7 +131,10 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels.Tree
                 else
                 {
                     item.UpdateTreeItem(list[i]);
-                    items.Move(items.IndexOf(item), i);
+                    if (items.IndexOf(item) != i)
+                    {
+                        items.Move(items.IndexOf(item), i);
+                    }
                 }
             }
         }
