@@ -137,6 +137,7 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
 
             this.FiltersForMsiCustomPropertyTable = new MsiCustomPropertyTableFilters();
             this.FiltersForMsiCustomPropertyTable.SomePropertyIsChanged += OnPropertyFiltersIsChanged;
+            this.Msi.PropertyCustomTable.Filters = this.FiltersForMsiCustomPropertyTable;
 
             this.filesTabViewModel = new FilesTabViewModel(this.Msi);
             this.applicationTabViewModel = new ApplicationTabViewModel(this.Msi);
@@ -2397,7 +2398,11 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
                                FilePath = ofd.FileName,
                                Size = inputFileInfo.Length
                            };
-            selectedTable.Rows[cellParameters.RowIndex][cellParameters.ColumnName] = msiBind;
+            MsiRow row = selectedTable.Rows[cellParameters.RowIndex];
+            MsiColumn column = selectedTable.Columns[cellParameters.ColumnName];
+            var operation = new EditCellOperation(row, column, row[column.IndexOf], msiBind);
+            operation.Do();
+            this.Msi.UndoRedoHistory.Do(operation);
         }
 
         void SaveBinaryToFile(object parameter)
