@@ -7,6 +7,7 @@ namespace Tordadex.MsiEditor.Wpf.Views.Wizard.ImportRegFile.ImportRegFileSteps {
   /// <summary>
   /// Interaction logic for SelectRegKeysStepView.xaml
   /// </summary>
+  [ViewModelDataTemplate(typeof(ViewModels.Wizard.ImportRegFile.SelectRegKeysStep))]
   public partial class SelectRegKeysStepView : UserControl {
     /// <summary>
     /// Initializes a new instance of the <see cref="SelectRegKeysStepView"/> class.
@@ -23,6 +24,16 @@ namespace Tordadex.MsiEditor.Wpf.Views.Wizard.ImportRegFile.ImportRegFileSteps {
           control.Activate();
         }
       };
+    }
+
+    /// <summary>
+    /// Hands the list's selection to the step, whose Delete removes it.
+    /// </summary>
+    private void LvFilesSelectionChanged(object sender, SelectionChangedEventArgs e) {
+      var step = this.DataContext as ViewModels.Wizard.ImportRegFile.SelectRegKeysStep;
+      if (step != null) {
+        step.SelectionChangedCommand.Execute(this.LvFiles.SelectedItems);
+      }
     }
   }
 }
