@@ -119,7 +119,7 @@ namespace Tests.MsiEditor
                 operation.isCanceled = true;
                 operation.Do();
                 Assert.Single(msi.Tables["Registry"].Rows);
-                Assert.Equal(1, msi.Tables["Component"].Rows.Count);
+                Assert.Single(msi.Tables["Component"].Rows);
             }
         }
     }
