@@ -24,7 +24,7 @@ namespace Tordadex.MsiEditor.MergeModules
 
             using (module)
             {
-                var signature = module.Select("ModuleSignature").ToList().FirstOrDefault();
+                var signature = module.TablePersistent("ModuleSignature") ? module.Select("ModuleSignature").ToList().FirstOrDefault() : null;
                 if (signature == null)
                 {
                     throw new MsiException(string.Format("'{0}' is not a merge module.", filePath));
