@@ -61,7 +61,11 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
         /// </summary>
         public void CreateHandle()
         {
-            Directory.CreateDirectory(GeneralConfig.ActiveScriptingScriptletsPath);
+            if (!Directory.Exists(GeneralConfig.ActiveScriptingScriptletsPath))
+            {
+                return;
+            }
+
             foreach (var file in Directory.GetFiles(GeneralConfig.ActiveScriptingScriptletsPath, "*.xml").OrderBy(name => name, StringComparer.Ordinal))
             {
                 try
