@@ -22,13 +22,22 @@ namespace AppvGenWpf.Licensing
         uint Quantity { get; set; }
         string RegName { get; set; }
         string Version { get; set; }
+        /// <summary>
+        /// Days until the subscription ends; int.MaxValue when it never ends.
+        /// </summary>
+        int DaysLeft { get; }
+        /// <summary>
+        /// "day" or "days", as DaysLeft is read.
+        /// </summary>
+        string DayLeft { get; }
         bool IsShowingOnStart { get; set; }
 	}
 
     public enum InternalProductId
 	{
 		AppVGenerator,
-		MsiGenerator
+		MsiGenerator,
+		MsiEditor
 	}
 
 	public enum ResellerId
