@@ -197,6 +197,8 @@ static unsigned primary_keys(MSIHANDLE hdb, char *table, MSIHANDLE *ph)
     GError *e = NULL;
     Handle *d = get(hdb, H_DB);
     LibmsiRecord *rec = d && table && ph ? libmsi_database_get_primary_keys(d->obj, table, &e) : NULL;
+    /* For a table the database lacks, libmsi reports an error and hands back no usable record. */
+    if (e) rec = NULL;
     g_free(table);
     if (!d) return E_INVALID_HANDLE;
     if (!ph) return E_INVALID_PARAMETER;
