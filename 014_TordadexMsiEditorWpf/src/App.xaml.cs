@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Threading;
 using Tordadex.Common.Logging;
 using Tordadex.MsiEditor.Wpf.Configuration;
+using Tordadex.MsiEditor.Wpf.Helpers;
 using Tordadex.MsiEditor.Wpf.ViewModels;
 using Tordadex.MsiEditor.Wpf.Views;
 using TranslationByMarkupExtension;
@@ -18,6 +19,7 @@ namespace Tordadex.MsiEditor.Wpf
     {
         private void OnStartup(object sender, StartupEventArgs e)
         {
+            DispatcherHelper.Initialize();
             TranslationManager.Instance.TranslationProvider = new ResxTranslationProvider("Tordadex.MsiEditor.Wpf.Resources.Translations", typeof(App).Assembly);
             TranslationManager.Instance.CurrentLanguage = new CultureInfo(GeneralConfig.Language == LanguageType.German ? "de-DE" : "en-US");
             Logger.Log(LogLevel.Info, "MSI Editor starts.");

@@ -48,7 +48,7 @@ namespace Tordadex.MsiEditor.Wpf.Controls
             private set { SetValue(HasErrorProperty, value); }
         }
 
-        public Collection<ValidationRule> ErrorValidationRules { get; private set; }
+        public Collection<ValidationRule> ErrorValidationRules { get; }
 
         private static void OnMainTextChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {

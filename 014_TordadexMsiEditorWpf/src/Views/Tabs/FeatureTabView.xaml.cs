@@ -6,7 +6,6 @@ using Tordadex.Common.Logging;
 using TranslationByMarkupExtension;
 using Tordadex.MsiEditor.Lookup.LookupMaps;
 using Tordadex.MsiEditor.Wpf.Controls;
-using Tordadex.MsiEditor.Wpf.Controls.ValidationRules;
 using Tordadex.MsiEditor.Wpf.Helpers;
 using Tordadex.MsiEditor.Wpf.ViewModels;
 
@@ -43,18 +42,6 @@ namespace Tordadex.MsiEditor.Wpf.Views.Tabs {
                 item.Focus();
             }
         } 
-
-        /// <summary>
-        ///     A feature's or component's new name must not be another one's (its rules collection
-        ///     cannot be set from XAML).
-        /// </summary>
-        private void EditBoxLoaded(object sender, RoutedEventArgs e) {
-            var editBox = (CustomValidationControl)sender;
-            if (editBox.ErrorValidationRules.Count == 0) {
-                editBox.ErrorValidationRules.Add(new UniqueFeatureIdentifierValidationRule());
-                editBox.ErrorValidationRules.Add(new UniqueComponentIdentifierValidationRule());
-            }
-        }
 
         /// <summary>
         ///     Return or Tab ends renaming a tree item: the name is taken when it has no validation

@@ -8,7 +8,6 @@ using Tordadex.MsiEditor.Wpf.ViewModels;
 using Tordadex.MsiEditor.Wpf.ViewModels.Tabs;
 using Tordadex.MsiEditor.Wpf.ViewModels.Tree;
 using Tordadex.MsiEditor.Wpf.Controls;
-using Tordadex.MsiEditor.Wpf.Controls.ValidationRules;
 
 namespace Tordadex.MsiEditor.Wpf.Views.Tabs {
     /// <summary>
@@ -26,17 +25,6 @@ namespace Tordadex.MsiEditor.Wpf.Views.Tabs {
                 if (viewModel != null)
                     viewModel.FileSystemCustomTable.Update += (table, args) => Dispatcher.BeginInvoke(new System.Action(FilesGrid.Items.Refresh));
             };
-        }
-
-        /// <summary>
-        /// A folder's new name must not be empty nor the name of another folder beside it.
-        /// </summary>
-        private void EditBoxLoaded(object sender, RoutedEventArgs e) {
-            var editBox = (CustomValidationControl)sender;
-            if (editBox.ErrorValidationRules.Count == 0) {
-                editBox.ErrorValidationRules.Add(new NotEmptyValidationRule());
-                editBox.ErrorValidationRules.Add(new ExistedDirectoryTreeItemChildValidationRule());
-            }
         }
 
         /// <summary>
