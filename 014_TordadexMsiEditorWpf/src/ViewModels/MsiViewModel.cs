@@ -32,6 +32,7 @@ using Tordadex.MsiEditor.Wpf.ViewModels.Tabs;
 using Tordadex.MsiEditor.Wpf.ViewModels.Tree;
 using Tordadex.MsiEditor.Wpf.ViewModels.Wizard;
 using Tordadex.MsiEditor.Wpf.ViewModels.Wizard.ImportFiles;
+using Tordadex.MsiEditor.Wpf.ViewModels.Wizard.ImportMergeModule;
 using Tordadex.MsiEditor.Wpf.Views;
 using Tordadex.MsiEditor.Wpf.Views.Wizard;
 using Microsoft.Win32;
@@ -538,6 +539,22 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
                 return new Command(
                     ImportRegFiles,
                     o => CanImportFiles());
+            }
+        }
+
+        public ICommand ImportMergeModulesCommand
+        {
+            get
+            {
+                return new Command(ImportMergeModules);
+            }
+        }
+
+        public ICommand LoadPluginCommand
+        {
+            get
+            {
+                return new Command(plugin => LoadPlugin((PluginListItem)plugin));
             }
         }
 
@@ -1957,6 +1974,7 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
                 this.Msi.LookupHelper.IsLoaded && 
                 !this.Msi.IsReadOnlyMode &&
                 !GeneralConfig.MainWindowViewModel.IsBusy &&
+                this.SelectedItemInFeatureComponentTree != null &&
                 this.SelectedItemInFeatureComponentTree.Parent != null &&
                 this.SelectedItemInFeatureComponentTree.TreeItemType != TreeItemType.ComponentChild;
         }
@@ -2009,6 +2027,17 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
                     newComponent.IsExpanded = true;
                 }
             }
+        }
+
+        /// <summary>
+        /// The merge module wizard of the Tools menu: its settings step asks for the directory
+        /// and the feature.
+        /// </summary>
+        void ImportMergeModules(object o)
+        {
+            var wizard = new WizardWindow { Owner = GeneralConfig.MainWindow, DataContext = new ImportMergeModuleWizard(this.Msi, null, null) };
+            DependentWindows.Add(wizard);
+            wizard.ShowDialog();
         }
 
         void ImportRegFiles(object o)

@@ -1,5 +1,7 @@
 using System.ComponentModel;
 using System.Windows;
+using System.Windows.Controls;
+using Tordadex.MsiEditor.UndoRedo;
 using Tordadex.MsiEditor.Wpf.ViewModels;
 
 namespace Tordadex.MsiEditor.Wpf.Views
@@ -44,6 +46,22 @@ namespace Tordadex.MsiEditor.Wpf.Views
             else if (busyBox != null)
             {
                 busyBox.Hide();
+            }
+        }
+
+        /// <summary>
+        /// An entry or a point the user picks in the history panel: the package goes to that
+        /// point of its history. The operations list shows Current and leaves it to this handler.
+        /// </summary>
+        private void HistorySelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            var viewModel = ((ListBox)sender).DataContext as MsiViewModel;
+            var picked = ((ListBox)sender).SelectedItem as OperationInfo;
+            if (viewModel != null && picked != null && picked != viewModel.Current)
+            {
+                var previous = viewModel.Current;
+                viewModel.Current = picked;
+                viewModel.SwitchOperation(picked, previous);
             }
         }
 
