@@ -2337,6 +2337,7 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
                    this.Msi.LookupHelper.IsLoaded &&
                    !this.Msi.IsReadOnlyMode &&
                    !GeneralConfig.MainWindowViewModel.IsBusy &&
+                   this.SelectedItemInFeatureComponentTree != null &&
                    this.SelectedItemInFeatureComponentTree.Parent != null;
         }
 
@@ -2354,6 +2355,7 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
                    this.Msi.LookupHelper.IsLoaded &&
                    !this.Msi.IsReadOnlyMode &&
                    !GeneralConfig.MainWindowViewModel.IsBusy &&
+                   this.SelectedItemInFeatureComponentTree != null &&
                    this.SelectedItemInFeatureComponentTree.Parent != null &&
                    this.SelectedItemInFeatureComponentTree.TreeItemType != TreeItemType.ComponentChild;
         }

@@ -221,8 +221,8 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels.Wizard.ImportMergeModule
 			// Each module is merged under the directory and feature chosen in the settings.
 			mergeModules.ForEach(x => { x.Directory = Directory; x.Feature = Feature; });
 			var msmOperation = new MergeModuleOperation(CurrentMsi, mergeModules.ToList());
-			// The merge runs off the calling thread; the continuation runs whether it fails or not
-			// and handles both outcomes.
+			// The merge runs off the calling thread; the continuation runs on the calling (UI)
+			// thread, which shows its window, whether it fails or not and handles both outcomes.
 			Task.Factory.StartNew(msmOperation.Execute)
 				.ContinueWith((t) => 
 				{
@@ -237,7 +237,7 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels.Wizard.ImportMergeModule
 						Logger.Log(LogLevel.Debug, t.IsFaulted ? t.Exception : null, t.IsFaulted ? "Error  while adding" : "successfully added");
 						// The short file name counter is reset after every attempt, failed or not.
 						ShortNamesHelper.ResetShortFileNamesCounter();
-					});
+					}, TaskScheduler.FromCurrentSynchronizationContext());
 				
 		}
     }
