@@ -5,6 +5,7 @@ using Tordadex.MsiEditor;
 using Tordadex.MsiEditor.Exceptions;
 using Tordadex.MsiEditor.MergeModules;
 using Tordadex.MsiEditor.Wpf.ViewModels.Wizard.ImportMergeModule;
+using TranslationByMarkupExtension;
 using Xunit;
 
 namespace Tests.MsiEditor
@@ -37,6 +38,14 @@ namespace Tests.MsiEditor
                 Assert.True(context.CanInportMergeModules);
                 Assert.Throws<MsiException>(() => new MergeModuleInfo(EditorPackage.Create()));
             }
+        }
+
+        [Fact]
+        public void TheWizardsTitleAndStepShipInTheEditorsTranslations()
+        {
+            var translations = new ResxTranslationProvider("Tordadex.MsiEditor.Wpf.Resources.Translations", typeof(Msi).Assembly);
+            Assert.Equal("Import merge modules", translations.Translate("WizardMergeModuleTitle"));
+            Assert.Equal("Merge modules", translations.Translate("MergeModulesStep"));
         }
     }
 }
