@@ -1690,7 +1690,7 @@ namespace Tordadex.Sft.Process
                 case RegistryDataType.REG_DWORD_BIG_ENDIAN:
                     // Reversing the BitConverter output gives big-endian bytes on a little-endian
                     // machine.
-                    return Enumerable.Reverse(BitConverter.GetBytes((UInt32)valueEntity.Value)).ToArray(); ;
+                    return BitConverter.GetBytes((UInt32)valueEntity.Value).Reverse().ToArray(); ;
                 case RegistryDataType.REG_QWORD:
                     {
                         // The hex digit pairs are reversed before parsing, so the significant
