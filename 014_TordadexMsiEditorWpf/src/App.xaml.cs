@@ -11,7 +11,7 @@ using TranslationByMarkupExtension;
 namespace Tordadex.MsiEditor.Wpf
 {
     /// <summary>
-    /// The start: translations in the language of the settings, logging (007, configured by
+    /// The start: translations in the language of the settings, logging (Tordadex.Common.Logging, configured by
     /// App.config), then the main window; an error that reaches the dispatcher ends the program
     /// through the exit-error window.
     /// </summary>

@@ -1,6 +1,6 @@
 // Stand-in for the TAFactory.IconPack library, which NuGet does not serve: only the members the suite calls.
 // Icons are read from a file's resources through user32 (Windows); Merge joins the images of several icons
-// into one multi-image icon. The MSI editor (014) loads it by reflection from IconDll\TAFactory.IconPack.dll.
+// into one multi-image icon. The MSI editor (MSIEditor) loads it by reflection from IconDll\TAFactory.IconPack.dll.
 using System;
 using System.Collections.Generic;
 using System.Drawing;

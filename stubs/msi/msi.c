@@ -1,7 +1,7 @@
 /*
  * Stand-in for Windows Installer's msi.dll on Linux (Mono): a small library over Debian's libmsi0
- * (the Wine-derived MSI database library of msitools). It exports the Msi* functions that 010's
- * MSIAPI (CharSet.Unicode: ...W names, UTF-16) and 009's copy (ANSI: ...A names, UTF-8 under Mono)
+ * (the Wine-derived MSI database library of msitools). It exports the Msi* functions that MSILayer's
+ * MSIAPI (CharSet.Unicode: ...W names, UTF-16) and Tordadex.Sft.Utils' copy (ANSI: ...A names, UTF-8 under Mono)
  * declare, with plain names where no string is passed, over a table of MSIHANDLE numbers.
  * What libmsi lacks is done here on top of it: MsiViewModify (insert, update, assign, replace, delete
  * as parameterised SQL on the view's table and primary keys), MsiGetLastErrorRecord, MsiFormatRecord, MsiRecordDataSize,
@@ -772,7 +772,7 @@ unsigned MsiSummaryInfoPersist(MSIHANDLE hsi)
     return OK;
 }
 
-/* ==== Added for the MSI editor's model (014): MsiRecordReadStream and transform generation ====
+/* ==== Added for the MSI editor's model (Tordadex.MsiEditor): MsiRecordReadStream and transform generation ====
  * A transform is a compound file of streams. _StringPool/_StringData hold its own strings; each
  * changed table has a stream of rows: a 16-bit mask, then the columns the row carries: all of them
  * for a new row (mask (columns << 8) | 1), only the keys for a deleted row (mask 0), the keys and

@@ -55,7 +55,7 @@ namespace Tests.AppvGen
 
         public class Settings : MarshalByRefObject
         {
-            // The MSI editor compiles a GeneralConfig of the same name for 001's licensing classes, so
+            // The MSI editor compiles a GeneralConfig of the same name for the App-V Generator's licensing classes, so
             // the program's is taken from its own assembly.
             private static readonly Type GeneralConfig =
                 typeof(AppvGenWpf.Configurations.CommandLineArguments).Assembly.GetType("AppvGenWpf.Configurations.GeneralConfig");

@@ -1,7 +1,7 @@
 namespace AppvGenWpf.Configurations
 {
     /// <summary>
-    /// The licensing classes are 001's, compiled into the editor from 001_AppvGenWpf/src/Licensing:
+    /// The licensing classes are the App-V Generator's (AppvGenWpf.Licensing), compiled into the editor:
     /// they read the product key from GeneralConfig, which here gives the editor's.
     /// </summary>
     internal static class GeneralConfig

@@ -15,7 +15,7 @@ using Tordadex.MsiEditor.Wpf.ViewModels;
 namespace Tordadex.MsiEditor.Wpf.PluginHost
 {
     /// <summary>
-    /// Runs the editor's plug-ins (008) against the open package: the plug-ins that the *.plugin
+    /// Runs the editor's plug-ins (Tordadex.MsiEditor.Plugins) against the open package: the plug-ins that the *.plugin
     /// files of the plug-ins folder (GeneralConfig.PluginsPath) describe. A plug-in reads the
     /// package as the editor shows it (WorkMsiPath); it may change a writable copy of it
     /// (OriginMsiWritableCopy), which the editor takes in when a plug-in with ReadWrite or Full
@@ -55,7 +55,7 @@ namespace Tordadex.MsiEditor.Wpf.PluginHost
         public event ValidationHostIceValidationFinished IceValidationFinished;
 
         /// <summary>
-        /// The plug-ins of the plug-ins folder, read by 008's loader when first asked for.
+        /// The plug-ins of the plug-ins folder, read by Tordadex.MsiEditor.Plugins' PluginLoader when first asked for.
         /// </summary>
         public List<PluginListItem> Plugins
         {

@@ -467,7 +467,7 @@ namespace Tordadex.MsiEditor
     }
 
     /// <summary>
-    /// Summary information of the package (010's SummaryInfo), with the names the editor reads.
+    /// Summary information of the package (MSILayer's SummaryInfo), with the names the editor reads.
     /// </summary>
     public class MsiSummaryInformation
     {

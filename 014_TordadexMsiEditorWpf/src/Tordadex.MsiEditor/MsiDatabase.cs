@@ -9,7 +9,7 @@ using Tordadex.MsiEditor.Exceptions;
 namespace Tordadex.MsiEditor
 {
     /// <summary>
-    /// The package file the model works on, through 010's Facade and MSIAPI: reads tables and
+    /// The package file the model works on, through MSILayer's Facade and MSIAPI: reads tables and
     /// writes each change with a parameterised SQL statement.
     /// </summary>
     internal sealed class MsiDatabase : IDisposable

@@ -59,7 +59,7 @@ namespace Tordadex.MsiEditor.ImportRegistryFile
     }
 
     /// <summary>
-    /// A .reg file read by 017's RegistryParser: RegValues maps the full path of each key to its
+    /// A .reg file read by VALVINEX.Common.RegFileParser's RegistryParser: RegValues maps the full path of each key to its
     /// values by name (empty for the default value). Removed keys and values ("[-KEY]",
     /// "name"=-) are left out. A file that cannot be read throws; IsParsingError tells of lines
     /// that were skipped.

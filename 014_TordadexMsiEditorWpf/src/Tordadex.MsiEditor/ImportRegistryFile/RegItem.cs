@@ -64,7 +64,7 @@ namespace Tordadex.MsiEditor.ImportRegistryFile
         public string Value { get; set; }
 
         /// <summary>
-        /// The registry data type as 017 names it, e.g. "REG_DWORD"; null for a key.
+        /// The registry data type as VALVINEX.Common.RegFileParser names it, e.g. "REG_DWORD"; null for a key.
         /// </summary>
         public string RegItemType { get; set; }
 

@@ -25,7 +25,7 @@ namespace Tordadex.MsiEditor.ImportShortcut
 
     /// <summary>
     /// Imports shortcut files into the package as one entry of the history: .lnk files as
-    /// Shortcut rows, read by 006's Tordadex.StartingComPoint.exe beside this assembly (its list:
+    /// Shortcut rows, read by Tordadex.StartingComPoint.exe beside this assembly (its list:
     /// ShortcutMain.ListPath), .url files (INI text) as IniFile rows of their InternetShortcut
     /// section in ProgramMenuFolder. Each shortcut gets a component of its own, whose key path is
     /// a registry value, linked to the first feature, as the Shortcuts tab makes them.
@@ -81,7 +81,7 @@ namespace Tordadex.MsiEditor.ImportShortcut
         }
 
         /// <summary>
-        /// Adds the shortcuts of the files; false when the package is read-only or 006 could not
+        /// Adds the shortcuts of the files; false when the package is read-only or Tordadex.StartingComPoint could not
         /// read the .lnk files.
         /// </summary>
         public bool CreateNames(string[] fileNames)

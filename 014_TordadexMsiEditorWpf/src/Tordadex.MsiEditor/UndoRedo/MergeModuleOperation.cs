@@ -8,7 +8,7 @@ namespace Tordadex.MsiEditor.UndoRedo
 {
     /// <summary>
     /// Merges merge modules into the package, each under its feature and directory, with Windows
-    /// Installer's merge tool (011's MsmApply.Apply: mergemod.dll through COM, so on Windows
+    /// Installer's merge tool (MsmApply.Apply: mergemod.dll through COM, so on Windows
     /// only). Execute merges into a copy of the package, which then replaces the package the
     /// model works on; Undo puts back the package as it was before, Do the merged one.
     /// </summary>

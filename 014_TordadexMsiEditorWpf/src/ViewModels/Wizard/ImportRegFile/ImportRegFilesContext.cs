@@ -17,7 +17,7 @@ using TranslationByMarkupExtension;
 namespace Tordadex.MsiEditor.Wpf.ViewModels.Wizard.ImportRegFile
 {
     /// <summary>
-    /// Parses .reg files through an IRegistryFileParser (017 under RegFileParseAdapter) on a
+    /// Parses .reg files through an IRegistryFileParser (VALVINEX.Common.RegFileParser under RegFileParseAdapter) on a
     /// worker; the callbacks run on the thread that started the parse.
     /// </summary>
     public class ImportRegFilesModel : IDisposable
