@@ -41,7 +41,7 @@ namespace AppV5FormatConverter
                 {
                     foreach (var regValue in registryKey.Values)
                     {
-                        path = regValue.Value.ToString();
+                        path = regValue.Value ?? string.Empty;
                         driveIndex = IsContainDrive(path);
                         // IsContainDrive also returns indexes above 1 for a drive after a
                         // non-alphanumeric character, but only a drive letter at the very start of

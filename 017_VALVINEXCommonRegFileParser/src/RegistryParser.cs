@@ -196,6 +196,7 @@ namespace VALVINEX.Common.RegFileParser
                                     if (lineRead != null)
                                     {
                                         tempLineRead = lineRead.Trim();
+                                        line++;
                                     }
                                     else
                                     {

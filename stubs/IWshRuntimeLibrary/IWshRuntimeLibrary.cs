@@ -9,7 +9,7 @@ namespace IWshRuntimeLibrary
     public interface IWshShortcut
     {
         string FullName { get; }
-        string Arguments { get; }
+        string Arguments { get; set; }
         string Description { get; }
         string Hotkey { get; }
         string IconLocation { get; set; }
@@ -55,7 +55,7 @@ namespace IWshRuntimeLibrary
         }
 
         public string FullName { get; }
-        public string Arguments { get; private set; }
+        public string Arguments { get; set; }
         public string Description { get; private set; }
         public string TargetPath { get; set; }
         public int WindowStyle { get; private set; }

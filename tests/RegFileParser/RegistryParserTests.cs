@@ -67,14 +67,14 @@ namespace Tests.RegFileParser
             var first = Path.Combine(dir, "first.reg");
             var second = Path.Combine(dir, "second.reg");
             File.WriteAllText(first,
-                "REGEDIT4\r\n\r\n[HKEY_CURRENT_USER\\Software\\A]\r\n\"One\"=\"1\"\r\ngarbage\r\n" +
+                "REGEDIT4\r\n\r\n[HKEY_CURRENT_USER\\Software\\A]\r\n\"One\"=hex:01,\\\r\n  02\r\ngarbage\r\n" +
                 "[hkey_current_user\\software\\a]\r\n\"Two\"=dword:00000002\r\n", System.Text.Encoding.ASCII);
             File.WriteAllText(second, "REGEDIT4\r\n\r\n[-HKEY_CURRENT_USER\\Software\\B]\r\n", System.Text.Encoding.ASCII);
 
             var parser = new RegistryParser();
             parser.ParseRegFile(first);
             Assert.Equal(new[] { "One", "Two" }, parser.GetAllKeys(k => k.Name == "A").Single().Values.Select(v => v.Name));
-            Assert.Equal(new[] { "first.reg - Error on line: 5" }, parser.ErrorList);
+            Assert.Equal(new[] { "first.reg - Error on line: 6" }, parser.ErrorList);
 
             parser.ParseRegFile(second);
             var entry = parser.RegistryEntriesList.Single();

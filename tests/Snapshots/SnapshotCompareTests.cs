@@ -70,6 +70,7 @@ namespace Tests.Snapshots
             var filter = Write("Filter.txt", "; noise\r\n" + Path.Combine(folder, "Logs") + "\r\nHKEY_CURRENT_USER\\Software\\Noise\r\n");
             var link = (IWshShortcut)new WshShellClass().CreateShortcut(Path.Combine(folder, "App", "App.lnk"));
             link.TargetPath = Path.Combine(folder, "App", "app.exe");
+            link.Arguments = "-start \"fast mode\"";
             link.Save();
             var before = new SnapshotData();
             var after = new SnapshotData();
@@ -106,6 +107,7 @@ namespace Tests.Snapshots
             Assert.Equal(new[] { "app.exe", "App.lnk" }, app.Files.Select(f => f.Name));
             Assert.Equal(link.TargetPath, app.Files[1].shortcut.Target);
             Assert.Equal(link.TargetPath + ",0", app.Files[1].shortcut.IconPath);
+            Assert.Equal(new[] { "1|0|-start", "2|1|fast mode" }, app.Files[1].shortcut.ArgList.Select(a => a.Pos + "|" + a.Quotes + "|" + a.Value));
 
             var machine = diff.Registry.Keys.Single();
             Assert.Equal("HKEY_LOCAL_MACHINE", machine.Path);

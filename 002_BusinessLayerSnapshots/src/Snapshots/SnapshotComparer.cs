@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Xml;
 using System.Xml.Linq;
 using IWshRuntimeLibrary;
@@ -247,7 +248,8 @@ namespace BusinessLayer.Snapshots.Snapshots
             {
                 icon = link.TargetPath + ",0";
             }
-            var arguments = string.IsNullOrEmpty(link.Arguments) ? new string[0] : link.Arguments.Split(' ');
+            var arguments = string.IsNullOrEmpty(link.Arguments) ? new string[0]
+                            : Regex.Matches(link.Arguments, "\"[^\"]*\"|\\S+").Cast<Match>().Select(m => m.Value).ToArray();
             return new XElement("shortcut", Attribute("target", link.TargetPath), Attribute("icon_path", icon),
                                 Attribute("work_dir", link.WorkingDirectory),
                                 arguments.Select((a, i) => new XElement("argument", new XAttribute("pos", i + 1),
