@@ -647,6 +647,10 @@ namespace AppvGenWpf
                     {
                         EntitiesContainer.OsdFiles[0].Name = System.IO.Path.GetFileNameWithoutExtension(EntitiesContainer.OsdFiles[0].FileName);
                     }
+                    // The worker writes into the open file's folder and removes the open file when
+                    // the name differs from it: the chosen file becomes the open one, so the worker
+                    // writes it and leaves the file first opened.
+                    openFileDialog.FileName = saveSftFileDlg.FileName;
 
                     saveSingleOsdBgWorker.RunWorkerAsync(EntitiesContainer.OsdFiles[0]);
                 }

@@ -132,11 +132,11 @@ namespace AppvGenWpf
                 Osd.Implementation.VirtualEnv.Registry.Add(new RegKey() { Hive = "HKLM", Key = "", RegValue = new List<RegValue>() });
             }
 
-            // The flat Registry list is turned into a tree and then cleared, so from here the tree
-            // holds the registry data. buildRegistryXmlFromTree later fills the list again from
-            // the tree.
+            // The flat Registry list is turned into a tree and keeps the registry data for the next
+            // showing and the save; only the empty hive keys, which carry nothing, leave it again.
+            // buildRegistryXmlFromTree fills the list again from the tree after each edit.
             Osd.Implementation.VirtualEnv.RegistryTree = RegistryParser.buildTree(Osd.Implementation.VirtualEnv.Registry, Osd.Name);
-            Osd.Implementation.VirtualEnv.Registry.Clear();
+            Osd.Implementation.VirtualEnv.Registry.RemoveAll(r => string.IsNullOrEmpty(r.Key) && (r.RegValue == null || r.RegValue.Count == 0));
         }
 
         private void OsdAddRegKey_Click(object sender, RoutedEventArgs e)

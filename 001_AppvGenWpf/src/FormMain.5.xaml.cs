@@ -122,7 +122,7 @@ namespace AppvGenWpf
                 foreach (var remValName in toRemoveValues)
                 {
                     ((SftKeyEntity)treeViewOsdRegistry.SelectedItem).RemoveValueByname(remValName, true);
-                    ((SftKeyEntity)treeViewRegistry.SelectedItem).UpdateValues(Application.Current.Dispatcher);
+                    ((SftKeyEntity)treeViewOsdRegistry.SelectedItem).UpdateValues(Application.Current.Dispatcher);
                 }
                 buildRegistryXmlFromTree(((SoftPkg)OsdTabControl.SelectedItem).Implementation.VirtualEnv.RegistryTree);
             }
@@ -274,7 +274,7 @@ namespace AppvGenWpf
                     if (newVal != null)
                     {
                         ((SftKeyEntity)treeViewOsdRegistry.SelectedItem).RemoveValueByname(newVal.Name, true);
-                        ((SftKeyEntity)treeViewRegistry.SelectedItem).UpdateValues(Application.Current.Dispatcher);
+                        ((SftKeyEntity)treeViewOsdRegistry.SelectedItem).UpdateValues(Application.Current.Dispatcher);
                         ((SftKeyEntity)treeViewOsdRegistry.SelectedItem).AddValue(newVal, true);
                         buildRegistryXmlFromTree(((SoftPkg)OsdTabControl.SelectedItem).Implementation.VirtualEnv.RegistryTree);
                     }

@@ -692,6 +692,7 @@ namespace AppvGenWpf
                 Name = OSDtemplate.DefaultName,
                 Version = OSDtemplate.DefaultPackageVersion,
                 Dependency = new Dependency { ClientVersion = new ClientVersion { Version = OSDtemplate.DefaultSoftGridVersion } },
+                Implementation = new Implementation(),
                 Package = new Package { Name = packageName },
                 MgmtShortcutList = new ObservableCollection<Shortcut>(),
                 MgmtFileAssociation = new MgmtFileAssociation(),
