@@ -290,6 +290,25 @@ namespace AppvGenWpf
         }
 
         /// <summary>
+        /// Export files takes the entries whose IsSelected is set: a file is selected while one of
+        /// its cells is, in cell and in row selection alike, so an earlier hit of Find is not.
+        /// While a name is being edited the selection is left alone, as leaving it would put the
+        /// old name back (F2 clears the grid's selection once the box is open).
+        /// </summary>
+        private void dataGridFiles_SelectedCellsChanged(object sender, SelectedCellsChangedEventArgs e)
+        {
+            if (isEditing)
+            {
+                return;
+            }
+            var selected = new HashSet<object>(this.dataGridFiles.SelectedCells.Select(cell => cell.Item));
+            foreach (var file in e.RemovedCells.Select(cell => cell.Item).Concat(this.dataGridFiles.Items.Cast<object>()).OfType<SftFileSystemEntity>())
+            {
+                file.IsSelected = selected.Contains(file);
+            }
+        }
+
+        /// <summary>
         /// Same counting rule as IsSameNameFolder, over the files of parentDir: with importFile
         /// true one match is a clash, otherwise more than one is needed because the file being
         /// renamed is already in the list.

@@ -448,11 +448,16 @@ namespace AppvGenWpf
         /// <summary>
         /// Strips the forbidden characters from a folder name as it is typed and warns once for
         /// each removed character. Setting Text raises this handler again, but by then nothing is
-        /// left to strip.
+        /// left to strip. The binding fills the box of every folder the tree shows; that text is
+        /// left alone, as only the focused box is typed in.
         /// </summary>
         private void TextBoxFolders_TextChanged(object sender, TextChangedEventArgs e)
         {
             TextBox textBox = (TextBox)sender;
+            if (!textBox.IsKeyboardFocused)
+            {
+                return;
+            }
             char[] symbols = new char[] { '/', '&', '^', '*', '\\', '\'', '"', ':' };
             string newText="";
             var text = textBox.Text;

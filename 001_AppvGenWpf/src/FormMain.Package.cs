@@ -229,6 +229,11 @@ namespace AppvGenWpf
                     if (form.DialogResult == true)
                     {
                         saveMenuItem_Click(this, null);
+                        // The save runs on a worker: the window closes once it has saved.
+                        foreach (var worker in new[] { savePackageBgWorker, saveSingleOsdBgWorker }.Where(w => w != null && w.IsBusy))
+                        {
+                            worker.RunWorkerCompleted += (s, args) => { if (args.Error == null && !args.Cancelled) Close(); };
+                        }
                     }
                     return;
                 }

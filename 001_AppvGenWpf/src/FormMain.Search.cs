@@ -712,6 +712,11 @@ namespace AppvGenWpf
                 diffLoaded = true;
                 RegistryHelper.NormalMode = true;
 
+                if (loadOptExplorerBgWorker == null || !loadOptExplorerBgWorker.IsBusy)
+                {
+                    btStartPropertiesSearch.IsEnabled = true;
+                }
+
                 updateStatistics(string.Empty);
 
                 // The worker is disposed and its running flag cleared only on success. Error paths

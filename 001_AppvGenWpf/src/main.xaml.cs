@@ -678,29 +678,15 @@ namespace AppvGenWpf
         {
             if (treeViewRegistry.SelectedItem != null && saveRegistryKeyDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                // This cast requires the selected item to be a TreeViewItem. Line 627 casts the
-                // same item to SftKeyEntity, so the two casts expect different item types.
-                var selectedItem = (TreeViewItem)treeViewRegistry.SelectedItem;
-                var path = string.Empty;
-                var item = selectedItem;
-                // Walks up the parents and prepends each parent header's Name, stopping at the
-                // first parent whose Name is empty.
-                while (item != null)
-                {
-                    if (item.Parent != null && item.Parent is TreeViewItem && !string.IsNullOrEmpty((((SftKeyEntity)((TreeViewItem)item.Parent).Header).Name)))
-                    {
-                        item = (TreeViewItem)item.Parent;
-                        path = string.Format("{0}\\{1}", ((SftKeyEntity)item.Header).Name, path);
-                    }
-                    else
-                        break;
-                }
+                // The tree holds the keys themselves, and a key's Name is its whole path in the
+                // virtual registry, as the values export reads it.
+                var selectedItem = (SftKeyEntity)treeViewRegistry.SelectedItem;
                 var exportFileValue = new StringBuilder();
                 exportFileValue.AppendLine("Windows Registry Editor Version 5.00");
                 exportFileValue.AppendLine(string.Empty);
-                exportFileValue.AppendLine(string.Format("[{0}{1}]", RegistryHelper.GetRegistryPathFromVrg(path), ((SftKeyEntity)treeViewRegistry.SelectedItem).Name));
+                exportFileValue.AppendLine(string.Format("[{0}]", RegistryHelper.GetRegistryPathFromVrg(selectedItem.Name)));
 
-                foreach (SftValueEntity regdata in ((SftKeyEntity)selectedItem.Header).Values)
+                foreach (SftValueEntity regdata in selectedItem.Values)
                 {
                     // Unlicensed users share the same running value quota as the selected-values
                     // export.
