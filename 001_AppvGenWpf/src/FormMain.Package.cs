@@ -229,6 +229,11 @@ namespace AppvGenWpf
                     if (form.DialogResult == true)
                     {
                         saveMenuItem_Click(this, null);
+                        // The save runs on a worker: the window closes once it has saved.
+                        foreach (var worker in new[] { savePackageBgWorker, saveSingleOsdBgWorker }.Where(w => w != null && w.IsBusy))
+                        {
+                            worker.RunWorkerCompleted += (s, args) => { if (args.Error == null && !args.Cancelled) Close(); };
+                        }
                     }
                     return;
                 }
@@ -692,6 +697,7 @@ namespace AppvGenWpf
                 Name = OSDtemplate.DefaultName,
                 Version = OSDtemplate.DefaultPackageVersion,
                 Dependency = new Dependency { ClientVersion = new ClientVersion { Version = OSDtemplate.DefaultSoftGridVersion } },
+                Implementation = new Implementation(),
                 Package = new Package { Name = packageName },
                 MgmtShortcutList = new ObservableCollection<Shortcut>(),
                 MgmtFileAssociation = new MgmtFileAssociation(),
