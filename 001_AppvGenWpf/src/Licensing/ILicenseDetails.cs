@@ -36,8 +36,7 @@ namespace AppvGenWpf.Licensing
     public enum InternalProductId
 	{
 		AppVGenerator,
-		MsiGenerator,
-		MsiEditor
+		MsiGenerator
 	}
 
 	public enum ResellerId

@@ -25,7 +25,7 @@ namespace AppvGenWpf.Licensing
         static KeyValidator()
         {
 #if MSIEDITOR
-            validProductIDs.Add((uint)InternalProductId.MsiEditor);
+            validProductIDs.Add((uint)Tordadex.MsiEditor.Wpf.Licensing.InternalProductId.MsiEditor);
 #else
             validProductIDs.Add(0);
 #endif
