@@ -142,8 +142,11 @@ namespace Tests.MsiEditor
                 first.Save();
             }
 
+            // Closed, the document is free again: opened once more in the same run, it is not
+            // read-only.
             using (var msi = new Msi(path))
             {
+                Assert.False(msi.IsReadOnlyMode);
                 Assert.Equal("[ProductName]", msi.Tables["Feature"].Rows[0]["Title"]);
             }
         }

@@ -189,13 +189,21 @@ namespace Tordadex.MsiEditor.Wpf.Configuration
                 return false;
             }
 
+            ReleaseMutex();
+            documentMutex = mutex;
+            return true;
+        }
+
+        /// <summary>
+        /// Lets go of this editor's lock, when its document is closed.
+        /// </summary>
+        public static void ReleaseMutex()
+        {
             if (documentMutex != null)
             {
                 documentMutex.Dispose();
+                documentMutex = null;
             }
-
-            documentMutex = mutex;
-            return true;
         }
 
         /// <summary>

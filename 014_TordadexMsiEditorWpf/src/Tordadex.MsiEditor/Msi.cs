@@ -352,7 +352,8 @@ namespace Tordadex.MsiEditor
         }
 
         /// <summary>
-        /// Closes the package and removes the document's temporary folder.
+        /// Closes the package, lets go of the document's lock and removes the document's temporary
+        /// folder.
         /// </summary>
         public void Dispose()
         {
@@ -360,6 +361,8 @@ namespace Tordadex.MsiEditor
             {
                 Database.Dispose();
             }
+
+            GeneralConfig.ReleaseMutex();
 
             try
             {
