@@ -54,6 +54,12 @@ namespace Tordadex.MsiEditor.Wpf.Views.Tabs
             {
                 Model.TablesTab.TableList.Refresh();
             }
+            else if (e.PropertyName == "IceValidationResults" && Model.IceValidationResults != null)
+            {
+                // The model hands back the same list, brought up to date as it is read: the list
+                // view reads it again.
+                validationResults.Items.Refresh();
+            }
         }
 
         private void GridSelectionChanged(object sender, SelectionChangedEventArgs e)
