@@ -111,6 +111,7 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
             this.msi = msi;
 
             this.Msi.TableListChanged += OnTableListChanged;
+            this.Msi.MsiChanged += OnMsiChanged;
             this.Msi.StatusChanged += OnMsiStatusChanged;
             this.Msi.IceValidationResultsChanged += OnIceValidationResultsChanged;
             this.Msi.SelectTable += this.MsiSelectTable;
@@ -2554,6 +2555,15 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
             }
 
             IsChanged = ((Msi)sender).IsChanged;
+        }
+
+        /// <summary>
+        /// Cell edits, added or deleted rows and the tabs' edits reach the title and the close
+        /// question here.
+        /// </summary>
+        void OnMsiChanged(MsiTable table, MsiRow row, MsiColumn column, MsiChangeType changeType)
+        {
+            IsChanged = this.Msi.IsChanged;
         }
 
         private void OnMsiStatusChanged(string status)
