@@ -904,11 +904,6 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
             }
         }
 
-        /// <summary>
-        /// Reading this property has a side effect: once loaded, it attaches the new-item selection
-        /// handlers to FeatureMapUpdated. Removing before adding keeps each handler attached once,
-        /// however often the getter runs.
-        /// </summary>
         public bool CompletelyLoaded
         {
             get
@@ -921,15 +916,6 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
                 if (this.Msi.LookupHelper != null && this.Msi.LookupMaps != null && this.Msi.LookupHelper.IsLoaded &&
                     this.Msi.LookupMaps.IsLoaded)
                 {
-                    this.Msi.LookupMaps.FeatureMapUpdated -= OnNewFeatureCreated;
-                    this.Msi.LookupMaps.FeatureMapUpdated += OnNewFeatureCreated;
-
-                    this.Msi.LookupMaps.FeatureMapUpdated -= OnNewChildFeatureCreated;
-                    this.Msi.LookupMaps.FeatureMapUpdated += OnNewChildFeatureCreated;
-
-                    this.Msi.LookupMaps.FeatureMapUpdated -= OnNewComponentCreated;
-                    this.Msi.LookupMaps.FeatureMapUpdated += OnNewComponentCreated;
-
                     return true;
                 }
 
@@ -1133,6 +1119,7 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
             row["Display"] = 1;
             row["Directory_"] = "TARGETDIR";
 
+            this.Msi.LookupMaps.FeatureMapUpdated += OnNewFeatureCreated;
             Helper.AsyncBusyAction(
                 () =>
                     {
@@ -1183,6 +1170,7 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
             row["Display"] = 1;
             row["Directory_"] = "TARGETDIR";
 
+            this.Msi.LookupMaps.FeatureMapUpdated += OnNewChildFeatureCreated;
             Helper.AsyncBusyAction(
                 () =>
                     {
@@ -1236,6 +1224,7 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
                 featureComponentRow["Feature_"] = this.SelectedItemInFeatureComponentTree.Name;
                 featureComponentRow["Component_"] = this.NewTreeItemName;
 
+                this.Msi.LookupMaps.FeatureMapUpdated += OnNewChildFeatureCreated;
                 Helper.AsyncBusyAction(
                     () =>
                         {
@@ -1307,6 +1296,7 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
                 featureComponentRow["Feature_"] = parentComponentName;
                 featureComponentRow["Component_"] = this.NewTreeItemName;
 
+                this.Msi.LookupMaps.FeatureMapUpdated += OnNewComponentCreated;
                 Helper.AsyncBusyAction(
                     () =>
                         {
@@ -1347,6 +1337,7 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
                 // Only top-level children of the root are searched, since a new feature has no
                 // parent.
                 foundedItem.IsSelected = true;
+                this.Msi.LookupMaps.FeatureMapUpdated -= OnNewFeatureCreated;
             }
 
             return;
@@ -1363,6 +1354,7 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
                 if (foundedItem != null)
                 {
                     foundedItem.IsSelected = true;
+                    this.Msi.LookupMaps.FeatureMapUpdated -= OnNewChildFeatureCreated;
                 }
             }
         }
@@ -1380,6 +1372,7 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
                 if (foundedItem != null)
                 {
                     foundedItem.IsSelected = true;
+                    this.Msi.LookupMaps.FeatureMapUpdated -= OnNewComponentCreated;
                 }
             }
         }
