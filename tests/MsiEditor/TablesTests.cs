@@ -90,6 +90,16 @@ namespace Tests.MsiEditor
                 view.AddFilter(items.Single(item => item.Value == "Demo"), "Value");
                 Assert.Equal(new[] { "ProductName" }, view.Where(view.PassesFilters).Select(row => row.Row.GetDictionaryKey()));
                 Assert.True(view.GetFilterItems("Value").Single(item => item.Value == "Demo").IsSelected);
+
+                // A component's child in the features tab filters the table its own way; then the
+                // user's filter comes back.
+                view.SaveCurrentFiltersCheckedByUser();
+                view.RemoveFilters();
+                view.AddFilter(new FilterItem("INSTALLLEVEL", FilterItemType.Other), "Property");
+                Assert.Equal(new[] { "INSTALLLEVEL" }, view.Where(view.PassesFilters).Select(row => row.Row.GetDictionaryKey()));
+                view.RestoreFiltersCheckedByUser();
+                Assert.Equal(new[] { "ProductName" }, view.Where(view.PassesFilters).Select(row => row.Row.GetDictionaryKey()));
+
                 view.AddFilter(new FilterItem("3", FilterItemType.Other), "Value");
                 Assert.Equal(2, view.Count(view.PassesFilters));
                 view.RemoveFilter("Value");

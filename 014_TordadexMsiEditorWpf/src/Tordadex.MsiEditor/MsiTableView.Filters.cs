@@ -135,6 +135,26 @@ namespace Tordadex.MsiEditor
         }
 
         /// <summary>
+        /// Puts back the filters kept by SaveCurrentFiltersCheckedByUser, once.
+        /// </summary>
+        public void RestoreFiltersCheckedByUser()
+        {
+            if (SavedFilters == null)
+            {
+                return;
+            }
+
+            filters.Clear();
+            foreach (var filter in SavedFilters)
+            {
+                filters[filter.Key] = filter.Value;
+            }
+
+            SavedFilters = null;
+            OnFiltersChanged();
+        }
+
+        /// <summary>
         /// The values a column can be filtered by: the empty cells and each value of the column,
         /// selected as the filter stands.
         /// </summary>

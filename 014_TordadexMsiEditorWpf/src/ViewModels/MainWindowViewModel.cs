@@ -117,6 +117,17 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
             set
             {
                 selectedTabType = value;
+                // The tables tab shows the filters the user checked; the features tab filters the
+                // table of a selected component's child again.
+                if (CurrentView != null && value == EditorTabType.TablesTab)
+                {
+                    CurrentView.UpdateFiltersCheckedByUser();
+                }
+                else if (CurrentView != null && value == EditorTabType.FeaturesTab)
+                {
+                    CurrentView.UpdateSelectedItemInFeatureComponentTree();
+                }
+
                 OnPropertyChanged("SelectedTabType");
             }
         }

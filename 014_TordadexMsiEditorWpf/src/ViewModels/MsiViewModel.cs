@@ -257,12 +257,14 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
             };
 
             // The filter is applied later on the dispatcher, after the table view model is
-            // returned and bound. The user's checked filters are saved first so they can be
-            // restored, then replaced by a single filter on the parent name.
+            // returned and bound. The user's checked filters (back from an earlier child first)
+            // are saved so they can be restored, then replaced by a single filter on the parent
+            // name.
             Application.Current.Dispatcher.BeginInvoke(
                 DispatcherPriority.Normal,
                 new Action(() =>
                 {
+                    this.UpdateFiltersCheckedByUser();
                     this.NeedToUpdateFiltersCheckedByUser = true;
                     filteredTable.Table.DefaultView.SaveCurrentFiltersCheckedByUser();
                     filteredTable.Table.DefaultView.RemoveFilters();
@@ -273,6 +275,24 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
         }
 
         public bool NeedToUpdateFiltersCheckedByUser { get; set; }
+
+        /// <summary>
+        /// Puts back the filters the user checked, where a component's child of the features tab
+        /// put its own in their place.
+        /// </summary>
+        public void UpdateFiltersCheckedByUser()
+        {
+            if (!this.NeedToUpdateFiltersCheckedByUser)
+            {
+                return;
+            }
+
+            this.NeedToUpdateFiltersCheckedByUser = false;
+            foreach (var table in this.Msi.Tables)
+            {
+                table.DefaultView.RestoreFiltersCheckedByUser();
+            }
+        }
 
         public FilesTabViewModel FilesTabViewModel
         {
