@@ -111,6 +111,7 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
             this.msi = msi;
 
             this.Msi.TableListChanged += OnTableListChanged;
+            this.Msi.MsiChanged += OnMsiChanged;
             this.Msi.StatusChanged += OnMsiStatusChanged;
             this.Msi.IceValidationResultsChanged += OnIceValidationResultsChanged;
             this.Msi.SelectTable += this.MsiSelectTable;
@@ -256,12 +257,14 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
             };
 
             // The filter is applied later on the dispatcher, after the table view model is
-            // returned and bound. The user's checked filters are saved first so they can be
-            // restored, then replaced by a single filter on the parent name.
+            // returned and bound. The user's checked filters (back from an earlier child first)
+            // are saved so they can be restored, then replaced by a single filter on the parent
+            // name.
             Application.Current.Dispatcher.BeginInvoke(
                 DispatcherPriority.Normal,
                 new Action(() =>
                 {
+                    this.UpdateFiltersCheckedByUser();
                     this.NeedToUpdateFiltersCheckedByUser = true;
                     filteredTable.Table.DefaultView.SaveCurrentFiltersCheckedByUser();
                     filteredTable.Table.DefaultView.RemoveFilters();
@@ -272,6 +275,24 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
         }
 
         public bool NeedToUpdateFiltersCheckedByUser { get; set; }
+
+        /// <summary>
+        /// Puts back the filters the user checked, where a component's child of the features tab
+        /// put its own in their place.
+        /// </summary>
+        public void UpdateFiltersCheckedByUser()
+        {
+            if (!this.NeedToUpdateFiltersCheckedByUser)
+            {
+                return;
+            }
+
+            this.NeedToUpdateFiltersCheckedByUser = false;
+            foreach (var table in this.Msi.Tables)
+            {
+                table.DefaultView.RestoreFiltersCheckedByUser();
+            }
+        }
 
         public FilesTabViewModel FilesTabViewModel
         {
@@ -903,11 +924,6 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
             }
         }
 
-        /// <summary>
-        /// Reading this property has a side effect: once loaded, it attaches the new-item selection
-        /// handlers to FeatureMapUpdated. Removing before adding keeps each handler attached once,
-        /// however often the getter runs.
-        /// </summary>
         public bool CompletelyLoaded
         {
             get
@@ -920,15 +936,6 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
                 if (this.Msi.LookupHelper != null && this.Msi.LookupMaps != null && this.Msi.LookupHelper.IsLoaded &&
                     this.Msi.LookupMaps.IsLoaded)
                 {
-                    this.Msi.LookupMaps.FeatureMapUpdated -= OnNewFeatureCreated;
-                    this.Msi.LookupMaps.FeatureMapUpdated += OnNewFeatureCreated;
-
-                    this.Msi.LookupMaps.FeatureMapUpdated -= OnNewChildFeatureCreated;
-                    this.Msi.LookupMaps.FeatureMapUpdated += OnNewChildFeatureCreated;
-
-                    this.Msi.LookupMaps.FeatureMapUpdated -= OnNewComponentCreated;
-                    this.Msi.LookupMaps.FeatureMapUpdated += OnNewComponentCreated;
-
                     return true;
                 }
 
@@ -1132,6 +1139,7 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
             row["Display"] = 1;
             row["Directory_"] = "TARGETDIR";
 
+            this.Msi.LookupMaps.FeatureMapUpdated += OnNewFeatureCreated;
             Helper.AsyncBusyAction(
                 () =>
                     {
@@ -1182,6 +1190,7 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
             row["Display"] = 1;
             row["Directory_"] = "TARGETDIR";
 
+            this.Msi.LookupMaps.FeatureMapUpdated += OnNewChildFeatureCreated;
             Helper.AsyncBusyAction(
                 () =>
                     {
@@ -1235,6 +1244,7 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
                 featureComponentRow["Feature_"] = this.SelectedItemInFeatureComponentTree.Name;
                 featureComponentRow["Component_"] = this.NewTreeItemName;
 
+                this.Msi.LookupMaps.FeatureMapUpdated += OnNewChildFeatureCreated;
                 Helper.AsyncBusyAction(
                     () =>
                         {
@@ -1306,6 +1316,7 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
                 featureComponentRow["Feature_"] = parentComponentName;
                 featureComponentRow["Component_"] = this.NewTreeItemName;
 
+                this.Msi.LookupMaps.FeatureMapUpdated += OnNewComponentCreated;
                 Helper.AsyncBusyAction(
                     () =>
                         {
@@ -1346,6 +1357,7 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
                 // Only top-level children of the root are searched, since a new feature has no
                 // parent.
                 foundedItem.IsSelected = true;
+                this.Msi.LookupMaps.FeatureMapUpdated -= OnNewFeatureCreated;
             }
 
             return;
@@ -1362,6 +1374,7 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
                 if (foundedItem != null)
                 {
                     foundedItem.IsSelected = true;
+                    this.Msi.LookupMaps.FeatureMapUpdated -= OnNewChildFeatureCreated;
                 }
             }
         }
@@ -1379,6 +1392,7 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
                 if (foundedItem != null)
                 {
                     foundedItem.IsSelected = true;
+                    this.Msi.LookupMaps.FeatureMapUpdated -= OnNewComponentCreated;
                 }
             }
         }
@@ -2554,6 +2568,15 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
             }
 
             IsChanged = ((Msi)sender).IsChanged;
+        }
+
+        /// <summary>
+        /// Cell edits, added or deleted rows and the tabs' edits reach the title and the close
+        /// question here.
+        /// </summary>
+        void OnMsiChanged(MsiTable table, MsiRow row, MsiColumn column, MsiChangeType changeType)
+        {
+            IsChanged = this.Msi.IsChanged;
         }
 
         private void OnMsiStatusChanged(string status)
