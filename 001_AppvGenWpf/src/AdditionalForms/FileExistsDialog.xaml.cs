@@ -14,6 +14,7 @@ namespace AppvGenWpf.AdditionalForms
 			// Binding to itself lets the XAML read MessageContent and CollisionCount; set both
 			// before showing, since the properties raise no change notification.
 			DataContext = this;
+			ReturnState = ReturnStates.Cancel;
 		}
 
 		public enum ReturnStates
@@ -28,7 +29,7 @@ namespace AppvGenWpf.AdditionalForms
 		public int		CollisionCount	{ get; set; }
 		public string	MessageContent	{ get; set; }
 		/// <summary>
-		/// Stays Replace (value 0) if the window is closed without a button, for example by the
+		/// Stays Cancel if the window is closed without a button, for example by the
 		/// title bar close box.
 		/// </summary>
 		public ReturnStates ReturnState { get; private set; }
