@@ -189,9 +189,9 @@ namespace AppvGenWpf.DialogBoxes {
                                            Close();
                                        }
 		private void listBoxDrive_SelectionChanged(object sender, SelectionChangedEventArgs e) {
-                                                                   // Drive follows the selection, so pressing OK
-                                                                   // returns the last item selected.
-                                                                   drive = ((driveItem)listBoxDrive.SelectedItem).Name;
+                                                                   // Drive follows the selection and is empty once
+                                                                   // the selection is cleared.
+                                                                   drive = listBoxDrive.SelectedItem != null ? ((driveItem)listBoxDrive.SelectedItem).Name : string.Empty;
                                                                }
 		private void okButton_Click(object sender, RoutedEventArgs e) {
                                        DialogResult = true;
