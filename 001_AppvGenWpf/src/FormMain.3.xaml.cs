@@ -326,15 +326,15 @@ namespace AppvGenWpf
                                 break;
                             }
                             // Entries with an empty Id have no stored content in the package. They
-                            // are copied from their FullName on disk instead. File.Copy throws if
-                            // the target already exists.
+                            // are copied from their FullName on disk instead, replacing a file of
+                            // the same name in the target.
                             if (item.Id != Guid.Empty)
                             {
                                 sftParser.SaveFile(fbd.SelectedPath, item.Id);
                             }
                             else
                             {
-                                File.Copy(item.FullName, fbd.SelectedPath + "\\" + item.Name);
+                                File.Copy(item.FullName, fbd.SelectedPath + "\\" + item.Name, true);
                             }
                             extractedFilesCount++;
                         }
