@@ -570,8 +570,10 @@ namespace AppvGenWpf
                         switch (sve.ValueType)
                         {
                             case RegistryDataType.REG_DWORD:
+                                sve.Value = 0u;
+                                break;
                             case RegistryDataType.REG_QWORD:
-                                sve.Value = 0;
+                                sve.Value = 0UL;
                                 break;
                             case RegistryDataType.REG_MULTI_SZ:
                                 sve.Value = new string[] { string.Empty };
