@@ -154,11 +154,15 @@ namespace AppvGenWpf
             {
                 Log.Error(e.Error.Message);
                 RegistryHelper.NormalMode = true;
+                loadSftBgWorker.Dispose();
+                if (!isReloadSftBg) BgWorkers.Instance.LoadSftBgwRunning = false; else BgWorkers.Instance.SavePkgBgwRunning = false;
             }
             else if (e.Cancelled)
             {
                 Log.Info(Messages.GetText("LOA_THR_STO"));
                 RegistryHelper.NormalMode = true;
+                loadSftBgWorker.Dispose();
+                if (!isReloadSftBg) BgWorkers.Instance.LoadSftBgwRunning = false; else BgWorkers.Instance.SavePkgBgwRunning = false;
             }
             else
             {
