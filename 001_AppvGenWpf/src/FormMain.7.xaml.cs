@@ -204,6 +204,7 @@ namespace AppvGenWpf
             var subDirs = haystack.Keys.ToList().FindAll(s => s.StartsWith(string.Format("{0}\\", sPath), StringComparison.CurrentCultureIgnoreCase));
             foreach (var dir in subDirs)
             {
+                if (!haystack.ContainsKey(dir)) continue;
                 var subDir = new Dir
                 {
                     Dirs = new List<Dir>(),
@@ -535,7 +536,7 @@ namespace AppvGenWpf
             }
             foreach (var tool in arr)
             {
-                var destFileName = Path.Combine(sFolder, Path.GetFileName(tool.sourcePath));
+                var destFileName = Path.Combine(sFolder, Path.GetFileName(tool.sourcePath ?? string.Empty));
                 if (!string.IsNullOrEmpty(tool.sourcePath))
                 {
                     // Missing sources are skipped, and so is a copy onto the same path.
@@ -555,9 +556,9 @@ namespace AppvGenWpf
                         var version = osd.Version;
                         if (!version.Equals(OSDtemplate.DefaultPackageVersion))
                         {
-                            // A non-default version is inserted before ".ico", so "app.ico" with
-                            // version 2.0 becomes "app 2.0.ico".
-                            destFileName = destFileName.Insert(destFileName.IndexOf(".ico"), String.Format(" {0}", version));
+                            // A non-default version is inserted before the extension, so "app.ico"
+                            // with version 2.0 becomes "app 2.0.ico".
+                            destFileName = destFileName.Insert(destFileName.Length - Path.GetExtension(destFileName).Length, String.Format(" {0}", version));
                             File.Copy(tool.sourcePath, destFileName, true);
                         }
                         else

@@ -635,7 +635,7 @@ namespace Tordadex.Sft.Process
                         var packageVersion = this.getFileVersion(Path.GetFileName(icon.sourcePath));
                         if (packageVersion != OSDtemplate.DefaultPackageVersion)
                         {
-                            repath = repath.Insert(repath.IndexOf(".ico"), " " + packageVersion);
+                            repath = repath.Insert(repath.Length - Path.GetExtension(repath).Length, " " + packageVersion);
                             ZlpFileInfo SourseFile = new ZlpFileInfo(icon.sourcePath);
                             SourseFile.CopyTo(repath, true);
                         }
