@@ -69,9 +69,9 @@ namespace AppvGenWpf
 
                     // Checks if the path equals to the source directory
                     if (area.Recursive)
-                        dirMatch = fullName.Contains(area.Path) || fullDir.Contains(area.Path);
+                        dirMatch = dirMatch || fullName.Contains(area.Path) || fullDir.Contains(area.Path);
                     else
-                        dirMatch = Path.GetDirectoryName(fullDir).Equals(area.Path, StringComparison.CurrentCultureIgnoreCase) ||
+                        dirMatch = dirMatch || Path.GetDirectoryName(fullDir).Equals(area.Path, StringComparison.CurrentCultureIgnoreCase) ||
                                    Path.GetDirectoryName(fullName).Equals(area.Path, StringComparison.CurrentCultureIgnoreCase);
 
                     // Checks if the path is the specified one
@@ -629,7 +629,7 @@ namespace AppvGenWpf
                 RegistryHelper.NormalMode = true;
 
                 // On a parse or missing-file error, the load is reported as cancelled. The
-                // completion handler then only logs and restores NormalMode.
+                // completion handler then logs, restores NormalMode and clears the running flag.
                 e.Cancel = true;
                 loadDiffBgWorker.Dispose();
                 BgWorkers.Instance.LoadDiffBgwRunning = false;
@@ -660,11 +660,13 @@ namespace AppvGenWpf
             {
                 Log.Error(e.Error.Message + "\r\n" + e.Error.InnerException + "\r\n" + e.Error);
                 RegistryHelper.NormalMode = true;
+                BgWorkers.Instance.LoadDiffBgwRunning = false;
             }
             else if (e.Cancelled)
             {
                 Log.Info(Messages.GetText("LOA_THR_STO"));
                 RegistryHelper.NormalMode = true;
+                BgWorkers.Instance.LoadDiffBgwRunning = false;
             }
             else
             {
@@ -719,8 +721,8 @@ namespace AppvGenWpf
 
                 updateStatistics(string.Empty);
 
-                // The worker is disposed and its running flag cleared only on success. Error paths
-                // in DoWork do this themselves.
+                // The worker is disposed here on success; the running flag is cleared on every
+                // outcome.
                 loadDiffBgWorker.Dispose();
                 BgWorkers.Instance.LoadDiffBgwRunning = false;
 
