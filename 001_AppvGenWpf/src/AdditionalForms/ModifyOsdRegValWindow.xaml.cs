@@ -91,8 +91,9 @@ namespace AppvGenWpf.AdditionalForms
 
                     foreach (byte v in val)
                     {
-                        valueString += v.ToString();
+                        valueString += v.ToString("X2");
                     }
+                    this.valueTb.Text = valueString;
                 }
                 else if (value is string[])
                 {
@@ -102,6 +103,7 @@ namespace AppvGenWpf.AdditionalForms
                     {
                         valueString += v;
                     }
+                    this.valueTb.Text = valueString;
                 }
                 else
                 {
@@ -144,8 +146,8 @@ namespace AppvGenWpf.AdditionalForms
                 else if (this.ValueDataType == RegistryDataType.REG_BINARY)
                 {
                     // Binary data is read as hex digit pairs. An odd length gets a leading zero,
-                    // so "ABC" becomes "0ABC" and gives bytes 0x0A, 0xBC. Convert.ToByte with base
-                    // 16 throws FormatException on a non-hex pair.
+                    // so "ABC" becomes "0ABC" and gives bytes 0x0A, 0xBC. A pair that is not hex
+                    // keeps the dialog open with an error.
                     int l = this.valueTb.Text.Length;
                     if (l % 2 > 0)
                     {
@@ -154,9 +156,18 @@ namespace AppvGenWpf.AdditionalForms
                     }
                     byte[] bval = new byte[l / 2];
                     int bctr = 0;
-                    for (int temp = 0; temp < l; temp += 2)
+                    try
                     {
-                        bval[bctr++] = (byte)Convert.ToByte(this.valueTb.Text.Substring(temp, 2), 16);
+                        for (int temp = 0; temp < l; temp += 2)
+                        {
+                            bval[bctr++] = (byte)Convert.ToByte(this.valueTb.Text.Substring(temp, 2), 16);
+                        }
+                    }
+                    catch (Exception ex) when (ex is FormatException || ex is ArgumentException)
+                    {
+                        MessageBox.Show("Please enter  the correct 'Value Data'", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+
+                        return;
                     }
                     this.ValueData = bval;
                 }
