@@ -148,6 +148,15 @@ namespace Tests.Docu
             Assert.Equal(isWriteProtected, dialog.IsWriteProtected);
         }
 
+        [Fact]
+        public void TheFirstSaveDialogMarksADeletedRecentTemplate()
+        {
+            RecentTemplateManager.Add(Path.Combine(this.folder, "deleted.docx"), false);
+            RecentTemplateManager.Add(Path.Combine(this.folder, "deleted.html"), true);
+
+            Assert.False(new FirstSaveOptionsViewModel(null).IsValidPath);
+        }
+
         private static IEnumerable<string> Expected(bool isTable, string firstImage, string secondImage = null)
         {
             var head = isTable ? new[] { "Intro", "Screenshot", "Note" } : new[] { "Intro" };

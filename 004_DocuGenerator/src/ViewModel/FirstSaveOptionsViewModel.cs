@@ -90,7 +90,7 @@ namespace Docu_Generator.ViewModel
             }
 
             this.SetResources(isConvert);
-            this.IsValidPath = true;
+            this.IsValidPath = this.IsValidPath || string.IsNullOrEmpty(this.TemplatePath);
             // Enables all inputs at first; CheckTemplate turns them off again while it runs.
             this.SetTempalteEnable(true);
 
