@@ -22,7 +22,7 @@ namespace Tordadex.MsiEditor.Plugins
                     var serializer = new XmlSerializer(typeof(EditorPluginConfig));
                     // DTDs are ignored and no external resources are resolved while reading.
                     var settings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null };
-                    using (var fs = new FileStream(filePath, FileMode.Open))
+                    using (var fs = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read))
                     using (var reader = XmlReader.Create(fs, settings))
                     {
                         var editorPluginConfig = (EditorPluginConfig)serializer.Deserialize(reader);
