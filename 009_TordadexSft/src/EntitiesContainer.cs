@@ -144,6 +144,10 @@ namespace Tordadex.Sft
                     else
                     {
                         index = file.FullName.IndexOf(BindingHelper.Instance.AssetDir, StringComparison.CurrentCultureIgnoreCase);
+                        if (index < 0)
+                        {
+                            continue;
+                        }
 
                         newPath = Path.Combine(path, file.FullName.Substring(index));
                     }
@@ -190,6 +194,10 @@ namespace Tordadex.Sft
 
                 if (file is SftFileEntity)
                 {
+                    if (string.IsNullOrEmpty(file.FullName) || file.FullName.LastIndexOf("\\") < 0)
+                    {
+                        continue;
+                    }
                     string Path = file.FullName.Substring(0, file.FullName.LastIndexOf("\\"));
                     if (file.Id != Guid.Empty)
                     {
