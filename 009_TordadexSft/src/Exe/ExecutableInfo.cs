@@ -47,9 +47,13 @@ namespace Tordadex.Sft.Exe
 
             switch (retval)
             {
-                // The headers are read only for LE, NE or PE images.
-                case LinearExecutableSignature:
+                // A 16-bit Windows NE image is reported as Win16 windows.
                 case NewExecutableSignature:
+                    retExeInfo.subsystem = "windows";
+                    retExeInfo.vm = "Win16";
+                    break;
+                // The headers are read only for LE or PE images.
+                case LinearExecutableSignature:
                 case PortableExecutableSignature:
                     {
                         Headers eh = new Headers(fileName);
