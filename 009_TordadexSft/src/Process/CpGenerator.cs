@@ -967,7 +967,7 @@ namespace Tordadex.Sft.Process
                     if (value.ValueType == RegistryDataType.REG_BINARY)
                     {
                         byte[] data = (byte[])value.Value;
-                        if (data.Length >= 4 && data[2] == 0x1 && data[3] == 0x0)
+                        if (data != null && data.Length >= 4 && data[2] == 0x1 && data[3] == 0x0)
                         {
                             result |= VRDAttribs.OtherBit10000;
                         }
@@ -1495,6 +1495,8 @@ namespace Tordadex.Sft.Process
             var sftFileEntuty = new SftFileEntity
             {Name = "osguard.cp", ShortName = "OSGUARD.CP", FileStream = OsguardStream};
             this.GenerateSections();
+            if (BgWorkersSft.ThreadCancel())
+                return;
             this.GenerateHeader();
 
             // Rewinds the finished stream so readers of the added file start at the header.
