@@ -273,7 +273,7 @@ namespace Tordadex.Sft.Process
             int offset = 0;
             uint vrdSize;
 
-            while ((vrdSize = BitConverter.ToUInt32(section.Data, offset)) != 0)
+            while (offset <= section.Data.Length - 4 && (vrdSize = BitConverter.ToUInt32(section.Data, offset)) != 0)
             {
                 if (BgWorkersSft.ThreadCancel()) return;
 
