@@ -49,6 +49,22 @@ namespace Tests.Sft
             Assert.Equal("second.cmd", (string)scripts[1].Element("HREF"));
         }
 
+        /// <summary>
+        /// A descriptor without a DEPENDENCY element, whose HREF names no port.
+        /// </summary>
+        [Fact]
+        public void SoftPkgReadsADescriptorWithoutDependencyOrPort()
+        {
+            var path = TempFile("Other.osd");
+            File.WriteAllText(path, "<SOFTPKG GUID=\"G2\" NAME=\"Other\" VERSION=\"1.0\"><IMPLEMENTATION><CODEBASE HREF=\"HTTP://server/Other.sft\" /></IMPLEMENTATION></SOFTPKG>");
+
+            var osd = SoftPkg.Deserialize(path);
+            osd.Implementation.CodeBase.HRefPckName = "assets/Other.sft";
+            osd.Serialize(path);
+
+            Assert.Equal("HTTP://server:80/assets/Other.sft", (string)XDocument.Load(path).Root.Element("IMPLEMENTATION").Element("CODEBASE").Attribute("HREF"));
+        }
+
         [Fact]
         public void ActionsPoolSerializeAndDeserializeKeepTheItemsAndResources()
         {

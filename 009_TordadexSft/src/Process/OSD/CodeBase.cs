@@ -33,16 +33,29 @@ namespace Tordadex.Sft.Process.OSD
                 if (string.IsNullOrEmpty(hRef))
                 {
                     ReCreateHref();
+                    return;
                 }
                 hRefType = hRef.Substring(0, hRef.IndexOf(":")).ToUpper();
                 // The +3 skips the "://" itself; the host runs up to the next colon.
                 int hRefNameStart = hRef.IndexOf("://", 0) + 3;
                 int hRefNameEnd = hRef.IndexOf(":", hRefNameStart);
-                hRefName = hRef.Substring(hRefNameStart, hRefNameEnd - hRefNameStart);
-                // The port ends at the first slash after the host, so the package keeps any later
-                // slashes.
-                int hRefPortEnd = hRef.IndexOf("/", hRefNameEnd);
-                hRefPort = hRef.Substring(hRefNameEnd + 1, hRefPortEnd - hRefNameEnd - 1);
+                int hRefPortEnd;
+                if (hRefNameEnd < 0)
+                {
+                    // Without a port the host runs up to the first slash, and the port is the
+                    // scheme's default.
+                    hRefPortEnd = hRef.IndexOf("/", hRefNameStart);
+                    hRefName = hRef.Substring(hRefNameStart, hRefPortEnd - hRefNameStart);
+                    hRefPort = DefaultPort(hRefType);
+                }
+                else
+                {
+                    hRefName = hRef.Substring(hRefNameStart, hRefNameEnd - hRefNameStart);
+                    // The port ends at the first slash after the host, so the package keeps any later
+                    // slashes.
+                    hRefPortEnd = hRef.IndexOf("/", hRefNameEnd);
+                    hRefPort = hRef.Substring(hRefNameEnd + 1, hRefPortEnd - hRefNameEnd - 1);
+                }
                 hRefPckName = hRef.Substring(hRefPortEnd + 1);
                 RaisePropertyChanged("HRefType");
                 RaisePropertyChanged("HRefPort");
@@ -83,30 +96,31 @@ namespace Tordadex.Sft.Process.OSD
             set
             {
                 hRefType = value;
-                // Choosing a type overwrites the port with that scheme's default, and unknown
-                // types get 322. To keep a custom port, set HRefPort after HRefType.
-                switch (hRefType)
-                {
-                    case "HTTP":
-                        hRefPort = "80";
-                        break;
-                    case "RTSP":
-                        hRefPort = "554";
-                        break;
-                    case "RTSPS":
-                        hRefPort = "322";
-                        break;
-                    case "HTTPS":
-                        hRefPort = "443";
-                        break;
-                    default:
-                        {
-                            hRefPort = "322";
-                            break;
-                        }
-                }
+                // Choosing a type overwrites the port with that scheme's default. To keep a custom
+                // port, set HRefPort after HRefType.
+                hRefPort = DefaultPort(hRefType);
                 RaisePropertyChanged("HRefType");
                 ReCreateHref();
+            }
+        }
+
+        /// <summary>
+        /// The default port of a scheme; unknown types get 322.
+        /// </summary>
+        private static string DefaultPort(string type)
+        {
+            switch (type)
+            {
+                case "HTTP":
+                    return "80";
+                case "RTSP":
+                    return "554";
+                case "RTSPS":
+                    return "322";
+                case "HTTPS":
+                    return "443";
+                default:
+                    return "322";
             }
         }
         [XmlIgnore]
