@@ -43,7 +43,9 @@ namespace Tordadex.Sft.Process.OSD
         {
             RegistryKey rk = Registry.LocalMachine.OpenSubKey(key);
             List<SftRegisterEntity> listRegs = new List<SftRegisterEntity>();
-            // OpenSubKey returns null for a missing key, which makes this line throw.
+            // OpenSubKey returns null for a missing key, which yields an empty list.
+            if (rk == null)
+                return listRegs;
             foreach (string valueName in rk.GetValueNames())
             {
                 SftValueEntity valueKey = new SftValueEntity()
@@ -71,6 +73,11 @@ namespace Tordadex.Sft.Process.OSD
 
             foreach (RegKey reg in Registry)
             {
+                // The editor saves a key that has values as "<parent path>\\<hive>\<full path>"
+                // (FormMain.buildRegistryXmlFromTree); its path is the part after the hive.
+                string marker = @"\\" + reg.Hive + @"\";
+                int doubled = (@"\" + reg.Key).IndexOf(marker, StringComparison.OrdinalIgnoreCase);
+                string key = doubled < 0 ? reg.Key : (@"\" + reg.Key).Substring(doubled + marker.Length);
                 int indexRoot = sftRegistryRoot.RegisterEntities.FindIndex(r => r.ShortName.ToUpper().Equals(reg.Hive.ToUpper()));
 
                 if (indexRoot < 0)
@@ -82,26 +89,26 @@ namespace Tordadex.Sft.Process.OSD
                         Parent = null
                     };
                     sftRegistryRoot.AddKey(keyEntity, true);
-                    ParseOsdRegSubKey(keyEntity, reg.Key, reg.RegValue, OsdName);
+                    ParseOsdRegSubKey(keyEntity, key, reg.RegValue, OsdName);
                 }
                 else
                 {
-                    // A key with at least two backslashes, such as "A\B\C", is attached under the
-                    // deepest existing node findKey reaches, adding only its last segment.
-                    var listWordsKey = reg.Key.Split(@"\".ToCharArray());
+                    // A key with at least two backslashes, such as "A\B\C", is parsed in full from
+                    // the hive node, reusing existing levels and creating missing ones.
+                    var listWordsKey = key.Split(@"\".ToCharArray());
                     string nameKey;
                     if (listWordsKey.Count() >= 3)
                     {
-                        SftKeyEntity key1 = findKey(sftRegistryRoot.RegisterEntities[indexRoot], reg.Key);
+                        SftKeyEntity key1 = findKey(sftRegistryRoot.RegisterEntities[indexRoot], key);
                         nameKey = listWordsKey[listWordsKey.Count() - 1];
                         if (key1 != null)
-                            ParseOsdRegSubKey(key1, nameKey, reg.RegValue, OsdName);
+                            ParseOsdRegSubKey((SftKeyEntity) sftRegistryRoot.RegisterEntities[indexRoot], key, reg.RegValue, OsdName);
                     }
                     else
                     {
                         // Keys with fewer than two backslashes are parsed in full from the hive
                         // node.
-                        ParseOsdRegSubKey((SftKeyEntity) sftRegistryRoot.RegisterEntities[indexRoot], reg.Key, reg.RegValue, OsdName);
+                        ParseOsdRegSubKey((SftKeyEntity) sftRegistryRoot.RegisterEntities[indexRoot], key, reg.RegValue, OsdName);
                     }
                 }
             }
@@ -141,12 +148,12 @@ namespace Tordadex.Sft.Process.OSD
 
         /// <summary>
         /// Adds pathString under parentEntity one segment at a time, then attaches the values to
-        /// the final key. Split has no count limit, so a path with two or more backslashes is not
-        /// recursed into.
+        /// the final key. Split stops at the first backslash, so the rest of the path is parsed by
+        /// the recursive call.
         /// </summary>
         private static void ParseOsdRegSubKey(SftKeyEntity parentEntity, string pathString, List<RegValue> value, string OsdName)
         {
-            var arrSplit = pathString.Split(@"\".ToCharArray());
+            var arrSplit = pathString.Split(@"\".ToCharArray(), 2);
 
             // An empty path adds nothing.
             if (string.IsNullOrEmpty(arrSplit[0]) && arrSplit.Count() == 1)
@@ -158,7 +165,7 @@ namespace Tordadex.Sft.Process.OSD
             {
                 SftKeyEntity childEntryKey = new SftKeyEntity()
                 {
-                    ShortName = string.IsNullOrEmpty(arrSplit[0]) && arrSplit.Count() == 3 ? arrSplit[2] : arrSplit[0],
+                    ShortName = arrSplit[0],
                     Parent = parentEntity,
                     entryType = RegistryEntryType.RegistryKey
                 };
@@ -220,7 +227,7 @@ namespace Tordadex.Sft.Process.OSD
             }
             else
             {
-                if (arrSplit.Length == 2)
+                if (arrSplit.Length == 2 && !string.IsNullOrEmpty(arrSplit[1]))
                 {
                     ParseOsdRegSubKey((SftKeyEntity)parentEntity.RegisterEntities[indexRoot], arrSplit[1], value, OsdName);
                 }
