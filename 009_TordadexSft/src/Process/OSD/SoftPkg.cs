@@ -100,18 +100,21 @@ namespace Tordadex.Sft.Process.OSD
             get
             {
                 var fileName = string.Empty;
+                var progIdList = MgmtFileAssociation == null ? null : MgmtFileAssociation.ProgIdList;
+                int shortcutCount = MgmtShortcutList == null ? 0 : MgmtShortcutList.Count;
+                int progIdCount = progIdList == null ? 0 : progIdList.Count;
 
-                if ((MgmtShortcutList == null && MgmtFileAssociation.ProgIdList == null) ||
-                    (MgmtShortcutList.Count + MgmtFileAssociation.ProgIdList.Count < 1) ||
-                    (MgmtFileAssociation.ProgIdList != null && (MgmtFileAssociation.ProgIdList.Count > 0) &&
-                     (MgmtFileAssociation.ProgIdList.FirstOrDefault(r => r.Icon != null) == null)))
+                if ((MgmtShortcutList == null && progIdList == null) ||
+                    (shortcutCount + progIdCount < 1) ||
+                    (progIdList != null && (progIdCount > 0) &&
+                     (progIdList.FirstOrDefault(r => r.Icon != null) == null)))
                 {
                     // When no entry lists an icon, the path cached by an earlier call is reused.
                     if (!string.IsNullOrEmpty(TempIconPath))
                     {
                         fileName = TempIconPath;
                     }
-                    else if ((MgmtShortcutList.Count <= 0) ||
+                    else if ((shortcutCount <= 0) ||
                              !MgmtShortcutList.Any(r => !string.IsNullOrEmpty(r.Icon)))
                     {
                         return ImageSource();
@@ -119,7 +122,7 @@ namespace Tordadex.Sft.Process.OSD
                 }
                 // Shortcuts take priority. File associations are consulted only when the shortcut
                 // list is empty.
-                if (MgmtShortcutList.Count > 0)
+                if (shortcutCount > 0)
                 {
                     var shortcut = MgmtShortcutList.FirstOrDefault(r => !string.IsNullOrEmpty(r.Icon));
                     if ((shortcut != null) && !string.IsNullOrEmpty(shortcut.Icon))
@@ -128,10 +131,14 @@ namespace Tordadex.Sft.Process.OSD
                         TempIconPath = fileName;
                     }
                 }
-                else if (MgmtFileAssociation.ProgIdList.Count > 0)
+                else if (progIdCount > 0)
                 {
-                    fileName = MgmtFileAssociation.ProgIdList.FirstOrDefault(r => r.HasIcon).Icon;
-                    TempIconPath = fileName;
+                    var progId = progIdList.FirstOrDefault(r => r.HasIcon);
+                    if (progId != null)
+                    {
+                        fileName = progId.Icon;
+                        TempIconPath = fileName;
+                    }
                 }
                 // IconsFolder, when set, takes precedence over DiffFileLocation as the value of
                 // %SFT_MIME_SOURCE%. Forward slashes become backslashes either way.
@@ -270,8 +277,11 @@ namespace Tordadex.Sft.Process.OSD
         {
             get
             {
-                if ((MgmtShortcutList == null && MgmtFileAssociation.ProgIdList == null) ||
-                    (MgmtShortcutList.Count + MgmtFileAssociation.ProgIdList.Count < 1))
+                var progIdList = MgmtFileAssociation == null ? null : MgmtFileAssociation.ProgIdList;
+                int shortcutCount = MgmtShortcutList == null ? 0 : MgmtShortcutList.Count;
+                int progIdCount = progIdList == null ? 0 : progIdList.Count;
+                if ((MgmtShortcutList == null && progIdList == null) ||
+                    (shortcutCount + progIdCount < 1))
                 {
                     if (!string.IsNullOrEmpty(TempIconPath))
                     {
@@ -285,7 +295,7 @@ namespace Tordadex.Sft.Process.OSD
 
                 var iconFile = string.Empty;
             
-                if (MgmtShortcutList.Count > 0)
+                if (shortcutCount > 0)
                 {
                     if (MgmtShortcutList.Any(item => !string.IsNullOrEmpty(item.Icon)))
                     {
@@ -296,9 +306,10 @@ namespace Tordadex.Sft.Process.OSD
                         iconFile = "";
                     }
                 }
-                else if (MgmtFileAssociation.ProgIdList.Count > 0)
+                else if (progIdCount > 0)
                 {
-                    iconFile = MgmtFileAssociation.ProgIdList.FirstOrDefault(r => r.HasIcon).Icon;
+                    var progId = progIdList.FirstOrDefault(r => r.HasIcon);
+                    iconFile = progId != null ? progId.Icon : "";
                 }
 
                 // The cache is overwritten on every call, including with an empty string when no
@@ -382,14 +393,18 @@ namespace Tordadex.Sft.Process.OSD
             }
 
             //fix(*) load scripts (task 63952 fix)
-            for (int i = 0; i < obj.Dependency._scripts.Count; i++)
+            for (int i = 0; obj.Dependency != null && i < obj.Dependency._scripts.Count; i++)
             {
                 // Scripts are numbered 0..n-1 in document order, so sorting by ID in Serialize
                 // writes them back in the order they were loaded.
                 obj.Dependency._scripts[i].ID = i;
             }
-            // Refreshes the Scripts view so it reflects the new IDs.
-            obj.Dependency.Scripts.Refresh();
+            // Refreshes the Scripts view so it reflects the new IDs. A descriptor without a
+            // DEPENDENCY element gets an empty one, as a new descriptor has.
+            if (obj.Dependency != null)
+                obj.Dependency.Scripts.Refresh();
+            else
+                obj.Dependency = new Dependency();
             //(*)end
 
             return obj;
