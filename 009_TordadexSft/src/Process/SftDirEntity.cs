@@ -40,16 +40,19 @@ namespace Tordadex.Sft.Process
                     {
                         _folderDataType = FolderDataType.UserData;
                     }
+                    else
+                    {
+                        _folderDataType = FolderDataType.None;
+                    }
                 }
-                // If ScAttributes is not None but has neither AppData nor UserData, nothing is
-                // assigned and .Value throws InvalidOperationException.
+                // If ScAttributes is not None but has neither AppData nor UserData, it reads as
+                // None.
                 return _folderDataType.Value;
             }
             set
             {
-                // Reads the cached value directly, so setting this before the getter has run
-                // throws InvalidOperationException.
-                if (_folderDataType.Value != value)
+                // Reads through the getter, so the cache is filled if it has not been read yet.
+                if (FolderDataType != value)
                 {
                     switch (value)
                     {
@@ -289,9 +292,12 @@ namespace Tordadex.Sft.Process
                 {
                     return item as SftFileEntity;
                 }
-                // Only the first folder is ever explored; if it holds no file, null is returned
-                // even when later folders have files.
-                return (item as SftDirEntity).GetFirstFile();
+                // Folders are explored in turn until one of them holds a file.
+                SftFileEntity found = (item as SftDirEntity).GetFirstFile();
+                if (found != null)
+                {
+                    return found;
+                }
             }
             return null;
         }
@@ -302,8 +308,8 @@ namespace Tordadex.Sft.Process
             // Removes every child with the same name, files included, not just the given instance;
             // the name comparison is case-sensitive.
             FileSystemEntity.RemoveAll((r) => r.Name.Equals(name));
-            // The folder view is rebuilt rather than refreshed, so anything bound to the old
-            // Directories instance keeps the old view.
+            // The folder view is rebuilt rather than refreshed, and a change of Directories is
+            // raised so bindings pick up the new view.
             _directories = new ListCollectionView(FileSystemEntity);
             _directories.SortDescriptions.Add(new System.ComponentModel.SortDescription("Name", System.ComponentModel.ListSortDirection.Ascending));
             _directories.Filter = (k) =>
@@ -311,6 +317,7 @@ namespace Tordadex.Sft.Process
                 return ((SftFileSystemEntity)k).FsAttributes.HasFlag(FileAttributes.Directory);
             };
             _directories.Refresh();
+            RaisePropertyChanged("Directories");
         }
 
         /// <summary>
