@@ -34,9 +34,8 @@ namespace Tordadex.Sft.Process
             get
             {
                 // The root entry is the one whose ParentID is RootGuid. Null when DirmapEntryData
-                // is null; if no entry has that parent, FirstOrDefault gives null and reading
-                // LongName throws.
-                return DirmapEntryData == null ? null : DirmapEntryData.FirstOrDefault(entry => entry.ParentID == RootGuid).LongName;
+                // is null or when no entry has that parent.
+                return DirmapEntryData == null ? null : DirmapEntryData.FirstOrDefault(entry => entry.ParentID == RootGuid)?.LongName;
             }
         }
 
