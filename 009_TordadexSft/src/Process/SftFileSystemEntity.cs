@@ -56,7 +56,7 @@ namespace Tordadex.Sft.Process
         if ((FsAttributes & FileAttributes.Directory) == FileAttributes.Directory)
         {
           Uri URI;
-          // The directory icon reflects Overriden at the time it is first built.
+          // The directory icon reflects Overriden at the time it is built.
           if (Overriden)
             URI = new Uri("pack://application:,,,/Images/dir_blue.png");
           else
@@ -117,7 +117,10 @@ namespace Tordadex.Sft.Process
           _overriden = value;
           RaisePropertyChanged("Overriden");
           if ((FsAttributes & FileAttributes.Directory) == FileAttributes.Directory)
+          {
+            _ico = null;
             RaisePropertyChanged("Ico");
+          }
         }
       }
     }
