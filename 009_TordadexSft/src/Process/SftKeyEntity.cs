@@ -83,6 +83,7 @@ namespace Tordadex.Sft.Process
                 if (this.name != value && (!String.IsNullOrEmpty(value)))
                 {
                     this.name = value.Substring(value.LastIndexOf("\\") + 1);
+                    if (_name != null) _name = _name.Substring(0, _name.LastIndexOf("\\") + 1) + this.name;
                     RaisePropertyChanged("ShortName");
                 }
                 else
