@@ -39,9 +39,9 @@ namespace Tordadex.Sft.Utils
 						status = MSIAPI.MsiViewExecute(hview, IntPtr.Zero);
 
 						if (MSIERROR.ERROR_SUCCESS != status) {
-							// On execute failure the result of formatting the error replaces the
-							// execute status returned to the caller.
-							status = FormatError(query, new StringBuilder(), BufSize);
+							// On execute failure the error is formatted and the execute status is
+							// still returned to the caller.
+							FormatError(query, new StringBuilder(), BufSize);
 						}
 
 						// The view handle is closed whether or not execution succeeded.
