@@ -272,13 +272,13 @@ namespace Tordadex.Sft.Utils
         /// <returns>Result code of the shortcut target query.</returns>
         public static  MSIERROR GetShortcutTarget(string shortcutTarget, out string productCode, out string featureId, out string componentCode)
         {
-            string productCodeOut = string.Empty;
-            string featureIdOut = string.Empty;
-            string componentCodeOut = string.Empty;
-            MSIERROR result = MSIAPI.MsiGetShortcutTarget(shortcutTarget, productCodeOut, featureIdOut, componentCodeOut);
-            productCode = productCodeOut;
-            featureId = featureIdOut;
-            componentCode = componentCodeOut;
+            StringBuilder productCodeOut = new StringBuilder(MaxGuidLength + 1);
+            StringBuilder featureIdOut = new StringBuilder(MaxFeatureLength + 1);
+            StringBuilder componentCodeOut = new StringBuilder(MaxGuidLength + 1);
+            MSIERROR result = (MSIERROR)MSIAPI.MsiGetShortcutTarget(shortcutTarget, productCodeOut, featureIdOut, componentCodeOut);
+            productCode = productCodeOut.ToString();
+            featureId = featureIdOut.ToString();
+            componentCode = componentCodeOut.ToString();
             return result;
         }
 
@@ -329,11 +329,11 @@ namespace Tordadex.Sft.Utils
         public static uint GetComponentPath(string product, string component, out string path)
         {
             int sizeBuf = MaxPathLength; // size buffer string pathName
-            string pathName = string.Empty; 
+            StringBuilder pathName = new StringBuilder(sizeBuf); 
 
-            uint result = MSIAPI.MsiGetComponentPath(product, component, pathName, ref sizeBuf);
+            uint result = (uint)MSIAPI.MsiGetComponentPath(product, component, pathName, ref sizeBuf);
 
-            path = pathName;
+            path = pathName.ToString();
 
             return result;
         }
@@ -479,6 +479,10 @@ namespace Tordadex.Sft.Utils
             string path = string.Empty;
 
             MsiDirectory dirRow = directories.Find(d => d.Directory.ToLower().CompareTo(dir.ToLower()) == 0);
+            if (dirRow.DefaultDir == null)
+            {
+                return path;
+            }
 
             // The long part of DefaultDir is used. Any ".:" is removed before searching the known
             // directories by name.
@@ -497,6 +501,10 @@ namespace Tordadex.Sft.Utils
             else
             {
                 MsiDirectory parentDir = directories.Find(d => d.Directory.Equals(dirRow.DirectoryParent, StringComparison.CurrentCultureIgnoreCase));
+                if (parentDir.DefaultDir == null)
+                {
+                    return path;
+                }
 
                 string _parentDefaultDir = parentDir.DefaultDir.Contains("|") ? parentDir.DefaultDir.Substring(parentDir.DefaultDir.IndexOf("|") + 1) : parentDir.DefaultDir;
                 _parentDefaultDir = _parentDefaultDir.Replace(".:", "");
@@ -527,7 +535,9 @@ namespace Tordadex.Sft.Utils
                 uint sizeBuf = 0; 
 
                 IntPtr hMsi;
-                MSIERROR result = MSIAPI.MsiOpenPackage(product, out hMsi);
+                string packagePath;
+                MsiGetProductInfo(product, "LocalPackage", out packagePath);
+                MSIERROR result = MSIAPI.MsiOpenPackage(packagePath, out hMsi);
 
                 if (result == MSIERROR.ERROR_SUCCESS)
                 {
