@@ -45,6 +45,8 @@ namespace Tordadex.Sft.Utils
                 // under SFT_MNT without the trailing backslash, e.g. D:\x\y gives "D:".
                 if (string.IsNullOrEmpty(value)) return;
                 sftMnt = Path.GetPathRoot(value);
+                // A relative value has no root, so the mount falls back to drive C:.
+                if (string.IsNullOrEmpty(sftMnt)) sftMnt = "C:";
                 if (Folders.ContainsKey("SFT_MNT")) Folders["SFT_MNT"] = sftMnt.TrimEnd("\\".ToCharArray());
                 else Folders.Add("SFT_MNT", sftMnt.TrimEnd("\\".ToCharArray()));
             }
@@ -327,7 +329,7 @@ namespace Tordadex.Sft.Utils
                 KeyValuePair<string, string> folder =
                     Folders.FirstOrDefault(folders => folders.Key.Equals(paths[1], StringComparison.CurrentCultureIgnoreCase));
                 if (!string.IsNullOrEmpty(folder.Value))
-                    return folder.Value + paths[2];
+                    return folder.Value + (paths.Length > 2 ? paths[2] : string.Empty);
             }
 
             // Fallback for a bare key without % signs. The match is case-sensitive and only the
@@ -365,12 +367,14 @@ namespace Tordadex.Sft.Utils
         {
             if (string.IsNullOrEmpty(registerValue))
                 return registerValue;
-            // Replaces repeatedly until no folder value remains in the string. Each pass swaps the
-            // longest matching path for its %KEY% token.
+            // Replaces repeatedly until no folder value remains in the string, other than the
+            // %KEY% tokens written here. Each pass swaps the longest matching path for its token.
+            List<string> tokens = new List<string>();
             while (true)
             {
                 List<KeyValuePair<string, string>> respectivefolders = Folders.Where
-                    (folder => (registerValue.IndexOf(folder.Value, StringComparison.CurrentCultureIgnoreCase) >= 0)).ToList();
+                    (folder => (registerValue.IndexOf(folder.Value, StringComparison.CurrentCultureIgnoreCase) >= 0)
+                        && !tokens.Contains(folder.Value, System.StringComparer.CurrentCultureIgnoreCase)).ToList();
                 if (respectivefolders.Count == 0)
                     break;
                 respectivefolders = respectivefolders.OrderByDescending(key => key.Value.Length).ToList();
@@ -378,6 +382,7 @@ namespace Tordadex.Sft.Utils
                 registerValue = registerValue.ReplaceString(respectivefolder.Value,
                     string.Format("%{0}%", respectivefolder.Key),
                     StringComparison.CurrentCultureIgnoreCase);
+                tokens.Add(string.Format("%{0}%", respectivefolder.Key));
             }
             return registerValue;
         }
@@ -435,14 +440,14 @@ namespace Tordadex.Sft.Utils
                 endOfStandardFolder = -1;
                 return -1;
             }
-            foreach (string folderName in Folders.Keys)
+            foreach (string folderName in Folders.Keys.OrderByDescending(k => k.Length))
             {
                 int key = value.IndexOf(folderName, startIndex);
                 if (key != -1)
                 {
                     endOfStandardFolder = key + folderName.Length;
                     // The returned index points one character before the key, where the opening %
-                    // would be. Keys are tried in dictionary order, not by their position in
+                    // would be. Keys are tried longest first, not by their position in
                     // value.
                     return key - 1;
                 }
