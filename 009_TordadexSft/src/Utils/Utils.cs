@@ -58,13 +58,12 @@ namespace Tordadex.Sft.Utils
     }
 
     /// <summary>
-    /// Database open modes: CREATEDIRECT shares 0 with READONLY, and DIRECT shares 2 with
-    /// PATCHFILE, so converting one of those values back to a name cannot tell the aliased pair
-    /// apart.
+    /// Database open modes: DIRECT shares 2 with PATCHFILE, so converting that value back to a
+    /// name cannot tell the aliased pair apart.
     /// </summary>
     public enum MSIDBOPEN
     {
-        MSIDBOPEN_CREATEDIRECT = 0,
+        MSIDBOPEN_CREATEDIRECT = 4,
         MSIDBOPEN_CREATE = 3,
         MSIDBOPEN_DIRECT = 2,
         MSIDBOPEN_READONLY = 0,
@@ -156,13 +155,12 @@ namespace Tordadex.Sft.Utils
         AddExistingTable = 0x004,   // Table conflict - error adding table
         DeleteNonExistingTable = 0x008, // Table conflict - error deleting table
         /// <summary>
-        /// Although this enum is marked as flags, the last three values are written in decimal: 10
-        /// is 0x0A, which overlaps DeleteNonExistingRow plus DeleteNonExistingTable, and 20 and 100
-        /// are 0x14 and 0x64.
+        /// The last three values are single bits above DeleteNonExistingTable: 0x10, 0x20 and
+        /// 0x100.
         /// </summary>
-        UpdateNonExistingRow = 10,   // Cannot find row to update
-        ChangeCodePage = 20,     // Code Page conflict
-        ViewTransform = 100,
+        UpdateNonExistingRow = 0x010,   // Cannot find row to update
+        ChangeCodePage = 0x020,     // Code Page conflict
+        ViewTransform = 0x100,
     }
 
     /// <summary>
