@@ -248,7 +248,7 @@ namespace Tordadex.Sft.WpfHelpers {
 					&& EntitiesContainer.OsdFiles.Count > 0
 					) {
 					this._selectedOsd = EntitiesContainer.OsdFiles[0];
-					this.RaisePropertyChanged("SelectedOSD");
+					this.RaisePropertyChanged("SelectedOsd");
 				}
 
 				return this._selectedOsd;
@@ -264,7 +264,7 @@ namespace Tordadex.Sft.WpfHelpers {
 					this._selectedOsd = value;
 				}
 
-				this.RaisePropertyChanged("SelectedOSD");
+				this.RaisePropertyChanged("SelectedOsd");
 			}
 		}
 
@@ -302,6 +302,7 @@ namespace Tordadex.Sft.WpfHelpers {
 		}
 
 		private List<CommonLog> _logs { get; set; }
+		private readonly object _logsLock = new object();
 		public System.Windows.Threading.Dispatcher AppDispatcher { get; set; }
 		public System.Collections.ObjectModel.ObservableCollection<CommonLog> Logs { get; set; }
 
@@ -310,7 +311,9 @@ namespace Tordadex.Sft.WpfHelpers {
 			// dispatcher, so AddLog can be called from worker threads. AppDispatcher must be set
 			// before the first call.
 			if (this._logs != null) {
-				this._logs.Add(item);
+				lock (this._logsLock) {
+					this._logs.Add(item);
+				}
 
 				// Asynchronous, at Render priority, so the entry appears in Logs some time after
 				// AddLog returns.
@@ -328,7 +331,9 @@ namespace Tordadex.Sft.WpfHelpers {
 		}
 
 		public void ClearLog() {
-			this._logs.Clear();
+			lock (this._logsLock) {
+				this._logs.Clear();
+			}
 
 			// Synchronous Invoke, so the bound list is empty when ClearLog returns. Background
 			// ranks below Render, which lets AddLog entries already queued run before this clear.
@@ -830,15 +835,18 @@ namespace Tordadex.Sft.WpfHelpers {
 		public string IconExtractedPath { get; set; }
 		public bool IsSilenceMode { get; set; }
 		public void SortLogs(bool flag) {
-			if (flag) {
-				// Sorting uses CommonLog's own ordering. Logs is replaced by a new collection, so
-				// bindings only see the new order once they read Logs again.
-				this._logs = this._logs.OrderBy(x => x).ToList();
+			lock (this._logsLock) {
+				if (flag) {
+					// Sorting uses CommonLog's own ordering. Logs is replaced by a new collection, and
+					// its change is raised so that bindings read it again.
+					this._logs = this._logs.OrderBy(x => x).ToList();
+				}
+				else {
+					this._logs = this._logs.OrderByDescending(x => x).ToList();
+				}
+				this.Logs = new System.Collections.ObjectModel.ObservableCollection<CommonLog>(this._logs);
 			}
-			else {
-				this._logs = this._logs.OrderByDescending(x => x).ToList();
-			}
-			this.Logs = new System.Collections.ObjectModel.ObservableCollection<CommonLog>(this._logs);
+			this.RaisePropertyChanged("Logs");
 		}
 
 		bool sortDesc = false;
