@@ -66,7 +66,7 @@ namespace Tordadex.Sft.WpfHelpers
         {
             lock (sync)
             {
-                this.Items.Add(item);
+                base.Add(item);
             }
         }
     }
