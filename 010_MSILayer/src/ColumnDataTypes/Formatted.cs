@@ -24,9 +24,9 @@ namespace MSILayer.ColumnDataTypes
       // A null value matches only null.
       if (_formatted == null && obj == null) return true;
       if (_formatted == null || obj == null) return false;
-      // Compares hash codes only, so any object, even a string, with the same hash counts as
-      // equal.
-      return GetHashCode() == obj.GetHashCode();
+      // Compares the text ordinally against a Formatted or a string; other objects are unequal.
+      if (obj is Formatted) return Equals((Formatted)obj);
+      return obj is string && Equals((string)obj);
     }
 
     public bool Equals(string str)
