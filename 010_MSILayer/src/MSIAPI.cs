@@ -95,11 +95,11 @@ namespace MSILayer
         public static extern MSIERROR MsiViewClose(IntPtr hView);
 
         /// <summary>
-        /// Declared with an [Out] string, so native writes into an immutable managed string buffer;
-        /// a StringBuilder is the usual marshalling for output text.
+        /// Declared with a StringBuilder, the usual marshalling for output text, so native writes
+        /// into a mutable buffer.
         /// </summary>
         [DllImport("msi.dll", CharSet = CharSet.Unicode)]
-        public static extern MSIERROR MsiViewGetError(IntPtr hView, [Out] string szColumnNameBuffer, ref uint pcchBuf);
+        public static extern MSIERROR MsiViewGetError(IntPtr hView, [Out] StringBuilder szColumnNameBuffer, ref uint pcchBuf);
 
         [DllImport("msi.dll", CharSet = CharSet.Unicode)]
         public static extern IntPtr MsiGetLastErrorRecord();

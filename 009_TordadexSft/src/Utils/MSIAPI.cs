@@ -128,7 +128,7 @@ namespace Tordadex.Sft.Utils
 		/// Returns extended error information if an error occurs.
 		///</summary>
 		[DllImport("msi.dll")]
-		public static extern MSIERROR MsiViewGetError(IntPtr hView, [Out] string szColumnNameBuffer, ref uint pcchBuf);
+		public static extern MSIERROR MsiViewGetError(IntPtr hView, [Out] StringBuilder szColumnNameBuffer, ref uint pcchBuf);
 
 		///<summary>
 		/// Returns an error handle that can be used to extract additional information about the error that occurred. 
