@@ -309,11 +309,17 @@ namespace BusinessLayer.Tables.Core.Directory.ParseStrategies
             // may find no template entry.
             var fileCount = query2.Count();
             var counter = 0;
+            var unresolved = query2.Take(0).ToList();
             while (query2.Any())
             {
-                var dirRec = query2.FirstOrDefault();
+                var dirRec = query2.FirstOrDefault(d => !unresolved.Contains(d));
                 if (dirRec == null)
+                {
+                    // Every orphan left was tried without finding a template parent.
+                    foreach (var orphan in unresolved)
+                        Log.WarnFormat("No parent directory_id found for directory {0} ({1})", orphan.DirectoryId, orphan.Path);
                     break;
+                }
                 var dirParentTemp = dirRec.Directory_Parent;
                 var dirPath = from dir in SystemData.MsiTemplate.Descendants("msi_dir")
                               let dirId = dir.Attribute("Directory_id")
@@ -326,6 +332,10 @@ namespace BusinessLayer.Tables.Core.Directory.ParseStrategies
                     // count toward the limit.
                     counter = 0;
                 }
+                else
+                {
+                    unresolved.Add(dirRec);
+                }
                 // The same orphan query is rebuilt after each addition, so it sees the rows just
                 // added.
                 query2 = DB.Directory.Values.Where(dir =>
@@ -334,9 +344,8 @@ namespace BusinessLayer.Tables.Core.Directory.ParseStrategies
                     return parentTemp != emptyDir && !DB.Directory.Values.Any(dirP => dirP.DirectoryId == parentTemp);
                 });
                 counter++;
-                // After fileCount+1 rounds without progress the loop gives up and logs the orphan.
-                // It never exits while orphans remain and each round keeps finding template
-                // parents.
+                // A backstop: after fileCount+1 rounds without progress the loop gives up and logs
+                // the orphan; it ends before that once every orphan left has been tried.
                 if (counter > fileCount)
                 {
                     Log.WarnFormat("No parent directory_id found for directory {0} ({1})", dirRec.DirectoryId, dirRec.Path);
