@@ -64,9 +64,9 @@ namespace Tordadex.MsiEditor.Wpf.Controls
             // Each new Msi value gets this control's handler attached to its MsiChanged event.
             if (dependencyPropertyChangedEventArgs.Property.Name == "Msi")
                 checkBox.SubscribeToTableChange();
-            // A new key is treated as an internal change so the cell is read again. It waits until
-            // Msi is set, because the lookup needs a database.
-            if (dependencyPropertyChangedEventArgs.Property.Name == "KeysValues" && checkBox.Msi!=null)
+            // A new key, or a new Msi once a key is set, is treated as an internal change so the cell
+            // is read again. It waits until Msi is set, because the lookup needs a database.
+            if ((dependencyPropertyChangedEventArgs.Property.Name == "KeysValues" || (dependencyPropertyChangedEventArgs.Property.Name == "Msi" && checkBox.KeysValues != null)) && checkBox.Msi!=null)
                 checkBox.ChangeIsSelectedInThread(MsiStandartTables.MsiStandardTables.Component.ToString(), checkBox.KeysValues, MsiChangeType.InternalData);
         }
 
