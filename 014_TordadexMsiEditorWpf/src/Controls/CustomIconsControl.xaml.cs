@@ -261,6 +261,10 @@ namespace Tordadex.MsiEditor.Wpf.Controls
         private void ExtractIcon_OnPreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             PopupControl.IsOpen = false;
+            if (Msi == null)
+            {
+                return;
+            }
             var ofd = new Microsoft.Win32.OpenFileDialog
                           {
                               CheckFileExists = true,
