@@ -109,19 +109,19 @@ namespace Tordadex.MsiEditor.Wpf.Controls
 
                 foreach (TextChange change in e.Changes)
                 {
-                    // A single-character removal is handled here and may again be handled by the
-                    // general removal step below, once the offset is within the key.
+                    // A single-character removal is handled here; longer removals are handled by
+                    // the general removal step below.
                     if (change.RemovedLength == 1)
                     {
                         var offset = GetOffsetFromKey(IntelliSenceText.CaretIndex, change.Offset);
-                        if (currentKey.Length - 1 >= 0 && offset < currentKey.Length)
+                        if (currentKey.Length - 1 >= 0 && offset >= 0 && offset < currentKey.Length)
                         {
                             currentKey = currentKey.Remove(offset, change.RemovedLength);
                         }
                         resolvedKey = ResolveKey(currentKey);
                     }
 
-                    if (change.RemovedLength > 0)
+                    else if (change.RemovedLength > 0)
                     {
                         var offset = GetOffsetFromKey(IntelliSenceText.CaretIndex, change.Offset);
                         if (offset + change.RemovedLength <= currentKey.Length && offset >= 0)
@@ -230,8 +230,10 @@ namespace Tordadex.MsiEditor.Wpf.Controls
                     // The +1 leaves the caret after the ']' that the selected text is expected to
                     // be followed by.
                     lastCaretIndex = IntelliSenceText.SelectionStart + newKey.Length + 1;
-                    // Replace hits every occurrence of the selected text, not just the selection.
-                    IntelliSenceText.Text = IntelliSenceText.Text.Replace(IntelliSenceText.SelectedText, newKey);
+                    // Only the selected range is replaced.
+                    IntelliSenceText.Text = IntelliSenceText.Text
+                        .Remove(IntelliSenceText.SelectionStart, IntelliSenceText.SelectionLength)
+                        .Insert(IntelliSenceText.SelectionStart, newKey);
                 }
 
                 IntelliSenceText.CaretIndex = lastCaretIndex;
