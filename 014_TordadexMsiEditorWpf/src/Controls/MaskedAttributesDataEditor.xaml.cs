@@ -270,7 +270,29 @@ namespace Tordadex.MsiEditor.Wpf.Controls
             // Empty or non-numeric text leaves attributeValue at 0, so zero-valued flags show as
             // checked.
             int.TryParse(this.AttributesTextBox.Text, out this.attributeValue);
+            this.FillAttributesList();
+        }
 
+        /// <summary>
+        /// A number typed since the list was built gets its check marks before the list shows, so
+        /// checking an item adds to that number.
+        /// </summary>
+        private void AttributesContextMenuOpened(object sender, RoutedEventArgs e)
+        {
+            int typedValue;
+            if (int.TryParse(this.AttributesTextBox.Text, out typedValue) && typedValue != this.AttributeValue)
+            {
+                this.AttributeValue = typedValue;
+                this.AttributesListBox.Items.Clear();
+                this.FillAttributesList();
+            }
+        }
+
+        /// <summary>
+        /// Fills the list with the attributes, checked as AttributeValue has them.
+        /// </summary>
+        private void FillAttributesList()
+        {
             // Rows of the Control table get a list filtered by their Type. Every other table gets
             // the full attribute list.
             if (this.Table != null &&
