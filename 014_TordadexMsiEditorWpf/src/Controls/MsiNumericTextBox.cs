@@ -50,7 +50,7 @@ namespace Tordadex.MsiEditor.Wpf.Controls
         /// </summary>
         public void SwitchToHex()
         {
-            // An unparseable decimal becomes "0x0", because TryParse leaves 0.
+            // An unparseable decimal becomes "".
             Text = DecToHex(Text);
         }
 
@@ -147,22 +147,28 @@ namespace Tordadex.MsiEditor.Wpf.Controls
             if (Type == typeof(short))
             {
                 short sh;
-                Int16.TryParse(decValue, out sh);
-                // "X" formats negatives as two's complement. For example, short -1 gives "0xFFFF"
-                // and int -1 gives "0xFFFFFFFF".
-                hexValue = "0x" + sh.ToString("X");
+                if (Int16.TryParse(decValue, out sh))
+                {
+                    // "X" formats negatives as two's complement. For example, short -1 gives "0xFFFF"
+                    // and int -1 gives "0xFFFFFFFF".
+                    hexValue = "0x" + sh.ToString("X");
+                }
             }
             else if (Type == typeof(int))
             {
                 int i;
-                Int32.TryParse(decValue, out i);
-                hexValue = "0x" + i.ToString("X");
+                if (Int32.TryParse(decValue, out i))
+                {
+                    hexValue = "0x" + i.ToString("X");
+                }
             }
             else if (Type == typeof(long))
             {
                 long l;
-                Int64.TryParse(decValue, out l);
-                hexValue = "0x" + l.ToString("X");
+                if (Int64.TryParse(decValue, out l))
+                {
+                    hexValue = "0x" + l.ToString("X");
+                }
             }
 
             return hexValue;
