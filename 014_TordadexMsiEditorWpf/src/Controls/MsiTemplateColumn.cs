@@ -67,8 +67,9 @@ namespace Tordadex.MsiEditor.Wpf.Controls
                 var numeric = cell.Content as MsiNumericTextBox;
                 if (numeric != null && NumericMode == NumericMode.Hex)
                 {
-                    numeric.SwitchToHex();
+                    // Hex mode first, so the hex text is not checked as a decimal.
                     numeric.CurrentMode = NumericMode.Hex;
+                    numeric.SwitchToHex();
                 }
 
                 cell.FocusEditor();

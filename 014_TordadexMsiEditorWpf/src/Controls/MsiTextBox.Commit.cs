@@ -23,6 +23,8 @@ namespace Tordadex.MsiEditor.Wpf.Controls
         {
             bool isError = IsErrorValue;
             DisposeToolTipContent();
+            // A value that is not written leaves the row as it was.
+            rowView.Row.ErrorAvaliable = false;
             base.OnLostFocus(e);
             if (!isError)
             {

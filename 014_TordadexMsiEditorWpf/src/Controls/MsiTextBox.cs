@@ -141,6 +141,11 @@ namespace Tordadex.MsiEditor.Wpf.Controls
                 if (!string.IsNullOrEmpty(Text) || DataContext is NewRowViewModel)
                 {
                     SetToolTipConten(error);
+                    var errorRow = DataContext as MsiRowView;
+                    if (errorRow != null)
+                    {
+                        errorRow.Row.ErrorAvaliable = IsErrorValue;
+                    }
                 }
             }
             else
@@ -539,14 +544,14 @@ namespace Tordadex.MsiEditor.Wpf.Controls
         private void CellViewModelForTabsOnLostFocus(CellViewModelForTabs newCell, RoutedEventArgs e)
         {
             string error;
-            ValidateTextBoxValue(newCell.Value.ToString(), newCell.IsRequired, newCell.IsKeyColumn, newCell.Type, newCell.Size, out error);
+            ValidateTextBoxValue(newCell.Value == null ? null : newCell.Value.ToString(), newCell.IsRequired, newCell.IsKeyColumn, newCell.Type, newCell.Size, out error);
 
             if (!string.IsNullOrEmpty(error))
             {
                 newCell.Value = newCell.OldValue;
                 DisposeToolTipContent();
-                base.OnLostFocus(e);
             }
+            base.OnLostFocus(e);
         }
 
         protected override void OnLostFocus(RoutedEventArgs e)
@@ -606,28 +611,6 @@ namespace Tordadex.MsiEditor.Wpf.Controls
             ToolTipText.Content = text;
             ToolTipText.IsOpen = true;
             IsErrorValue = true;
-            var row = DataContext as MsiRowView;
-            var cell = Parent as CellControl;
-            if (cell == null)
-            {
-                return;
-            }
-            if (row == null)
-            {
-                return;
-            }
-            MsiColumn column = row.Row.Table.Columns[cell.ColumnName];
-            if (column == null)
-            {
-                return;
-            }
-            // On a grid cell, over-length text keeps the tooltip but clears the flag, so Return is
-            // not blocked. With Size 10 and 12 characters IsErrorValue ends false; with Size 0 any
-            // non-empty text does the same.
-            if (Text.Length > column.ColumnInfo.Size)
-            {
-                IsErrorValue = false;
-            }            
         }
 
         /// <summary>
