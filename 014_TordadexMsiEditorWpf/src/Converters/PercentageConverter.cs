@@ -16,7 +16,7 @@ namespace Tordadex.MsiEditor.Wpf.Converters
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             // Example: 400 with parameter 0.25 gives 100; with MinSize 150 the result is 150.
-            var curValue = System.Convert.ToDouble(value) * System.Convert.ToDouble(parameter);
+            var curValue = System.Convert.ToDouble(value) * System.Convert.ToDouble(parameter, CultureInfo.InvariantCulture);
             return curValue < MinSize ? MinSize : curValue;
         }
 
