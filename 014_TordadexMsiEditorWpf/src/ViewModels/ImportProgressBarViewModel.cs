@@ -104,6 +104,10 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
             // window-closing event.
             bw.RunWorkerCompleted += (sender, args) =>
             {                
+                if (args.Error != null)
+                {
+                    MessageBox.Show(args.Error.Message);
+                }
                 this.Close();
             };
 
