@@ -97,6 +97,10 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
               currentMsi.NeedToSelectTable = false;
               currentMsi.FireSelectTable(oldTable);
               this.progressBar.Close();
+              if (t.IsFaulted && t.Exception != null)
+              {
+                MessageBox.Show(t.Exception.GetBaseException().Message);
+              }
             }, 
           uiScheduler); 
 
