@@ -131,9 +131,9 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
         {
             if (applyTransform)
             {
-                // CancelAsync only requests cancellation; BwDoWork never checks
-                // CancellationPending, so e.Cancelled depends on how BackgroundWorker reports the
-                // finished run.
+                // CancelAsync only requests cancellation. The transform is applied by one call that
+                // cannot be stopped and BwDoWork never sets e.Cancel, so the run completes and the
+                // transform is kept and recorded.
                 bw.CancelAsync();
                 EnableCancelButton = false;
             }
@@ -199,6 +199,17 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
             }
 
             applyTransform = false;
+            if (e.Error != null)
+            {
+                Logger.Log(LogLevel.Info,
+                           string.Format(ResxTranslationProvider.TranslateFromResource("ErrorApplyTransform"),
+                                         fileName));
+                NotificationSupervisor.ShowCommonNotification(ResxTranslationProvider.TranslateFromResource("MessageTitleError"),
+                    string.Format(ResxTranslationProvider.TranslateFromResource("ErrorApplyTransform"),
+                                  fileName), IconType.Warning, false);
+                Close();
+                return;
+            }
             var result = e.Result as Object[];
             if (result == null)
                 return;
