@@ -56,6 +56,7 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
         public void UpdateViewModel(MsiRowView rowView)
         {
             RowLinks = null;
+            currentRow = null;
 
             // The MsiChanged subscription is made once, on the first call where the current view
             // and its Msi exist; it is never removed.
@@ -145,9 +146,9 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
                     newRowLinks = newRowLinks.OrderBy(link => link.IsFormatted).ThenBy(link => link.State).ThenBy(link => link.Table).ThenBy(link => link.RowKeys).ToArray().ToList();
                 }).ContinueWith(t =>
                 {
-                    // The result is dropped if the user has moved to another table while the links
+                    // The result is dropped if the user has moved to another table or row while the links
                     // were collected, so a late task cannot overwrite the list.
-                    if (string.Equals(row.Table.TableName, GeneralConfig.MainWindowViewModel.CurrentView.GetSelectedTableName()))
+                    if (ReferenceEquals(row, currentRow) && string.Equals(row.Table.TableName, GeneralConfig.MainWindowViewModel.CurrentView.GetSelectedTableName()))
                     {
                         RowLinks = newRowLinks;
                     }
