@@ -266,6 +266,7 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
                                 var additionalicon = (Icon)est.Invoke(type, new object[] { new[] { ic32, ic16 } });
                                 var bitmap = additionalicon.ToBitmap();
                                 bitmap.Save(ms, ImageFormat.Png);
+                                ms.Position = 0;
                                 BitmapFrame resultbmp = BitmapFrame.Create(ms);
                                 ImageSource icon = resultbmp;
                                 temp.Add(new ImageClass()
