@@ -616,10 +616,6 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels.Tabs
                     }
                 }
 
-                removeOpList.AddRange(
-                    selectedShortcutList.Select(selectedShortcut => selectedShortcut.MapItem.CurrentMsiRow)
-                        .Select(currentRow => new RemoveRowOperation(currentRow)));
-
                 // All removals form one undo step.
                 var srg = new GroupOperation(removeOpList, this.Msi, "Remove Shortcut Rows", "Shortcut", new List<string>(), null);
                 srg.RunFromSeparateThread = true;
