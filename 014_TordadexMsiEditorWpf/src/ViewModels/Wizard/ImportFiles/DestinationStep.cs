@@ -172,7 +172,7 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels.Wizard.ImportFiles
                 else
                 {
                     if (string.IsNullOrEmpty(container.DirectoryKey))
-                        return;
+                        continue;
 
                     var parentItem = Directories.FirstOrDefault(item => context.NormalizeName(item.Text) == container.DirectoryKey);
 
@@ -205,7 +205,7 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels.Wizard.ImportFiles
             #region Update Files targetPath
             // Files, then directories, then components are repointed. Paths are rebuilt last
             // because the rebuild reads the updated DirectoryInfo and RelativeTargetPath values.
-            var curFiles = context.Files.Where(item => item.DirectoryInfo.Name == previousDirectory).ToList();
+            var curFiles = context.Files.Where(item => item.DirectoryInfo != null && item.DirectoryInfo.Name == previousDirectory).ToList();
 
             if (curFiles.Count > 0)
                 curFiles.ForEach(item => item.DirectoryInfo = curDir);
