@@ -63,6 +63,22 @@ namespace Tests.MsiEditor
         }
 
         [Fact]
+        public void ACompressedPackageWhoseDiskHasNoCabinetGetsANewCabinet()
+        {
+            using (var msi = new Msi(EditorPackage.Create(
+                "CREATE TABLE `Media` (`DiskId` SHORT NOT NULL, `LastSequence` LONG NOT NULL, `DiskPrompt` CHAR(64), `Cabinet` CHAR(255), `VolumeLabel` CHAR(32), `Source` CHAR(72) PRIMARY KEY `DiskId`)",
+                "INSERT INTO `Media` (`DiskId`, `LastSequence`) VALUES (1, 1)")))
+            {
+                Tordadex.MsiEditor.Helpers.Helper.CheckAndCreateStandartFolders(msi);
+                msi.SummaryInformation.Info.Compressed = true;
+                var context = new Import(msi).Context;
+
+                Assert.Equal(CompressionType.NewCabFile, context.Compression);
+                Assert.Contains(context.SelectedCompression, context.AcceptedCompressionStates);
+            }
+        }
+
+        [Fact]
         public void AnIniFileGoesToTheIniFileTableUnderItsOwnComponent()
         {
             var folder = Folder("app.ini", "notes.ini");

@@ -660,7 +660,7 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels.Wizard.ImportFiles
                         continue;
 
                     var cabinet = row["Cabinet"].ToString();
-                    if (cabinet.StartsWith("#"))
+                    if (cabinet.StartsWith("#") || string.IsNullOrEmpty(cabinet))
                         continue;
 
                     var lastSequence = int.Parse(row["LastSequence"].ToString());
