@@ -19,8 +19,8 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels.Wizard.ImportMergeModule
 
         public int GetHashCode(MergeModuleInfo obj)
         {
-            // The hash comes from the object itself, not from the fields compared in Equals.
-            return obj.GetHashCode();
+            // The hash comes from the same fields compared in Equals.
+            return unchecked((obj.ModuleId.GetHashCode() * 397) ^ obj.ModuleLanguage.GetHashCode());
         }
 
         #endregion
