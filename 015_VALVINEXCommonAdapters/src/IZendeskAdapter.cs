@@ -167,7 +167,7 @@ namespace VALVINEX.Common.Adapters
             // Locale id 1 is what this code sends for en-us requesters.
             const long LocaleIdEnUs = 1;
 
-            // The requester name is set to the e-mail, not the stored user name.
+            // The requester name is set to the stored user name.
             var ticket = new Ticket
                             {
                                 Subject = subject,
@@ -175,7 +175,7 @@ namespace VALVINEX.Common.Adapters
                                 Comment = comment,
                                 Requester = new Requester
                                                 {
-                                                    Name = email,
+                                                    Name = name,
                                                     Email = email,
                                                     LocaleId = LocaleIdEnUs
                                                 }

@@ -35,6 +35,7 @@ namespace Tests.Feedback
             Assert.Equal("Crash {0}", (string)received.Ticket["subject"]);
             Assert.Equal("It broke", (string)received.Ticket["comment"]["body"]);
             Assert.Equal("jane@example.com", (string)received.Ticket["requester"]["email"]);
+            Assert.Equal("Jane", (string)received.Ticket["requester"]["name"]);
             Assert.Equal(File.ReadAllBytes(zip), received.Attachments[Path.GetFileName(zip)]);
         }
 
