@@ -467,21 +467,28 @@ namespace VALVINEX.Common.Controls.Feedback
         {
             Application.Current.Dispatcher.Invoke(new Action(() =>
             {
-                var fileName = Path.Combine(_feedbackFolder, ScreenshotFileName);
-                if (File.Exists(fileName))
+                try
                 {
-                    var uri = new Uri(fileName, System.UriKind.Absolute);
-                    var bitmap = new BitmapImage();
-                    bitmap.BeginInit();
-                    // OnLoad reads the whole file and releases it, so the editor can save again
-                    // and RemoveScreenshot can delete it. IgnoreImageCache forces a re-read
-                    // because the URI never changes.
-                    bitmap.CacheOption = BitmapCacheOption.OnLoad;
-                    bitmap.CreateOptions = BitmapCreateOptions.IgnoreImageCache;
-                    bitmap.UriSource = uri;
-                    bitmap.EndInit();
+                    var fileName = Path.Combine(_feedbackFolder, ScreenshotFileName);
+                    if (File.Exists(fileName))
+                    {
+                        var uri = new Uri(fileName, System.UriKind.Absolute);
+                        var bitmap = new BitmapImage();
+                        bitmap.BeginInit();
+                        // OnLoad reads the whole file and releases it, so the editor can save again
+                        // and RemoveScreenshot can delete it. IgnoreImageCache forces a re-read
+                        // because the URI never changes.
+                        bitmap.CacheOption = BitmapCacheOption.OnLoad;
+                        bitmap.CreateOptions = BitmapCreateOptions.IgnoreImageCache;
+                        bitmap.UriSource = uri;
+                        bitmap.EndInit();
 
-                    ScreenshotImage = bitmap;
+                        ScreenshotImage = bitmap;
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Logger.Log(LogLevel.Error, ex, "Failed to reload screenshot");
                 }
             }));
         }
@@ -611,6 +618,7 @@ namespace VALVINEX.Common.Controls.Feedback
             {
                 Logger.Log(LogLevel.Error, ex, ex.Message);
                 IsBusy = false;
+                MessageBox.Show(ResxTranslationProvider.TranslateFromResource("FeedbackFailedCreateTicket"));
             }
         }
 
