@@ -569,8 +569,8 @@ namespace AppvGenWpf
 
         private bool AutoSaveMode
         {
-            get { return gf; }
-            set { gf = value; }
+            get { return autoSaveMode; }
+            set { autoSaveMode = value; }
         }
 
         /// <summary>

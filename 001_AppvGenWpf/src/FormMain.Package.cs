@@ -31,7 +31,7 @@ namespace AppvGenWpf
     /// </summary>
     public partial class FormMain
     {
-        private bool gf;
+        private bool autoSaveMode;
 
         /// <summary>True once a package, OSD file or capture diff has finished loading.</summary>
         public bool IsOpened { get; set; }
