@@ -160,7 +160,7 @@ namespace AppvGenWpf.AdditionalForms
                     {
                         for (int temp = 0; temp < l; temp += 2)
                         {
-                            bval[bctr++] = (byte)Convert.ToByte(this.valueTb.Text.Substring(temp, 2), 16);
+                            bval[bctr++] = Convert.ToByte(this.valueTb.Text.Substring(temp, 2), 16);
                         }
                     }
                     catch (Exception ex) when (ex is FormatException || ex is ArgumentException)

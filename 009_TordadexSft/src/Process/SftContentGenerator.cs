@@ -749,7 +749,7 @@ namespace Tordadex.Sft.Process
                         ID = directory.ToLower(),
                         Path = directory,
                         Include = 1,
-                        Si = (byte)(rkey != null ? (byte)3 : (byte)2)
+                        Si = (byte)(rkey != null ? 3 : 2)
                     };
                     keys.Add(newKey);
                     key = newKey;
