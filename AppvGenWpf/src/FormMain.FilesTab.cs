@@ -82,10 +82,11 @@ namespace AppvGenWpf
                 {
                     SftDirEntity oldValue = e.OldValue as SftDirEntity;
                     // Runs when the selection leaves a folder that was just imported under a
-                    // duplicate name (isImportFolder). The flag true means a single match already
-                    // counts as a clash, so a unique "New Folder", "New Folder_1", "New
-                    // Folder_2"... is searched for and applied through EndEdit.
-                    if (oldValue != null && IsSameNameFolder(oldValue.Parent, oldValue.Name, true) && isImportFolder == true)
+                    // duplicate name (isImportFolder) and still shares its name with another
+                    // folder (the flag false counts the folder itself). For the new name the flag
+                    // true makes a single match a clash, so a unique "New Folder", "New
+                    // Folder_1", "New Folder_2"... is searched for and applied through EndEdit.
+                    if (oldValue != null && IsSameNameFolder(oldValue.Parent, oldValue.Name, false) && isImportFolder == true)
                     {
                         int counter = 1;
                         string name = "New Folder";
@@ -204,14 +205,9 @@ namespace AppvGenWpf
                         newMapTo = oldMapTo.Substring(0, oldMapTo.LastIndexOf("\\") + 1) + node.Name;
                     }
 
-                    // Once files are extracted, FullName points at the extracted copy on disk and
-                    // is left as is; only MapTo follows the rename.
-                    if (!filesExtracted) node.FullName = newFullName;
-                    node.MapTo = newMapTo;
-
-                    // On a clash the new name and paths are already applied to the node;
-                    // EditingMode stays on so the user must type another name before children are
-                    // rewritten.
+                    // On a clash only the new name is applied to the node; its paths stay, and
+                    // EditingMode stays on so the user must type another name before the paths and
+                    // children are rewritten.
                     if (IsSameNameFolder(node.Parent, node.Name, false))
                     {
                         MessageBox.Show(
@@ -234,6 +230,11 @@ namespace AppvGenWpf
                     }
                     else
                     {
+                        // Once files are extracted, FullName points at the extracted copy on disk and
+                        // is left as is; only MapTo follows the rename.
+                        if (!filesExtracted) node.FullName = newFullName;
+                        node.MapTo = newMapTo;
+
                         if (node is SftDirEntity)
                         {
                             this.ChangeSubDirAndFilePath(node as SftDirEntity, newFullName, newMapTo, oldFullName, oldMapTo);
@@ -440,6 +441,7 @@ namespace AppvGenWpf
             // it drops by one for each dialog shown.
             int collisionFilesCount = this.CollisionCount(fileNames, parentContainer);
             bool isReplaceAll = false;
+            bool isIgnoreAll = false;
             foreach (string fullPath in fileNames)
             {
                 if (!TordadexLicense.Details.IsLicensed && this.importedFilesCount >= TordadexLicense.ImportFilesLimit)
@@ -464,6 +466,12 @@ namespace AppvGenWpf
                 string fileName = Path.GetFileName(fullPath);
                 if (IsSameNameFile(fileName, parentContainer, true))
                 {
+                    // After Ignore All, every later clashing file is skipped without asking.
+                    if (isIgnoreAll)
+                    {
+                        continue;
+                    }
+
                     var fileExistsDialog = new FileExistsDialog
                     {
                         CollisionCount = collisionFilesCount,
@@ -479,11 +487,12 @@ namespace AppvGenWpf
                         continue;
                     }
 
-                    // Ignore All and Cancel both leave at once, so the selection reset and IsSaved
-                    // update at the end are skipped.
+                    // Cancel leaves at once, so the selection reset and IsSaved update at the end
+                    // are skipped.
                     if (fileExistsDialog.ReturnState == FileExistsDialog.ReturnStates.IgnoreAll)
                     {
-                        return;
+                        isIgnoreAll = true;
+                        continue;
                     }
                     
                     if (fileExistsDialog.ReturnState == FileExistsDialog.ReturnStates.Replace)

@@ -338,7 +338,7 @@ namespace AppvGenWpf
                                     Name = tmp.Name,
                                     Overridden = tmp.Overridden,
                                     Params = tmp.Params,
-                                    DdeExec = new DDEExec()
+                                    DdeExec = tmp.DdeExec == null ? null : new DDEExec()
                                     {
                                         Application = tmp.DdeExec.Application,
                                         Command = tmp.DdeExec.Command,
@@ -716,7 +716,8 @@ namespace AppvGenWpf
                     {
                         vm = "Win64";
                     }
-            ((SoftPkg)OsdTabControl.SelectedItem).Implementation.VM.Value = vm;
+            if (OsdTabControl.SelectedItem != null)
+                ((SoftPkg)OsdTabControl.SelectedItem).Implementation.VM.Value = vm;
         }
 
         /// <summary>

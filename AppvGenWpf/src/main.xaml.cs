@@ -204,7 +204,9 @@ namespace AppvGenWpf
             var res = new SftRegisterEntity();
             string check_str = "\\" + folders[0];
             SftRegisterEntity oldReg = Root.FindKeyByFullPath(check_str);
-            for (int i = 1, len = folders.Length; i < len; i++)
+            // When the first segment is not found, nothing is searched further and null is
+            // returned.
+            for (int i = 1, len = folders.Length; i < len && oldReg != null; i++)
             {
                 if (BgWorkers.Instance.TreadCancel)
                 {
@@ -215,7 +217,6 @@ namespace AppvGenWpf
                 if (folder.Length > 0)
                 {
                     check_str = check_str + "\\" + folder;
-                    // If the first lookup found nothing, oldReg is null here and this line throws.
                     // If a key is found but is not an SftKeyEntity, the cast gives null and the
                     // next call throws.
                     res = (oldReg as SftKeyEntity).FindKeyByFullPath(check_str);

@@ -181,6 +181,8 @@ namespace MSILayer
             err = MSIAPI.MsiViewFetch(pHandle, ref hRecord);
             if (err != MSIERROR.ERROR_SUCCESS)
             {
+                MSIAPI.MsiViewClose(pHandle);
+                MSIAPI.MsiCloseHandle(pHandle);
                 return null;
             }
 
@@ -190,6 +192,9 @@ namespace MSILayer
             err = MSIAPI.MsiRecordGetString(hRecord, 1, null, ref len);
             if (err != MSIERROR.ERROR_SUCCESS)
             {
+                MSIAPI.MsiViewClose(pHandle);
+                MSIAPI.MsiCloseHandle(hRecord);
+                MSIAPI.MsiCloseHandle(pHandle);
                 return null;
             }
 
@@ -200,6 +205,9 @@ namespace MSILayer
             err = MSIAPI.MsiRecordGetString(hRecord, 1, val, ref len);
             if (err != MSIERROR.ERROR_SUCCESS)
             {
+                MSIAPI.MsiViewClose(pHandle);
+                MSIAPI.MsiCloseHandle(hRecord);
+                MSIAPI.MsiCloseHandle(pHandle);
                 return null;
             }
 

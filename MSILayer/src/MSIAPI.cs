@@ -147,14 +147,14 @@ namespace MSILayer
         /// StringBuilder overload below returns int instead.
         /// </summary>
         [DllImport("msi.dll", CharSet = CharSet.Unicode)]
-        public static extern MSIERROR MsiGetShortcutTarget(string szShortcutTarget, [Out] string szProductCode, [Out] string szFeatureId, [Out] string szComponentCode);
+        public static extern MSIERROR MsiGetShortcutTarget(string szShortcutTarget, [Out] char[] szProductCode, [Out] char[] szFeatureId, [Out] char[] szComponentCode);
 
         /// <summary>
         /// Overload of the StringBuilder version below; the return here is an untyped uint rather
         /// than InstallState.
         /// </summary>
         [DllImport("msi.dll", CharSet = CharSet.Unicode)]
-        public static extern uint MsiGetComponentPath(string szProduct, string szComponent, [Out] string lpPathBuf, ref int pcchBuf);
+        public static extern uint MsiGetComponentPath(string szProduct, string szComponent, [Out] char[] lpPathBuf, ref int pcchBuf);
 
         [DllImport("msi.dll", CharSet = CharSet.Unicode)]
         public static extern MSIERROR MsiGetProductInfo(string szProduct, string szProperty, [Out] StringBuilder lpValueBuf, ref int pcchValueBuf);

@@ -268,7 +268,12 @@ namespace MsmApply {
             }
 
             // Read-only mode, because this database is only used to read the module signature.
-            var openedDb = installerObject.OpenDatabase(dbpath, MsiOpenDatabaseMode.msiOpenDatabaseModeReadOnly);
+            Database openedDb;
+            try {
+                openedDb = installerObject.OpenDatabase(dbpath, MsiOpenDatabaseMode.msiOpenDatabaseModeReadOnly);
+            } catch (COMException) {
+                return null;
+            }
             if (openedDb == null) {
                 throw new NullReferenceException("Can not open database '" + dbpath + "'");
             }
@@ -280,6 +285,7 @@ namespace MsmApply {
         /// </summary>
         private static void CloseDb() {
             Marshal.ReleaseComObject(installerObject);
+            installerObject = null;
         }
         private static short? GetMsmLanguage(Database db) {
             try {

@@ -63,6 +63,11 @@ namespace Tests.Sft
             osd.Serialize(path);
 
             Assert.Equal("HTTP://server:80/assets/Other.sft", (string)XDocument.Load(path).Root.Element("IMPLEMENTATION").Element("CODEBASE").Attribute("HREF"));
+
+            // The stock server address, typed without a slash or a package after the port.
+            osd.Implementation.CodeBase.HRef = OSDtemplate.DefaultServerHref;
+            Assert.Equal("322", osd.Implementation.CodeBase.HRefPort);
+            Assert.Equal(string.Empty, osd.Implementation.CodeBase.HRefPckName);
         }
 
         [Fact]

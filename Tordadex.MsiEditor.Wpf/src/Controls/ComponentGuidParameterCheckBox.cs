@@ -61,9 +61,14 @@ namespace Tordadex.MsiEditor.Wpf.Controls
             var checkBox = dependencyObject as ComponentGuidParameterCheckBox;
             if (checkBox == null)
                 return;
-            // Each new Msi value gets this control's handler attached to its MsiChanged event.
+            // Each new Msi value gets this control's handler attached to its MsiChanged event,
+            // and the previous one loses it.
             if (dependencyPropertyChangedEventArgs.Property.Name == "Msi")
+            {
+                if (dependencyPropertyChangedEventArgs.OldValue != null)
+                    ((Msi)dependencyPropertyChangedEventArgs.OldValue).MsiChanged -= checkBox.OnMsiChanged;
                 checkBox.SubscribeToTableChange();
+            }
             // A new key, or a new Msi once a key is set, is treated as an internal change so the cell
             // is read again. It waits until Msi is set, because the lookup needs a database.
             if ((dependencyPropertyChangedEventArgs.Property.Name == "KeysValues" || (dependencyPropertyChangedEventArgs.Property.Name == "Msi" && checkBox.KeysValues != null)) && checkBox.Msi!=null)

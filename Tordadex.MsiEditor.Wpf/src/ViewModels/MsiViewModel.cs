@@ -1083,7 +1083,7 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
                     item.Help,
                     item.Table,
                     item.Column,
-                    item.Key != null ? item.Key.Length > 0 && item.Key.Length > 1 ? String.Join("|", item.Key) : item.Key[0] : string.Empty,
+                    item.Key != null ? String.Join("|", item.Key) : string.Empty,
                     item.Cub,
                     Environment.NewLine);
             }
@@ -2198,7 +2198,7 @@ namespace Tordadex.MsiEditor.Wpf.ViewModels
                         MsiTable componentTable = this.Msi.Tables["Component"];
                         MsiRow componentRow = componentTable.NewRow();
                         componentRow["Component"] = regId;
-                        componentRow["ComponentId"] = Guid.NewGuid().ToString().ToUpper();
+                        componentRow["ComponentId"] = Guid.NewGuid().ToString("B").ToUpper();
                         componentRow["Directory_"] = "TARGETDIR";
                         // Attributes 4 and KeyPath set to the registry row id make the registry
                         // entry the component's key path.

@@ -397,8 +397,8 @@ namespace Tordadex.Sft.Process
             }
 
             // If the icon source is not on disk, it is looked up by file name among the package's
-            // executables. This reuses pathToFile from SearchFile, which keeps the last match from
-            // any earlier search when nothing new is found.
+            // executables. This reuses pathToFile from SearchFile, which is null when nothing is
+            // found.
             if (!File.Exists(source))
             {
                 SearchFile(Path.GetDirectoryName(DiffFilePath), Path.GetFileName(source));
@@ -698,10 +698,11 @@ namespace Tordadex.Sft.Process
 
         /// <summary>
         /// Leaves pathToFile at the last package executable whose name matches exactly
-        /// (case-sensitive). When nothing matches, the value from before is kept.
+        /// (case-sensitive). When nothing matches, it is null.
         /// </summary>
         private void SearchFile(string sDir, string inputfile)
         {
+            pathToFile = null;
             if (string.IsNullOrEmpty(inputfile)) return;
 
             try
@@ -1040,7 +1041,7 @@ namespace Tordadex.Sft.Process
 
         /// <summary>
         /// Every PATH folder is listed, and the first match by file name, ignoring case, wins. A
-        /// PATH entry that does not exist makes Directory.GetFiles throw.
+        /// PATH entry that does not exist (or is empty) is skipped.
         /// </summary>
         private string getSpecialPath(string targetFile)
         {
@@ -1050,6 +1051,7 @@ namespace Tordadex.Sft.Process
 
             foreach (String d in tokens)
             {
+                if (!Directory.Exists(d)) continue;
                 var filExeList = Directory.GetFiles(d, "*.exe");
                 foreach (var file in filExeList)
                 {

@@ -761,6 +761,7 @@ namespace Tordadex.Sft.Process
                 key.Values.Clear();
                 foreach (string rValueName in rkey.GetValueNames())
                 {
+                    object data = rkey.GetValue(rValueName);
                     RegValue newValue = new RegValue
                     {
                         Si = 2,
@@ -768,7 +769,10 @@ namespace Tordadex.Sft.Process
                         Type = (byte)rkey.GetValueKind(rValueName),
                         ID = rValueName.ToLower(),
                         Include = 1,
-                        Value = rkey.GetValue(rValueName).ToString()
+                        // Binary data is kept as hex digits and multi-strings joined by "[~]", the
+                        // forms that Helper.GetValueEntity reads back.
+                        Value = data is byte[] ? BitConverter.ToString((byte[])data).Replace("-", "")
+                            : data is string[] ? string.Join("[~]", (string[])data) : data.ToString()
 
                     };
                     key.Values.Add(newValue);

@@ -195,7 +195,7 @@ namespace Tordadex.Sft.Utils
 		///	Parses a shortcut and determines the component and feature identification strings for the shortcut.
 		///</summary>
 		[DllImport("msi.dll")]
-		public static extern MSIERROR MsiGetShortcutTarget(String szShortcutTarget, [Out] string szProductCode, [Out] string szFeatureId, [Out] string szComponentCode);
+		public static extern MSIERROR MsiGetShortcutTarget(String szShortcutTarget, [Out] char[] szProductCode, [Out] char[] szFeatureId, [Out] char[] szComponentCode);
 
 		///<summary>
 		///	Returns the full path of a component of a product that is installed or is advertised by using 
@@ -203,7 +203,7 @@ namespace Tordadex.Sft.Utils
 		///	directories corresponding to certain folders, such as My Documents or My Network Places.
 		///</summary>
 		[DllImport("msi.dll")]
-		public static extern uint MsiGetComponentPath(string szProduct, string szComponent, [Out] string lpPathBuf, ref int pcchBuf);
+		public static extern uint MsiGetComponentPath(string szProduct, string szComponent, [Out] char[] lpPathBuf, ref int pcchBuf);
 
 		///<summary>
 		///	Returns product information for advertised and installed products.  This function returns 

@@ -58,8 +58,7 @@ namespace Tordadex.Sft.Utils
     }
 
     /// <summary>
-    /// Database open modes: DIRECT shares 2 with PATCHFILE, so converting that value back to a
-    /// name cannot tell the aliased pair apart.
+    /// Database open modes; PATCHFILE is a flag added to another mode.
     /// </summary>
     public enum MSIDBOPEN
     {
@@ -68,7 +67,7 @@ namespace Tordadex.Sft.Utils
         MSIDBOPEN_DIRECT = 2,
         MSIDBOPEN_READONLY = 0,
         MSIDBOPEN_TRANSACT = 1,
-        MSIDBOPEN_PATCHFILE = 2
+        MSIDBOPEN_PATCHFILE = 32
     }
 
     /// <summary>

@@ -45,6 +45,7 @@ namespace Tordadex.Sft.Process.OSD
                     // Without a port the host runs up to the first slash, and the port is the
                     // scheme's default.
                     hRefPortEnd = hRef.IndexOf("/", hRefNameStart);
+                    if (hRefPortEnd < 0) hRefPortEnd = hRef.Length;
                     hRefName = hRef.Substring(hRefNameStart, hRefPortEnd - hRefNameStart);
                     hRefPort = DefaultPort(hRefType);
                 }
@@ -52,11 +53,12 @@ namespace Tordadex.Sft.Process.OSD
                 {
                     hRefName = hRef.Substring(hRefNameStart, hRefNameEnd - hRefNameStart);
                     // The port ends at the first slash after the host, so the package keeps any later
-                    // slashes.
+                    // slashes; an address without a slash ends with its port.
                     hRefPortEnd = hRef.IndexOf("/", hRefNameEnd);
+                    if (hRefPortEnd < 0) hRefPortEnd = hRef.Length;
                     hRefPort = hRef.Substring(hRefNameEnd + 1, hRefPortEnd - hRefNameEnd - 1);
                 }
-                hRefPckName = hRef.Substring(hRefPortEnd + 1);
+                hRefPckName = hRefPortEnd < hRef.Length ? hRef.Substring(hRefPortEnd + 1) : string.Empty;
                 RaisePropertyChanged("HRefType");
                 RaisePropertyChanged("HRefPort");
                 RaisePropertyChanged("HRefName");
