@@ -771,7 +771,7 @@ namespace Tordadex.Sft.Process
                         Include = 1,
                         // Binary data is kept as hex digits and multi-strings joined by "[~]", the
                         // forms that Helper.GetValueEntity reads back.
-                        Value = data is byte[] ? BitConverter.ToString((byte[])data).Replace("-", "")
+                        Value = data is byte[] ? StringHelper.ByteArrayToHexString((byte[])data)
                             : data is string[] ? string.Join("[~]", (string[])data) : data.ToString()
 
                     };
