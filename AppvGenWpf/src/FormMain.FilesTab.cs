@@ -129,25 +129,25 @@ namespace AppvGenWpf
                 {
                     // The root entry has no parent, so everything after ExtractPath plus its
                     // separator is taken as the name to replace. Example: ExtractPath "C:\x",
-                    // FullName "C:\x\ABC" gives "ABC". Replace swaps every occurrence of that
-                    // text, not only the leading one.
+                    // FullName "C:\x\ABC" gives "ABC". Only that segment is swapped; the same text
+                    // elsewhere in the path is kept.
                     string fullPathToReplace = selectedDir.FullName.Substring(this.ExtractPath.Length + 1);
-                    selectedDir.FullName = selectedDir.FullName.Replace(fullPathToReplace, SpecialFolders.AssetFolder);
+                    selectedDir.FullName = selectedDir.FullName.Remove(this.ExtractPath.Length + 1, fullPathToReplace.Length).Insert(this.ExtractPath.Length + 1, SpecialFolders.AssetFolder);
                     // MapTo is expected to begin with "%SFT_MNT%" and a separator, so the part
                     // after those 10 characters is the name to replace. A shorter MapTo makes
                     // Substring throw.
                     fullPathToReplace = selectedDir.MapTo.Substring("%SFT_MNT%".Length + 1);
-                    selectedDir.MapTo = selectedDir.MapTo.Replace(fullPathToReplace, SpecialFolders.AssetFolder);
+                    selectedDir.MapTo = selectedDir.MapTo.Remove("%SFT_MNT%".Length + 1, fullPathToReplace.Length).Insert("%SFT_MNT%".Length + 1, SpecialFolders.AssetFolder);
                 }
                 else
                 {
                     // For a nested entry, the segment replaced is the first path component after
                     // ExtractPath, up to the next backslash. Example: ExtractPath "C:\x", FullName
-                    // "C:\x\ABC\sub" gives "ABC", which becomes the asset folder name. IndexOf
+                    // "C:\x\ABC\sub" gives "ABC", which alone becomes the asset folder name. IndexOf
                     // returns -1 when no backslash follows, which makes the length negative and
                     // Substring throws.
                     string fullPathToReplace = selectedDir.FullName.Substring(this.ExtractPath.Length + 1, selectedDir.FullName.IndexOf("\\", this.ExtractPath.Length + 1, StringComparison.Ordinal) - this.ExtractPath.Length - 1);
-                    selectedDir.FullName = selectedDir.FullName.Replace(fullPathToReplace, SpecialFolders.AssetFolder);
+                    selectedDir.FullName = selectedDir.FullName.Remove(this.ExtractPath.Length + 1, fullPathToReplace.Length).Insert(this.ExtractPath.Length + 1, SpecialFolders.AssetFolder);
 
                     if (string.IsNullOrEmpty(selectedDir.MapTo) || !selectedDir.MapTo.Contains("%SFT_MNT%"))
                     {
@@ -158,8 +158,9 @@ namespace AppvGenWpf
                     // last '%' plus 2, which equals 10 only when the final '%' in MapTo is the one
                     // closing "%SFT_MNT%".
                     int subLen = (selectedDir.MapTo.IndexOf("\\", "%SFT_MNT%".Length + 1, StringComparison.Ordinal) - "%SFT_MNT%".Length - 1);
-                    fullPathToReplace = selectedDir.MapTo.Substring((selectedDir.MapTo.LastIndexOf("%", StringComparison.Ordinal)) + 2, subLen);
-                    selectedDir.MapTo = selectedDir.MapTo.Replace(fullPathToReplace, SpecialFolders.AssetFolder);
+                    int start = selectedDir.MapTo.LastIndexOf("%", StringComparison.Ordinal) + 2;
+                    fullPathToReplace = selectedDir.MapTo.Substring(start, subLen);
+                    selectedDir.MapTo = selectedDir.MapTo.Remove(start, subLen).Insert(start, SpecialFolders.AssetFolder);
                 }
             }
         }

@@ -291,9 +291,9 @@ namespace DataLayer
                         FormatError(sql, new StringBuilder(), 0);
                     }
 
-                    // The queued updates run only after the INSERT, because each one finds its row
-                    // through the key values that the INSERT has just written.
-                    if (updSql.Count > 0)
+                    // The queued updates run only after a successful INSERT, because each one finds
+                    // its row through the key values that the INSERT has just written.
+                    if (updSql.Count > 0 && error == MSIERROR.ERROR_SUCCESS)
                     {
                         foreach (UpdSql item in updSql)
                         {
@@ -684,13 +684,14 @@ namespace DataLayer
             try
             {
                 // Paths over 250 characters get the \\?\ prefix and are converted to their short
-                // form into a 500-character buffer before the stream is read.
+                // form into a 500-character buffer before the stream is read. The prefix is taken
+                // off the short form again.
                 if (binaryPath.Length > 250)
                 {
                     binaryPath = @"\\?\" + binaryPath;
                     StringBuilder shortPath = new StringBuilder(500);
                     Win32Api.GetShortPathName(binaryPath, shortPath, shortPath.Capacity);
-                    binaryPath = shortPath.ToString();
+                    binaryPath = shortPath.ToString().Replace(@"\\?\", string.Empty);
                 }
                 MSIERROR error = MSIERROR.ERROR_FUNCTION_FAILED;
                 //If the database handle is not NULL, then MsiDatabaseOpenView tries to open the database view.
@@ -714,17 +715,17 @@ namespace DataLayer
                             MSIDBERROR err = MSIAPI.MsiViewModify(hView, MSIMODIFY.MSIMODIFY_INSERT, hRec);
                             if (err != MSIDBERROR.MSIDBERROR_NOERROR)
                             {
-                                // An insert failure is only logged here. The returned status comes
-                                // from the commit that follows.
+                                // An insert failure is logged and returned as
+                                // ERROR_FUNCTION_FAILED; nothing is committed.
                                 Log.ErrorFormat(@"MSIDBERROR: '{0}'", err);
                             }
                             //Close and release the view
                             MSIAPI.MsiCloseHandle(hRec);
                             MSIAPI.MsiViewClose(hView);
                             MSIAPI.MsiCloseHandle(hView);
-                            // The commit makes the inserted stream persistent, and its result is
-                            // what this method returns.
-                            error = MSIAPI.MsiDatabaseCommit(hDatabase);
+                            // After a successful insert, the commit makes the stream persistent,
+                            // and its result is what this method returns.
+                            error = err != MSIDBERROR.MSIDBERROR_NOERROR ? MSIERROR.ERROR_FUNCTION_FAILED : MSIAPI.MsiDatabaseCommit(hDatabase);
                         }
                     }
                     if (error != MSIERROR.ERROR_SUCCESS)

@@ -30,11 +30,11 @@ namespace MSILayer
             {
                 // Long paths get the \\?\ prefix only for GetShortPathName. The 8.3 form it
                 // returns is short enough for MsiOpenDatabase, which cannot take the prefix
-                // itself.
+                // itself, so the prefix is taken off again.
                 file = "\\\\?\\" + file;
                 StringBuilder sb = new StringBuilder(500);
                 Win32Api.GetShortPathName(file, sb, sb.Capacity);
-                file = sb.ToString();
+                file = sb.ToString().Replace("\\\\?\\", string.Empty);
             }
             IntPtr dbHandler;
             // In transact mode, changes stay in memory until MsiDatabaseCommit. Dispose or Commit
@@ -730,19 +730,27 @@ namespace MSILayer
             }
 
             IntPtr hRecord = IntPtr.Zero;
-            err = MSIAPI.MsiViewFetch(hView, ref hRecord);
-            while (err == MSIERROR.ERROR_SUCCESS)
-            {                
-                // Each record handle is closed once the caller asks for the next element. An
-                // MSIRecord must not rely on that handle afterwards.
-                yield return new MSIRecord(hRecord, mapFields);
-                MSIAPI.MsiCloseHandle(hRecord);
+            // The finally block also runs when the caller stops enumerating early, so the view
+            // and the current record are always closed.
+            try
+            {
                 err = MSIAPI.MsiViewFetch(hView, ref hRecord);
+                while (err == MSIERROR.ERROR_SUCCESS)
+                {                
+                    // Each record handle is closed once the caller asks for the next element. An
+                    // MSIRecord must not rely on that handle afterwards.
+                    yield return new MSIRecord(hRecord, mapFields);
+                    MSIAPI.MsiCloseHandle(hRecord);
+                    err = MSIAPI.MsiViewFetch(hView, ref hRecord);
+                }
             }
-            MSIAPI.MsiCloseHandle(hRecord);
+            finally
+            {
+                MSIAPI.MsiCloseHandle(hRecord);
 
-            MSIAPI.MsiViewClose(hView);
-            MSIAPI.MsiCloseHandle(hView);
+                MSIAPI.MsiViewClose(hView);
+                MSIAPI.MsiCloseHandle(hView);
+            }
             yield break;
         }
 

@@ -197,8 +197,8 @@ namespace MsmApply {
             return key != null;
         }
         /// <summary>
-        /// Copies mergemod.dll into the system folder and runs regsvr32 silently. It returns true
-        /// as soon as the process starts and does not wait for it or check its exit code.
+        /// Copies mergemod.dll into the system folder and runs regsvr32 silently. It waits for
+        /// regsvr32 and returns true when its exit code is 0.
         /// </summary>
         private static bool RegisterMergeMod() {
             String sysfolder = Environment.GetFolderPath(Environment.SpecialFolder.System);
@@ -218,8 +218,9 @@ namespace MsmApply {
                 };
                 proc.StartInfo = startInfo;
                 proc.Start();
+                proc.WaitForExit();
 
-                return true;
+                return proc.ExitCode == 0;
             } catch (Exception) {
                 return false;
             }

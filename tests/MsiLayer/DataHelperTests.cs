@@ -47,6 +47,8 @@ namespace Tests.MsiLayer
             {
                 Assert.NotEqual(MSIERROR.ERROR_SUCCESS, DataHelper.ExecuteQuery(facade.Handle, "SELEC nonsense"));
                 Assert.NotEqual(MSIERROR.ERROR_SUCCESS, DataHelper.SetData(facade.Handle, "Media", new[] { Key("DiskId", "1", "Num"), Value("LastSequence", "3", "Num") }));
+                Assert.NotEqual(MSIERROR.ERROR_SUCCESS, DataHelper.SetData(facade.Handle, "Property", new[] { Key("Property", "ProductName"), Value("Value", "it's") }));
+                Assert.Equal("Demo", facade.GetProperty("ProductName"));
             }
         }
 
@@ -59,6 +61,7 @@ namespace Tests.MsiLayer
             using (var facade = Facade.CreateFacade(path))
             {
                 Assert.Equal(MSIERROR.ERROR_SUCCESS, DataHelper.ExecuteBinary(facade.Handle, "SELECT `Name`, `Data` FROM `Binary`", "icon", file));
+                Assert.NotEqual(MSIERROR.ERROR_SUCCESS, DataHelper.ExecuteBinary(facade.Handle, "SELECT `Name`, `Data` FROM `Binary`", "icon", file));
             }
             Assert.Equal("binary data", TestPackage.Run("msiinfo", "extract \"" + path + "\" Binary.icon"));
         }

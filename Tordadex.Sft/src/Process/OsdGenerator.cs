@@ -520,8 +520,13 @@ namespace Tordadex.Sft.Process
                 // Uses the second ".EXE" when there is one, so a command such as "c:\app.exe"
                 // "c:\x.exe" %1 splits after the later executable. With one ".EXE", everything
                 // after it becomes the arguments. Example: "c:\p\a.exe /o %1" gives exePath
-                // "c:\p\a.exe" and arguments " /o %1".
+                // "c:\p\a.exe" and arguments " /o %1". A command with no ".EXE" names no
+                // program and is skipped.
                 var exeIndex = targetFile.ToUpper().IndexOf(".EXE");
+                if (exeIndex < 0)
+                {
+                    continue;
+                }
                 var lastExeIndex = targetFile.ToUpper().IndexOf(".EXE", exeIndex + 4);
                 exeIndex = lastExeIndex < 0 ? exeIndex : lastExeIndex;
                 var arguments = targetFile.Substring(exeIndex + ".EXE".Length);
@@ -1477,7 +1482,7 @@ namespace Tordadex.Sft.Process
                     source.EndInit();
                     var encoder = new PngBitmapEncoder();
                     encoder.Frames.Add(BitmapFrame.Create(source));
-                    string tempPath = Tordadex.Sft.Configuration.SftConfig.TempFolder + "\\" + string.Format("{0}.ico", progIdItem.FriendlyName);
+                    string tempPath = Tordadex.Sft.Configuration.SftConfig.TempFolder + "\\" + string.Format("{0}.ico", iconName);
                     using (var filestream = new FileStream(tempPath, FileMode.Create))
                         encoder.Save(filestream);
 

@@ -374,9 +374,9 @@ namespace Tordadex.Sft.Utils
         /// <param name="directories">List of all directories</param>
         public static bool GetShortcutFullPath(string product, ref List<MsiShortcut> shortcuts, ref List<MsiComponent> components, ref List<MsiDirectory> directories)
         {
-            // Shortcuts try three sources in order. First comes the component path found while
-            // reading, then the source path from an opened package, then a search by the Directory
-            // table's DefaultDir. A later source runs only while FullPath is still empty.
+            // Shortcuts try two sources in order: the source path from an opened package, then a
+            // search by the Directory table's DefaultDir. The later one runs only while FullPath
+            // is still empty.
             if (shortcuts.Count > 0)
             {
                 for(int i = 0; i < shortcuts.Count; i++)
@@ -669,19 +669,11 @@ namespace Tordadex.Sft.Utils
                                     row.WkDir = value.ToString();
                                     break;
 
-                                // The ComponentId is resolved at once to an installed path. This
-                                // is the first and preferred source for a shortcut's FullPath.
+                                // The ComponentId links the shortcut to its component. The
+                                // component's installed path is its key file, not the shortcut's
+                                // folder, so it is not taken as the shortcut's FullPath.
                                 case 9: // ComponentId
                                     row.ComponentId = value.ToString();
-                                    string path;
-                                    // The uint result of GetComponentPath is read as an
-                                    // InstallState. A path is kept only for Local.
-                                    InstallState inst = (InstallState)GetComponentPath(product, row.ComponentId, out path);
-                                    if (inst == InstallState.Local && !string.IsNullOrEmpty(path))
-                                    {
-                                        row.FullPath = path;
-                                    }
-
                                     break;
                             }
                         }
@@ -762,10 +754,12 @@ namespace Tordadex.Sft.Utils
                                 case 3: // ComponentId
                                     row.ComponentId = value.ToString();
                                     string path;
+                                    // The installed path names the key file; its folder is the
+                                    // component's FullPath.
                                     InstallState inst = (InstallState)GetComponentPath(product, row.ComponentId, out path);
                                     if (inst == InstallState.Local && !string.IsNullOrEmpty(path))
                                     {
-                                        row.FullPath = path;
+                                        row.FullPath = Path.GetDirectoryName(path);
                                     }
 
                                     break;
